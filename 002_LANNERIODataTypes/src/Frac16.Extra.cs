@@ -1,0 +1,41 @@
+using System;
+
+namespace LANNERIO.DataTypes
+{
+//<auto_generated>
+    public partial struct Frac16 : IComparable
+    {
+        /// <summary>
+        /// The casts throw OverflowException when the number is out of range, so the clamping
+        /// branches here are never reached for such input.
+        /// </summary>
+        public static Frac16 ToFrac16(float number)
+        {
+            if ((Frac16)number > MaxValue)
+                return MaxValue;
+            else if ((Frac16)number < MinValue)
+                return MinValue;
+            else
+                return (Frac16)number;
+        }
+        public static Frac16 ToFrac16ByScale(float number, float max)
+        {
+            // The input is normalised to the ratio number / max and scaled by 32767/32768, so
+            // number == max maps to just under 1.0.
+            return ToFrac16(number / max * short.MaxValue / 32768);
+        }
+        public int CompareTo(object obj)
+        {
+            // A null argument throws instead of sorting first as IComparable suggests.
+            if (obj == null) throw new NullReferenceException();
+            if (obj is Frac16)
+            {
+                Frac16 objFrac16 = (Frac16)obj;
+                return ((float)this).CompareTo((float)objFrac16);
+            }
+            else
+                throw new ArgumentException("Object is not a Frac16");
+        }
+    }
+//</auto_generated>
+}
