@@ -103,15 +103,11 @@ namespace LANNERIO.DataTypes
         public static bool operator !=(SFrac16 x, SFrac16 y) { return x.frac16 != y.frac16 || x.scale != y.scale; }
         public static bool operator >(SFrac16 x, SFrac16 y)
         {
-            SFrac16 xs = Scale(x), ys = Scale(y);
-            // The scale is compared before the mantissa, so a larger scale always counts as
-            // greater, whatever the signs of the mantissas.
-            return (xs.scale > ys.scale) || (x.scale == y.scale && xs.frac16 > ys.frac16);
+            return (float)x > (float)y;
         }
         public static bool operator <(SFrac16 x, SFrac16 y)
         {
-            SFrac16 xs = Scale(x), ys = Scale(y);
-            return (xs.scale < ys.scale) || (x.scale == y.scale && xs.frac16 < ys.frac16);
+            return (float)x < (float)y;
         }
         /// <summary>
         /// &gt;= and &lt;= are the negations of &lt; and &gt;, so they inherit the same ordering
