@@ -105,10 +105,12 @@ namespace LANNERIO.ModBus
 		WrongAddress,
 		WrongFunction,
 		WrongLength,
+		WrongData,
 	}
 
 	/// <summary>
-	/// A reply that is broken: bad CRC, another address or function, or a wrong length.
+	/// A reply that is broken: bad CRC, another address or function, a wrong length, or an echo
+	/// that differs from the request.
 	/// </summary>
 	public class PackageException : Exception
 	{
