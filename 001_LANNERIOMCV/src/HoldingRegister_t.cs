@@ -45,7 +45,12 @@ namespace LANNERIO.MCV
 			Modbus_ID_Offset_2 = 15,
 			Modbus_ID_Offset_10 = 16,
 			FiremodeMax_with_disable = 17,
-
+			// The codes from 18 on follow the firmware version that brought them (211, 212, 216,
+			// 226). 19 and 21 are the IOM pin inputs of 211 and 212 that have no code here.
+			STOPSTART_IOM_INVERTED = 18,
+			IOM_DI_SPEED_SELECT = 20,
+			IOM_INPUT_DIRECT_CONTROL = 22,
+			ONOFF_SIGNAL_ZERO_SPEED = 23,
 		}
 		/// <summary>
 		/// Same codes as DigitalInputConfig, minus 3 and 7, so the numeric values line up across
@@ -69,6 +74,10 @@ namespace LANNERIO.MCV
 			Modbus_ID_Offset_2 = 15,
 			Modbus_ID_Offset_10 = 16,
 			FiremodeMax_with_disable = 17,
+			STOPSTART_IOM_INVERTED = 18,
+			IOM_DI_SPEED_SELECT = 20,
+			IOM_INPUT_DIRECT_CONTROL = 22,
+			ONOFF_SIGNAL_ZERO_SPEED = 23,
 		}
 
 		public enum DigitalOutputConfig : ushort 
@@ -85,6 +94,15 @@ namespace LANNERIO.MCV
 			AlarmOut_Or_Firemode = 9,
 			RunningStart_NO_Firemode = 10,
 			RunningSpin_NO_Firemode = 11,
+			// The codes from 12 on follow the firmware version that brought them (211, 226, 250).
+			// 17 and 18 are the IOM pin outputs of 226 that have no code here.
+			IOM_PriAuxFault = 12,
+			IOM_PriAuxAlarm = 13,
+			IOM_ON_OFF_SIGNAL_ZERO = 14,
+			IOM_BOOSTERPUMP_PER = 15,
+			IOM_BOOSTERPUMP_PIN = 16,
+			IOM_OPENCLOSE_LOOP_INV = 19,
+			IOM_BOOSTERPUMP_INV = 20,
 		}
 
 		/// <summary>
@@ -120,6 +138,17 @@ namespace LANNERIO.MCV
 			Modbus_ID_Offset_2 = 115,
 			Modbus_ID_Offset_10 = 116,
 			FiremodeMax_with_disable = 117,
+			IOM_PRIAUXFAULT = 12,
+			IOM_PRIAUXALARM = 13,
+			ON_OFF_SIGNAL_ZERO = 14,
+			IOM_BOOSTERPUMP_PER = 15,
+			IOM_BOOSTERPUMP_PIN = 16,
+			IOM_OPENCLOSE_LOOP = 17,
+			IOM_BOOSTERPUMP = 18,
+			ENCODERSIGNALS_DIGIN = 119,
+			IOM_SPEED_SELECT = 120,
+			INVERTED_IOM_FAULT_RESET = 121,
+			DIRECT_CONTROL = 122,
 		}
 
 		/// <summary>
@@ -154,6 +183,15 @@ namespace LANNERIO.MCV
 			Modbus_ID_Offset_2 = 115,
 			Modbus_ID_Offset_10 = 116,
 			FiremodeMax_with_disable = 117,
+			IOM_PRIAUXFAULT = 12,
+			IOM_PRIAUXALARM = 13,
+			ON_OFF_SIGNAL_ZERO = 14,
+			IOM_BOOSTERPUMP_PER = 15,
+			IOM_BOOSTERPUMP_PIN = 16,
+			IOM_OPENCLOSE_LOOP = 17,
+			IOM_BOOSTERPUMP = 18,
+			ENCODERSIGNALS_DIGIN = 119,
+			DIRECT_CONTROL = 122,
 		}
 
 		public enum IOM_AnalogOutConfig : ushort
@@ -237,7 +275,7 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return GetDriveType(this[HoldingRegister.DriveType]);
+				return GetDriveType(this[HoldingRegister.Drive_Type]);
 			}
 		}
 
@@ -366,9 +404,9 @@ namespace LANNERIO.MCV
 			get
 			{
 				// Any stored value other than 1 or 2 reads back as one stop bit.
-				if (this[HoldingRegister.StopBit] == 1)
+				if (this[HoldingRegister.StopBits] == 1)
 					return StopBits.One;
-				else if (this[HoldingRegister.StopBit] == 2)
+				else if (this[HoldingRegister.StopBits] == 2)
 					return StopBits.Two;
 				else
 					return StopBits.One;
@@ -376,9 +414,9 @@ namespace LANNERIO.MCV
 			set
 			{
 				if (value == StopBits.One)
-					this[HoldingRegister.StopBit] = 1;
+					this[HoldingRegister.StopBits] = 1;
 				else if (value == StopBits.Two)
-					this[HoldingRegister.StopBit] = 2;
+					this[HoldingRegister.StopBits] = 2;
 				else
 					throw new ArgumentOutOfRangeException();
 			}
@@ -422,11 +460,11 @@ namespace LANNERIO.MCV
 			{
 				// A register value that is not a defined member falls back to Disabled, so unknown
 				// codes read as Disabled instead of as raw numbers.
-				return StaticExtentionClass.ParseEnum<DigitalInputConfig>(this[HoldingRegister.InputConfig1], DigitalInputConfig.Disabled);
+				return StaticExtentionClass.ParseEnum<DigitalInputConfig>(this[HoldingRegister.DigIn1Cfg], DigitalInputConfig.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.InputConfig1] = (ushort)value;
+				this[HoldingRegister.DigIn1Cfg] = (ushort)value;
 			}
 		}
 
@@ -434,11 +472,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<DigitalInputConfig>(this[HoldingRegister.InputConfig2], DigitalInputConfig.Disabled);
+				return StaticExtentionClass.ParseEnum<DigitalInputConfig>(this[HoldingRegister.DigIn2Cfg], DigitalInputConfig.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.InputConfig2] = (ushort)value;
+				this[HoldingRegister.DigIn2Cfg] = (ushort)value;
 			}
 		}
 
@@ -530,11 +568,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<IOM_DigitalInputConfig>(this[HoldingRegister.Input3Config_IOM], IOM_DigitalInputConfig.Disabled);
+				return StaticExtentionClass.ParseEnum<IOM_DigitalInputConfig>(this[HoldingRegister.IOM_DigIn3Cfg], IOM_DigitalInputConfig.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.Input3Config_IOM] = (ushort)value;
+				this[HoldingRegister.IOM_DigIn3Cfg] = (ushort)value;
 			}
 		}
 
@@ -542,11 +580,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<IOM_DigitalInputConfig>(this[HoldingRegister.Input4Config_IOM], IOM_DigitalInputConfig.Disabled);
+				return StaticExtentionClass.ParseEnum<IOM_DigitalInputConfig>(this[HoldingRegister.IOM_DigIn4Cfg], IOM_DigitalInputConfig.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.Input4Config_IOM] = (ushort)value;
+				this[HoldingRegister.IOM_DigIn4Cfg] = (ushort)value;
 			}
 		}
 
@@ -624,11 +662,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<DigitalOutputConfig>(this[HoldingRegister.OutputConfig], DigitalOutputConfig.Disabled);
+				return StaticExtentionClass.ParseEnum<DigitalOutputConfig>(this[HoldingRegister.DigOutCfg], DigitalOutputConfig.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.OutputConfig] = (ushort)value;
+				this[HoldingRegister.DigOutCfg] = (ushort)value;
 			}
 		}
 
@@ -684,11 +722,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<IOM_PinFunctionOption>(this[HoldingRegister.PinOutIn1IOM], IOM_PinFunctionOption.Disabled);
+				return StaticExtentionClass.ParseEnum<IOM_PinFunctionOption>(this[HoldingRegister.IOM_IO_OPTION_1_Cfg], IOM_PinFunctionOption.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.PinOutIn1IOM] = (ushort)value;
+				this[HoldingRegister.IOM_IO_OPTION_1_Cfg] = (ushort)value;
 			}
 		}
 
@@ -696,11 +734,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<IOM_PinFunctionOption_2>(this[HoldingRegister.PinOutIn2IOM], IOM_PinFunctionOption_2.Disabled);
+				return StaticExtentionClass.ParseEnum<IOM_PinFunctionOption_2>(this[HoldingRegister.IOM_IO_OPTION_2_Cfg], IOM_PinFunctionOption_2.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.PinOutIn2IOM] = (ushort)value;
+				this[HoldingRegister.IOM_IO_OPTION_2_Cfg] = (ushort)value;
 			}
 		}
 
@@ -905,11 +943,11 @@ namespace LANNERIO.MCV
 		{
 			get
 			{
-				return StaticExtentionClass.ParseEnum<IOM_AnalogOutConfig>(this[HoldingRegister.PinAnalogOut1_IOM], IOM_AnalogOutConfig.Disabled);
+				return StaticExtentionClass.ParseEnum<IOM_AnalogOutConfig>(this[HoldingRegister.IOM_AnalogOut1Cfg], IOM_AnalogOutConfig.Disabled);
 			}
 			set
 			{
-				this[HoldingRegister.PinAnalogOut1_IOM] = (ushort)value;
+				this[HoldingRegister.IOM_AnalogOut1Cfg] = (ushort)value;
 			}
 		}
 
@@ -937,11 +975,11 @@ namespace LANNERIO.MCV
 			{
 				// Unlike the other pins, an undefined value here falls back to 4-20 mA speed
 				// control, not Disabled.
-				return StaticExtentionClass.ParseEnum<IOM_AnalogInConfig_2>(this[HoldingRegister.PinAI2IOM], IOM_AnalogInConfig_2.SpeedControl_4_20mA);
+				return StaticExtentionClass.ParseEnum<IOM_AnalogInConfig_2>(this[HoldingRegister.IOM_AnalogIn2Cfg], IOM_AnalogInConfig_2.SpeedControl_4_20mA);
 			}
 			set
 			{
-				this[HoldingRegister.PinAI2IOM] = (ushort)value;
+				this[HoldingRegister.IOM_AnalogIn2Cfg] = (ushort)value;
 			}
 		}
 
@@ -968,11 +1006,11 @@ namespace LANNERIO.MCV
 			get
 			{
 				// An undefined register value falls back to automatic switching mode.
-				return StaticExtentionClass.ParseEnum<SwitcheModeConfig>(this[HoldingRegister.SwitcheMode], SwitcheModeConfig.AutoSpeed);
+				return StaticExtentionClass.ParseEnum<SwitcheModeConfig>(this[HoldingRegister.SwitchMode], SwitcheModeConfig.AutoSpeed);
 			}
 			set
 			{
-				this[HoldingRegister.SwitcheMode] = (ushort)value;
+				this[HoldingRegister.SwitchMode] = (ushort)value;
 			}
 		}
 
@@ -1005,8 +1043,8 @@ namespace LANNERIO.MCV
 				// word shifted up by 16. For example, Hi = 0x0001 and Lo = 0x0002 give 65538. A
 				// high word of 0x8000 or above makes the result negative, because the sum goes
 				// into a signed Int32.
-				Int32 instanceNumber = (ushort)this[HoldingRegister.BACnetDeviceObjectInstanceRegisterHi];
-				instanceNumber = (instanceNumber << 16) + (ushort)this[HoldingRegister.BACnetDeviceObjectInstanceRegisterLo];
+				Int32 instanceNumber = (ushort)this[HoldingRegister.BACnetDeviceObjectInstanceHIGH];
+				instanceNumber = (instanceNumber << 16) + (ushort)this[HoldingRegister.BACnetDeviceObjectInstanceLOW];
 				return instanceNumber;
 			}
 			set
@@ -1014,8 +1052,8 @@ namespace LANNERIO.MCV
 				// Splits the value into a low and a high 16-bit word, writing the low word first.
 				// A negative value is stored through its two's-complement bits, so reading it back
 				// through the getter gives the same int.
-				this[HoldingRegister.BACnetDeviceObjectInstanceRegisterLo] = (ushort)((value) & (ushort)0xffff);
-				this[HoldingRegister.BACnetDeviceObjectInstanceRegisterHi] = (ushort)((value >> 16) & (ushort)0xffff);
+				this[HoldingRegister.BACnetDeviceObjectInstanceLOW] = (ushort)((value) & (ushort)0xffff);
+				this[HoldingRegister.BACnetDeviceObjectInstanceHIGH] = (ushort)((value >> 16) & (ushort)0xffff);
 			}
 		}
 	}

@@ -139,7 +139,7 @@ namespace LANNERIO.MCV
 			// 208 on. On older versions both stay at 0.
 			if (this.CompatibleVersion >= 207)
 			{
-				ushort[] waterLog = ReadInputRegister(InputRegister.MOC_Water_Meter_HighWord, 3);
+				ushort[] waterLog = ReadInputRegister(InputRegister.TOTOAL_POWER_CONSUMPTION_Wh, 3);
 				 
 				waterMeter = InputRegister_t.GetTotalPowerConsumtion(waterLog[0], waterLog[1], waterLog[2]);
 			}
@@ -160,7 +160,7 @@ namespace LANNERIO.MCV
 
 		public void ClearTotalPowerConsumption()
 		{
-			modbusPort.WriteSingleCoil((ushort)CoilBits.ClearTotalPowerConsumption, true);
+			modbusPort.WriteSingleCoil((ushort)CoilBits.CLEAR_POWER_LOG, true);
 		}
 
 
@@ -383,7 +383,7 @@ namespace LANNERIO.MCV
 			ushort retval;
 			bool success = false;
 
-			success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.ControllerConfigVariant, out retval, ConnectMode.OpenPortPreable);
+			success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.CONTROLLER_CONFIG_VARIANT, out retval, ConnectMode.OpenPortPreable);
 			variant.RAW = retval;
 			return success;
 		}
@@ -527,7 +527,7 @@ namespace LANNERIO.MCV
 		public void SetMotorVariant(ushort variant)
 		{
 			OnStatusUpdate("Set motor variant:" + new LANNERIO.DV.Common.MotorFanConfigVariant(variant));
-			this.WriteSingleRegister(HoldingRegister.MotorVariant, variant);
+			this.WriteSingleRegister(HoldingRegister.MotorCfg, variant);
 		}
 
 		public bool SetMotorVariant_OpenClose(ushort variant)
@@ -544,7 +544,7 @@ namespace LANNERIO.MCV
 
 			success = SerialPortOpenRunClose(() =>
 			{
-				return ReadInputRegister(InputRegister.MotorVariant);
+				return ReadInputRegister(InputRegister.MOTOR_CONFIG_VARIANT);
 			}
 			, out deviceVar, ConnectMode.OpenPortPreable);
 
@@ -678,7 +678,7 @@ namespace LANNERIO.MCV
 
 		public void SetFanVariant(ushort variant)
 		{
-			this.WriteSingleRegister(HoldingRegister.FanVariant, variant);
+			this.WriteSingleRegister(HoldingRegister.FanConfig, variant);
 		}
 
 		public bool SetFanVariant_OpenClose(ushort variant)
@@ -696,7 +696,7 @@ namespace LANNERIO.MCV
 
 			success = SerialPortOpenRunClose(() =>
 			{
-				return ReadInputRegister(InputRegister.FanVariant);
+				return ReadInputRegister(InputRegister.FAN_CONFIG_VARIANT);
 			}
 			, out deviceVar, ConnectMode.OpenPortPreable);
 
@@ -806,7 +806,7 @@ namespace LANNERIO.MCV
 			ushort retval;
 			bool success = false;
 
-			success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.GridConfigVariant, out retval, ConnectMode.OpenPortPreable);
+			success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.GRID_CONFIG_VARIANT, out retval, ConnectMode.OpenPortPreable);
 			variant.RAW = retval;
 			return success;
 		}
@@ -1188,9 +1188,9 @@ namespace LANNERIO.MCV
 			if (SerialPortRun<OperateData_t, OperateData_t>((opData) =>
 			{
 				OnStatusUpdate("Set data");
-				if (opData.On_OffDataToSet) WriteSingleCoil(CoilBits.On_Off, opData.On_Off);
-				if (opData.PrcSetDataToSet) WriteSingleRegister(HoldingRegister.ProcessSetPoint, opData.PrcSet);
-				if (opData.ResetAlarmDataToSet) WriteSingleCoil(CoilBits.ResetAlarm, opData.ResetAlarm);
+				if (opData.On_OffDataToSet) WriteSingleCoil(CoilBits.MOTOR_ON_OFF, opData.On_Off);
+				if (opData.PrcSetDataToSet) WriteSingleRegister(HoldingRegister.PrcSet, opData.PrcSet);
+				if (opData.ResetAlarmDataToSet) WriteSingleCoil(CoilBits.RESET_ALARM, opData.ResetAlarm);
 				if (opData.ConstantDCurrentDataToSet) WriteSingleRegister(HoldingRegister.ConstantDCurrentValue, opData.ConstantDCurrent_RAW);
 
 				OnStatusUpdate("Read input-registers");
@@ -1200,17 +1200,17 @@ namespace LANNERIO.MCV
 				opData.Status = ReadStateBits();
 
 				OnStatusUpdate("Read holding-registers");
-				ushort[] holdingRegisterData = ReadHoldingRegister(HoldingRegister.ProcessSetPoint, 3);
+				ushort[] holdingRegisterData = ReadHoldingRegister(HoldingRegister.PrcSet, 3);
 				opData.PrcSet = holdingRegisterData[0];
 				opData.MinRPM = holdingRegisterData[1];
 				opData.MaxRPM = holdingRegisterData[2];
 
 				OnStatusUpdate("Read coils-bits");
-				opData.On_Off = ReadCoilBits(CoilBits.On_Off);
-				opData.Control_10V_Input = ReadCoilBits(CoilBits.Control_10V_Input);
-				opData.FiremodeActive = ReadCoilBits(CoilBits.Firemode);
-				if (this.CompatibleVersion >= 210)	opData.AutoDetectControlMode = ReadCoilBits(CoilBits.ProtocolAutodetectControlInput);
-				if (this.CompatibleVersion >= 213) opData.HMIManualOverrride = ReadCoilBits(CoilBits.HMIManualOverride);
+				opData.On_Off = ReadCoilBits(CoilBits.MOTOR_ON_OFF);
+				opData.Control_10V_Input = ReadCoilBits(CoilBits.CONTROL_ANALOG_INPUT);
+				opData.FiremodeActive = ReadCoilBits(CoilBits.FIRE_MODE_ACTIVE);
+				if (this.CompatibleVersion >= 210)	opData.AutoDetectControlMode = ReadCoilBits(CoilBits.AUTODETECT_CONTROL_MODE);
+				if (this.CompatibleVersion >= 213) opData.HMIManualOverrride = ReadCoilBits(CoilBits.HMI_MANUAL_OVERRRIDE);
 
 				opData.ResetDataSetFlag();
 				opData.ResetUserHasChangedDataFlag();
@@ -1231,9 +1231,9 @@ namespace LANNERIO.MCV
 			// The coil and register writes are gated by CompatibleVersion, so only what this
 			// firmware exposes is written. The drive type decides which voltage, limit and start
 			// registers are written.
-			WriteSingleCoil(coil, CoilBits.Direction);
+			WriteSingleCoil(coil, CoilBits.ROTATION_DIRECTION);
 			WriteSingleCoil(coil, CoilBits.HMIInstalled);
-			WriteSingleCoil(coil, CoilBits.ControlSignalInverted);
+			WriteSingleCoil(coil, CoilBits.INVERSE_ANALOG_SPEED_INPUT);
 			WriteSingleCoil(coil, CoilBits.CheckMotorInsulationResistance);
 			WriteSingleCoil(coil, CoilBits.CheckNetworkVoltageExistence);
 			if (this.CompatibleVersion >= 203)
@@ -1247,15 +1247,15 @@ namespace LANNERIO.MCV
 			}
 			if (this.CompatibleVersion >= 210)
 			{
-				WriteSingleCoil(coil, CoilBits.ProtocolAutodetectControlInput);
+				WriteSingleCoil(coil, CoilBits.AUTODETECT_CONTROL_MODE);
 			}
 			WriteSingleRegister(holdReg, HoldingRegister.FiremodeInput);
 			WriteSingleRegister(holdReg, HoldingRegister.Iedump);
 			WriteSingleRegister(holdReg, HoldingRegister.FiremodeRPM_Prc);
 			WriteSingleRegister(holdReg, HoldingRegister.RPMSet);
 			WriteSingleRegister(holdReg, HoldingRegister.APP_PortConfiguration);
-			WriteSingleRegister(holdReg, HoldingRegister.Max);
-			WriteSingleRegister(holdReg, HoldingRegister.Min);
+			WriteSingleRegister(holdReg, HoldingRegister.MaxRpm);
+			WriteSingleRegister(holdReg, HoldingRegister.MinRpm);
 			WriteSingleRegister(holdReg, HoldingRegister.ProcessSetPointLimitHigh);
 			WriteSingleRegister(holdReg, HoldingRegister.ProcessSetPointLimitLow);
 			WriteSingleRegister(holdReg, HoldingRegister.Speed);
@@ -1274,7 +1274,7 @@ namespace LANNERIO.MCV
 				WriteSingleRegister(holdReg, HoldingRegister.FallingLimit);
 				WriteSingleRegister(holdReg, HoldingRegister.PIabsDataForManualRegulation);
 			}
-			if (driveType == HoldingRegister_t.DriveTypeEnum.EC)
+			if (driveType == HoldingRegister_t.DriveTypeEnum.PM_ClosedLoop)
 			{
 				WriteSingleRegister(holdReg, HoldingRegister.StartCountAttempts);
 				WriteSingleRegister(holdReg, HoldingRegister.StartCheckPeriod);
@@ -1391,7 +1391,7 @@ namespace LANNERIO.MCV
 		private void SetDriveType(ushort driveType)
 		{
 			OnStatusUpdate("Set drive type : " + driveType);
-			WriteSingleRegister(HoldingRegister.DriveType, driveType);
+			WriteSingleRegister(HoldingRegister.Drive_Type, driveType);
 		}
 
 		//set by user on Operate Screen
@@ -1412,12 +1412,12 @@ namespace LANNERIO.MCV
 
 			ReadHoldingRegister();
 		
-			WriteSingleRegister(holdReg, HoldingRegister.ModbusSlaveAdress);
+			WriteSingleRegister(holdReg, HoldingRegister.ModbusID);
 			if (curCoils.ProtocolAutodetect == false)
 			{
-				if ((byte)holdReg[HoldingRegister.ModbusSlaveAdress] != 0)
+				if ((byte)holdReg[HoldingRegister.ModbusID] != 0)
 				{
-					modbusPort.ModBusSlaveAddress = (byte)holdReg[HoldingRegister.ModbusSlaveAdress];
+					modbusPort.ModBusSlaveAddress = (byte)holdReg[HoldingRegister.ModbusID];
 				}
 				else
 				{
@@ -1430,21 +1430,21 @@ namespace LANNERIO.MCV
 			WriteSingleCoil(coils, CoilBits.RS_485_Terminated);
 			if (HasBACnet(coils.Version))
 			{
-				WriteSingleCoil(coils, CoilBits.BACnetEnable);
-				WriteSingleCoil(coils, CoilBits.BACnetUseSetpointCorrectionForSlaves);
+				WriteSingleCoil(coils, CoilBits.BACNET_ENABLE);
+				WriteSingleCoil(coils, CoilBits.BACNET_AUTODETECT_ENABLE);
 			}
 
 			if (HasBACnet(holdReg.Version))
 			{
-				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceIdLowWord);
-				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceIdHighWord);
+				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceObjectInstanceLOW);
+				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceObjectInstanceHIGH);
 				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceNetworkNumber);
 				WriteSingleRegister(holdReg, HoldingRegister.BACnetSpeedSetpointCorrectionInPrc);
 			}
 		
 			try
 			{
-				WriteSingleCoil(coils, CoilBits.ProtocolAutodetect);
+				WriteSingleCoil(coils, CoilBits.AUTO_DETECT_COMMUNICATION);
 			}
 			catch (System.TimeoutException) 
 			{
@@ -1452,7 +1452,7 @@ namespace LANNERIO.MCV
 				//It seems to be a but in the firmware
 				//To be sure if they write the value correctly check if the value has changed if yes ignore the exception if not throw it again
 				//This seems to be only a problem with the communication between the configurator and the drive
-				if (curCoils[CoilBits.ProtocolAutodetect] == coils[CoilBits.ProtocolAutodetect]) throw;
+				if (curCoils[CoilBits.AUTO_DETECT_COMMUNICATION] == coils[CoilBits.AUTO_DETECT_COMMUNICATION]) throw;
 			}
 
 			// After turning autodetect on, the port takes the baud rate, stop bits and parity from
@@ -1461,11 +1461,11 @@ namespace LANNERIO.MCV
 			if (coils.ProtocolAutodetect == false)
 			{
 				ModBusPortConfig newConfig =  LANNERIO.ModBus.ModBusPortConfig.OJDefault;
-				if (coils[CoilBits.ProtocolAutodetect])
+				if (coils[CoilBits.AUTO_DETECT_COMMUNICATION])
 				{
-					if (holdReg[HoldingRegister.ModbusSlaveAdress] != 0)
+					if (holdReg[HoldingRegister.ModbusID] != 0)
 					{
-						newConfig.ModBusSlaveAddress = (byte)holdReg[HoldingRegister.ModbusSlaveAdress];
+						newConfig.ModBusSlaveAddress = (byte)holdReg[HoldingRegister.ModbusID];
 					}
 					newConfig.BaudRate = holdReg.Baudrate;
 					newConfig.StopBits = holdReg.StopBit;
@@ -1473,9 +1473,9 @@ namespace LANNERIO.MCV
 				}
 				else
 				{
-					if (holdReg[HoldingRegister.ModbusSlaveAdress] != 0)
+					if (holdReg[HoldingRegister.ModbusID] != 0)
 					{
-						newConfig.ModBusSlaveAddress = (byte)holdReg[HoldingRegister.ModbusSlaveAdress];
+						newConfig.ModBusSlaveAddress = (byte)holdReg[HoldingRegister.ModbusID];
 					}
 				}
 				modbusPort.ModBusPortConfig = newConfig;
@@ -1695,7 +1695,7 @@ namespace LANNERIO.MCV
 
 				if (targete == MCU.MOC)
 				{
-					var intVar = ReadInputRegister(InputRegister.MocVariant);
+					var intVar = ReadInputRegister(InputRegister.MOC_BOOT_VERSION);
 
 					PASSWORDS password = PASSWORDS.NONE;
 
@@ -1739,7 +1739,7 @@ namespace LANNERIO.MCV
 						this.modbusPort.Retries = 1;
 					}
 
-					WriteSingleCoil(CoilBits.JumpToBootloader, true);
+					WriteSingleCoil(CoilBits.JUMP_TO_BOOTLOADER, true);
 					result = true;
 
 					if (targete == MCU.AOC)
@@ -2123,7 +2123,7 @@ namespace LANNERIO.MCV
 		{
 			bool success;
 			bool response = this.SerialPortOpenRunClose(
-				()=> { return this.CompatibleVersion >= 206 && this.ReadCoilBits(CoilBits.UserConfigLocked);},
+				()=> { return this.CompatibleVersion >= 206 && this.ReadCoilBits(CoilBits.WRITING_PROTECT_CONFIG);},
 				out success,
 				ConnectMode.OpenPortPreableGetVersion);
 
@@ -2133,7 +2133,7 @@ namespace LANNERIO.MCV
 
 		public bool SetConfigLock_OpenClose(bool locked)
 		{
-			bool success = this.SerialPortOpenRunClose(() => { if (this.CompatibleVersion >= 206) this.WriteSingleCoil(CoilBits.UserConfigLocked, locked); }, ConnectMode.OpenPortPreableGetVersion);
+			bool success = this.SerialPortOpenRunClose(() => { if (this.CompatibleVersion >= 206) this.WriteSingleCoil(CoilBits.WRITING_PROTECT_CONFIG, locked); }, ConnectMode.OpenPortPreableGetVersion);
 
 			return success;
 		}
@@ -2142,7 +2142,7 @@ namespace LANNERIO.MCV
 		{
 			bool success;
 			bool response = this.SerialPortOpenRunClose(
-				() => { return this.CompatibleVersion >= 206 && this.ReadStateBits(StateBits.UserDataFlashHasUnsafedData); }, 
+				() => { return this.CompatibleVersion >= 206 && this.ReadStateBits(StateBits.Unsaved_User_Data); }, 
 				out success,
 				ConnectMode.OpenPortPreableGetVersion);
 
@@ -2156,7 +2156,7 @@ namespace LANNERIO.MCV
 			// Firmware below 206 has no unsaved-data flag and counts as already saved. Otherwise
 			// the wait is up to 11 s.
 			bool response = this.SerialPortOpenRunClose(
-				()=> { return this.CompatibleVersion >= 206 ?  this.WaitFor(() => this.ReadStateBits(StateBits.UserDataFlashHasUnsafedData), false, 11000, (timeLeft)=>this.OnStatusUpdate("Waiting for user config gets saved before reading it. Time out in "+timeLeft.TotalSeconds.ToString("0 s"))):true;}, 
+				()=> { return this.CompatibleVersion >= 206 ?  this.WaitFor(() => this.ReadStateBits(StateBits.Unsaved_User_Data), false, 11000, (timeLeft)=>this.OnStatusUpdate("Waiting for user config gets saved before reading it. Time out in "+timeLeft.TotalSeconds.ToString("0 s"))):true;}, 
 				out success,
 				ConnectMode.OpenPortPreableGetVersion);
 
@@ -2170,7 +2170,7 @@ namespace LANNERIO.MCV
 		{
 			bool success;
 			bool response = this.SerialPortOpenRunClose(
-				() => { return this.CompatibleVersion >= 219 && this.ReadCoilBits(CoilBits.FirmwareLocked); },
+				() => { return this.CompatibleVersion >= 219 && this.ReadCoilBits(CoilBits.FIRMWARE_LOCKED); },
 				out success,
 				ConnectMode.OpenPortPreableGetVersion);
 
@@ -2185,10 +2185,10 @@ namespace LANNERIO.MCV
 			{
 				if (this.CompatibleVersion >= 219)
 				{
-					var retval = this.ReadCoilBits(CoilBits.FirmwareLocked);
+					var retval = this.ReadCoilBits(CoilBits.FIRMWARE_LOCKED);
 					if (retval)
 					{
-						WriteSingleCoil(CoilBits.FirmwareLocked, false);
+						WriteSingleCoil(CoilBits.FIRMWARE_LOCKED, false);
 						this.OnStatusUpdate("Unlock Firmware");
 					}
 					return retval;
@@ -2209,7 +2209,7 @@ namespace LANNERIO.MCV
 			{
 				if (this.CompatibleVersion >= 219)
 				{
-					WriteSingleCoil(CoilBits.FirmwareLocked, true);
+					WriteSingleCoil(CoilBits.FIRMWARE_LOCKED, true);
 					this.OnStatusUpdate("Lock Firmware");
 					return true;
 				}
@@ -2227,7 +2227,7 @@ namespace LANNERIO.MCV
 			bool success;
 			bool response = this.SerialPortOpenRunClose(() => 
 			{
-				return this.CompatibleVersion >= 250 ? this.ReadStateBits(StateBits.MOCInBootloader) : false;
+				return this.CompatibleVersion >= 250 ? this.ReadStateBits(StateBits.MOC_In_Bootloader) : false;
 			}, out success, ConnectMode.OpenPortPreableGetVersion);
 			mocInBoot = success ? response : false;
 			return response;
@@ -2304,11 +2304,11 @@ namespace LANNERIO.MCV
 		private void SetHardwareLocation(ushort hwLocation)
 		{
 			log.Debug("SetHardwareLocation:" + hwLocation);
-			var oldValue = this.ReadHoldingRegister(HoldingRegister.APP_HardwareLocation);
+			var oldValue = this.ReadHoldingRegister(HoldingRegister.HWCLocation);
 
 			if (oldValue != hwLocation)
 			{
-				this.WriteSingleRegister(HoldingRegister.APP_HardwareLocation, hwLocation);
+				this.WriteSingleRegister(HoldingRegister.HWCLocation, hwLocation);
 				Thread.Sleep(100);
 			}
 		}
@@ -2730,11 +2730,11 @@ namespace LANNERIO.MCV
 			ushort passwordBackup = 0;
 
 			if (writeThrough == false)
-				passwordBackup = ReadHoldingRegister(HoldingRegister.APP_Pass);
+				passwordBackup = ReadHoldingRegister(HoldingRegister.Password);
 
 			if (writeThrough || passwordBackup != (ushort)password)
 			{
-				WriteSingleRegister(HoldingRegister.APP_Pass, (ushort)password);
+				WriteSingleRegister(HoldingRegister.Password, (ushort)password);
 				Delays.accurateSleep(100);
 			}
 		}
@@ -2933,7 +2933,7 @@ namespace LANNERIO.MCV
 			modbusPort.Retries = 1;
 
 			ushort version;
-			if (this.SerialPortRun(ReadInputRegister, InputRegister.AOC_Version, out version))
+			if (this.SerialPortRun(ReadInputRegister, InputRegister.AOC_SW_VERSION, out version))
 			{
 				this.ActualVersion = (Version_t)version;
 
@@ -2965,7 +2965,7 @@ namespace LANNERIO.MCV
 		public bool GetAOC_Version_OpenClose(out Version_t ver)
 		{
 			ushort retval;
-			bool success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.AOC_Version, out retval, ConnectMode.OpenPortPreable);
+			bool success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.AOC_SW_VERSION, out retval, ConnectMode.OpenPortPreable);
 			ver = (Version_t)retval;
 			return success;
 		}

@@ -307,11 +307,16 @@ namespace LANNERIO.MCV
         POWER_IN_UNFILTERT              = 30,
         /// <summary>
         /// The energy total is spread over three registers for the Wh, kWh and MWh parts. The
-        /// numbers jump from 33 to 38, so 34 to 37 have no name here.
+        /// numbers jump from 34 to 38, so 35 to 37 have no name here.
         /// </summary>
         TOTOAL_POWER_CONSUMPTION_Wh     = 31,
         TOTOAL_POWER_CONSUMPTION_kWh    = 32,
         TOTOAL_POWER_CONSUMPTION_MWh    = 33,
+        /// <summary>
+        /// Read by the log from version 208 on. The table gives no new input register at 208, so
+        /// this takes the first unnamed address, which the table holds from version 216 on.
+        /// </summary>
+        MOC_PowerOnCyclesCounter        = 34,
         HMI_DEVICE_STATUS               = 38,
         HMI_SOFTWARE_VERSION            = 39,
         IOM_AIN2_CURRENT                = 40,
@@ -355,6 +360,7 @@ namespace LANNERIO.MCV
         /// Enum.GetName or ToString on 8 may return either name.
         /// </summary>
         BOOST_I_OUT = 8,
+        ConstantDCurrentValue = 9,
         SwitchMode = 10,
         UminHz = 11,
         FreqUmax = 12,
@@ -383,6 +389,18 @@ namespace LANNERIO.MCV
         IOM_AnalogIn2Cfg = 36,
         ThermistorThreshold = 37,
         MaxWindmillingTime = 38,
+        /// <summary>
+        /// The HMI settings are written from version 213 on and the BACnet ones from 250 on, so
+        /// they take the unnamed addresses that the table holds from 213 on.
+        /// </summary>
+        HMISetpointPrcSteps = 39,
+        HMILimitMaxAirflow_RPM = 40,
+        HMILimitMaxAirflow_prc = 41,
+        HMILimitMinAirflow_RPM = 42,
+        HMILimitMinAirflow_prc = 43,
+        OperationLevel = 44,
+        BACnetDeviceNetworkNumber = 45,
+        BACnetSpeedSetpointCorrectionInPrc = 46,
         Jumping_Frequency_Low_1     = 48,           //48
         Jumping_Frequency_High_1    = 49,           //49
         Jumping_Frequency_Low_2     = 50,           //50
@@ -405,6 +423,33 @@ namespace LANNERIO.MCV
         /// </summary>
         Password            = 4096,
         HWCLocation         = 4099,
+        /// <summary>
+        /// The UART settings of the application sit apart beside the password. So do the
+        /// registers that SetConfigure writes on every version, for which the low block has no
+        /// free address on the oldest versions; they follow in the order SetConfigure writes them.
+        /// </summary>
+        APP_UARTTimeout     = 4100,
+        APP_UARTReceiveStart = 4101,
+        HMI_BL_UART_Timeout = 4102,
+        APP_PortConfiguration = 4103,
+        FiremodeInput       = 4104,
+        Iedump              = 4105,
+        FiremodeRPM_Prc     = 4106,
+        RPMSet              = 4107,
+        ProcessSetPointLimitHigh = 4108,
+        ProcessSetPointLimitLow = 4109,
+        Speed               = 4110,
+        Start               = 4111,
+        Stop                = 4112,
+        HMIRegulationMode   = 4113,
+        HMIOperationMode    = 4114,
+        Max_Voltage         = 4115,
+        Min_Voltage         = 4116,
+        RisingLimit         = 4117,
+        FallingLimit        = 4118,
+        PIabsDataForManualRegulation = 4119,
+        StartCountAttempts  = 4120,
+        StartCheckPeriod    = 4121,
 
     }
 
@@ -412,6 +457,10 @@ namespace LANNERIO.MCV
     {
         MOTOR_ON_OFF                        = 0,
         RESET_ALARM                         = 1,
+        /// <summary>
+        /// Written on every version, and 2 is the only unnamed coil the oldest version has.
+        /// </summary>
+        RS_485_Terminated                   = 2,
         FIRE_MODE_ACTIVE                    = 3,
         JUMP_TO_BOOTLOADER                  = 4,
         ROTATION_DIRECTION                  = 5,
@@ -433,6 +482,16 @@ namespace LANNERIO.MCV
         SHOW_ALARM_TYPE_WITH_LED_BLINK      = 21, 
         AUTODETECT_CONTROL_MODE             = 22,
         SET_OUTPUT_PIN                      = 23,
+        /// <summary>
+        /// Written by SetConfigure. The table has no free coil for them at the versions they are
+        /// written from, so they take the unnamed coils that appear with version 213.
+        /// </summary>
+        HMIInstalled                        = 24,
+        CheckMotorInsulationResistance      = 25,
+        CheckNetworkVoltageExistence        = 26,
+        VerificationAfterDeleting           = 27,
+        VerificationAfterWriting            = 28,
+        SpeedResponseIfNoResponse           = 29,
         ANALOG_FIREMODE                     = 30,
         HMI_MANUAL_OVERRRIDE                = 31,
         SET_RELAY_1                         = 32,

@@ -83,11 +83,11 @@ namespace MCV_PC_Tool
                 {
                     // The variant deleted is the one currently cached in the holding register, so
                     // the register should be fresh from the last Get.
-                    result.successful = m.DeleteMotorConfig_OpenClose((ushort)holdingRegister[HoldingRegister.Motor_Config_Var]);
+                    result.successful = m.DeleteMotorConfig_OpenClose((ushort)holdingRegister[HoldingRegister.MotorCfg]);
                 }
                 else if (buttonConfigureFanVariantDelete.Equals(e.Argument))
                 {
-                    result.successful = m.DeleteFanConfig_OpenClose((ushort)holdingRegister[HoldingRegister.Fan_Config_Var]);
+                    result.successful = m.DeleteFanConfig_OpenClose((ushort)holdingRegister[HoldingRegister.FanConfig]);
                 }
                 else if (buttonConfigureMotorVariantDeleteAll.Equals(e.Argument))
                 {
@@ -362,7 +362,7 @@ namespace MCV_PC_Tool
                         // problems can be configured for the devise is that it communitation protocol
                         // is autodetected, but for some reason the device can not be configurer or the devise is set
                         // to be BACNet only, therefore check that the device is correctly setup, before settings the hardware values
-                        if ((Coils_t.ProtocolAutodetect_t.Enabled == coilsBits.ProtocolAutodetect))
+                        if (coilsBits.ProtocolAutodetect)
                         {
                             if (Coils_t.Protocol_t.BACnet_only == coilsBits.ActiveProtocol)
                             {
@@ -390,11 +390,11 @@ namespace MCV_PC_Tool
                             // Only an informational note is shown here. With a nonzero alternative
                             // ID, the fixed-Modbus mode uses that ID, and the write still goes
                             // ahead.
-                            if (Coils_t.Protocol_t.ModBus_default == coilsBits.ActiveProtocol && holdingRegister[HoldingRegister.Device_ModbusId] != (UInt16)0)
+                            if (Coils_t.Protocol_t.ModBus_default == coilsBits.ActiveProtocol && holdingRegister[HoldingRegister.ModbusID] != (UInt16)0)
                             {
                                 MessageBox.Show(
                                     new Form { TopMost = true },
-                                    "Fixed Modbus is selcted. The Alternativ ModbusId [" + holdingRegister[HoldingRegister.Device_ModbusId] + "] is used in combination with LANNERIO Default comport settings");
+                                    "Fixed Modbus is selcted. The Alternativ ModbusId [" + holdingRegister[HoldingRegister.ModbusID] + "] is used in combination with LANNERIO Default comport settings");
                             }
                         }
 

@@ -48,9 +48,9 @@ namespace MCV_PC_Tool
             if (ver < (ushort)212)
             {
                 /* IOM_DI_SPEED_SELECT added with v2.12 */
-                digital_input_block_options.Remove(HoldingRegister_t.DigitalInputConfig.ALARM_RESET);
+                digital_input_block_options.Remove(HoldingRegister_t.DigitalInputConfig.AlarmReset);
                 digital_input_block_options.Remove(HoldingRegister_t.DigitalInputConfig.IOM_DI_SPEED_SELECT);
-                IOM_digital_input_block_options.Remove(HoldingRegister_t.IOM_DigitalInputConfig.ALARM_RESET);
+                IOM_digital_input_block_options.Remove(HoldingRegister_t.IOM_DigitalInputConfig.AlarmReset);
                 IOM_digital_input_block_options.Remove(HoldingRegister_t.IOM_DigitalInputConfig.IOM_DI_SPEED_SELECT);
                 IOM_pin_options.Remove(HoldingRegister_t.IOM_PinFunctionOption.INVERTED_IOM_FAULT_RESET);
                 IOM_pin_options.Remove(HoldingRegister_t.IOM_PinFunctionOption.IOM_SPEED_SELECT);
@@ -186,19 +186,19 @@ namespace MCV_PC_Tool
             if (numericUpDownConfigureRampTimeDown.Equals(sender))
             {
                 // Whole units only; any fraction in the control is dropped by the cast.
-                holdingRegister[HoldingRegister.Ramp_Time_Down] = (ushort)numericUpDownConfigureRampTimeDown.Value;
+                holdingRegister[HoldingRegister.RampDownTime] = (ushort)numericUpDownConfigureRampTimeDown.Value;
             }
             else if (numericUpDownConfigureRampTimeUp.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Ramp_Time_Up] = (ushort)numericUpDownConfigureRampTimeUp.Value;
+                holdingRegister[HoldingRegister.RampUpTime] = (ushort)numericUpDownConfigureRampTimeUp.Value;
             }
             else if (numericUpDownConfigureRPMMax.Equals(sender))
             {
-                holdingRegister[HoldingRegister.RPM_Max] = getRegisterValue_fromRPMHZ(numericUpDownConfigureRPMMax);
+                holdingRegister[HoldingRegister.MaxRpm] = getRegisterValue_fromRPMHZ(numericUpDownConfigureRPMMax);
             }
             else if (numericUpDownConfigureRPMMin.Equals(sender))
             {
-                holdingRegister[HoldingRegister.RPM_Min] = getRegisterValue_fromRPMHZ(numericUpDownConfigureRPMMin);
+                holdingRegister[HoldingRegister.MinRpm] = getRegisterValue_fromRPMHZ(numericUpDownConfigureRPMMin);
             }
             else if (comboBoxConfigureSwitchFrequency.Equals(sender))
             {
@@ -207,11 +207,11 @@ namespace MCV_PC_Tool
                     // The register gets the list position, not the enum value. SwitcheModeConfig
                     // members must stay in register order starting at 0. With nothing selected
                     // (index -1) the register is written as 0.
-                    holdingRegister[HoldingRegister.Switch_Frequency] = (ushort)comboBoxConfigureSwitchFrequency.SelectedIndex;
+                    holdingRegister[HoldingRegister.SwitchMode] = (ushort)comboBoxConfigureSwitchFrequency.SelectedIndex;
                 }
                 else
                 {
-                    holdingRegister[HoldingRegister.Switch_Frequency] = 0;
+                    holdingRegister[HoldingRegister.SwitchMode] = 0;
                 }
             }
             else if (comboBoxConfigureRotationDirection.Equals(sender))
@@ -227,80 +227,80 @@ namespace MCV_PC_Tool
             {
                 // Amps times 1000 goes to the register, so 2.5 is stored as 2500. The control's
                 // maximum must stay at or below 65.535, or the ushort cast throws.
-                holdingRegister[HoldingRegister.Max_IOut] = (ushort)(numericUpDownConfigureMaxIOut.Value * 1000);
+                holdingRegister[HoldingRegister.Max_I_Out] = (ushort)(numericUpDownConfigureMaxIOut.Value * 1000);
             }
             else if (numericUpDownConfigureBoostIOut.Equals(sender))
             {
                 // Same factor of 1000 as Max_IOut; tabPageConfigureUpdate divides by 1000 when
                 // reading back.
-                holdingRegister[HoldingRegister.BoostJogVoltage] = (ushort)(numericUpDownConfigureBoostIOut.Value * 1000);
+                holdingRegister[HoldingRegister.BOOST_I_OUT] = (ushort)(numericUpDownConfigureBoostIOut.Value * 1000);
             }
 
             else if (numericUpDownConfigureUMinHz.Equals(sender))
             {
-                holdingRegister[HoldingRegister.VMinHz] = (ushort)numericUpDownConfigureUMinHz.Value;
+                holdingRegister[HoldingRegister.UminHz] = (ushort)numericUpDownConfigureUMinHz.Value;
             }
             else if (numericUpDownConfigureFreqUMax.Equals(sender))
             {
                 // The register holds hundredths, so 12.34 is stored as 1234 and read back divided
                 // by 100. Values above 655.35 overflow the cast.
-                holdingRegister[HoldingRegister.Vmin_PWM] = (ushort)(numericUpDownConfigureFreqUMax.Value * 100);
+                holdingRegister[HoldingRegister.FreqUmax] = (ushort)(numericUpDownConfigureFreqUMax.Value * 100);
             }
             else if (numericUpDownConfigureExpSet.Equals(sender))
             {
-                holdingRegister[HoldingRegister.VspeedExp] = (ushort)numericUpDownConfigureExpSet.Value;
+                holdingRegister[HoldingRegister.ExpSet] = (ushort)numericUpDownConfigureExpSet.Value;
             }
 
             /* Jumping frequency and dual speed */
             else if (numericUpDownConfigureDualSpeedMin.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Dual_Speed_Min_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureDualSpeedMin);
+                holdingRegister[HoldingRegister.Jumping_Frequency_Low_1] = getRegisterValue_fromRPMHZ(numericUpDownConfigureDualSpeedMin);
             }
             else if (numericUpDownConfigureJumpingFreq1Low.Equals(sender))
             {
                 // Jump frequency 1 and the dual speed minimum write the same register.
                 // tabPageConfigureUpdate loads both controls from it, so they show the same value
                 // after the next refresh.
-                holdingRegister[HoldingRegister.Dual_Speed_Min_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq1Low);
+                holdingRegister[HoldingRegister.Jumping_Frequency_Low_1] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq1Low);
             }
             else if (numericUpDownConfigureDualSpeedMax.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Dual_Speed_Max_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureDualSpeedMax);
+                holdingRegister[HoldingRegister.Jumping_Frequency_High_1] = getRegisterValue_fromRPMHZ(numericUpDownConfigureDualSpeedMax);
             }
             else if (numericUpDownConfigureJumpingFreq1High.Equals(sender))
             {
                 // Shares Dual_Speed_Max_RPM with the dual speed maximum, as above.
-                holdingRegister[HoldingRegister.Dual_Speed_Max_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq1High);
+                holdingRegister[HoldingRegister.Jumping_Frequency_High_1] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq1High);
             }
             else if (numericUpDownConfigureJumpingFreq2Low.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Jump_Speed2_Low_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq2Low);
+                holdingRegister[HoldingRegister.Jumping_Frequency_Low_2] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq2Low);
             }
             else if (numericUpDownConfigureJumpingFreq2High.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Jump_Speed2_High_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq2High);
+                holdingRegister[HoldingRegister.Jumping_Frequency_High_2] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq2High);
             }
             else if (numericUpDownConfigureJumpingFreq3Low.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Jump_Speed3_Low_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq3Low);
+                holdingRegister[HoldingRegister.Jumping_Frequency_Low_3] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq3Low);
             }
             else if (numericUpDownConfigureJumpingFreq3High.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Jump_Speed3_High_RPM] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq3High);
+                holdingRegister[HoldingRegister.Jumping_Frequency_High_3] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq3High);
             }
 
             else if (radioButtonConfigureInversAnalogControlEnabled.Equals(sender))
             {
-                coilsBits[CoilBits.Inverted_Analog_Contol] = radioButtonConfigureInversAnalogControlEnabled.Checked;
+                coilsBits[CoilBits.INVERSE_ANALOG_SPEED_INPUT] = radioButtonConfigureInversAnalogControlEnabled.Checked;
             }
             else if (radioButtonConfigure3PhasePowersupplyEnabled.Equals(sender))
             {
-                coilsBits[CoilBits.Three_Phase_Power_Supply] = radioButtonConfigure3PhasePowersupplyEnabled.Checked;
+                coilsBits[CoilBits.CONFIG_3x230V] = radioButtonConfigure3PhasePowersupplyEnabled.Checked;
             }
 
             else if (checkBoxConfigureVeryHighFrequency.Equals(sender))
             {
-                coilsBits[CoilBits.VeryHighSwitchingFrequencies] = checkBoxConfigureVeryHighFrequency.Checked;
+                coilsBits[CoilBits.VERY_HIGH_SWITCH_FREQUENCY] = checkBoxConfigureVeryHighFrequency.Checked;
             }
             else if (comboBoxConfigureAnalogStart.Equals(sender))
             {
@@ -349,11 +349,11 @@ namespace MCV_PC_Tool
             }
             else if (checkBoxConfigureAllowFieldWeakening.Equals(sender))
             {
-                coilsBits[CoilBits.DisableFieldWeakning] = checkBoxConfigureAllowFieldWeakening.Checked;
+                coilsBits[CoilBits.ALLOW_USING_FIELD_WEAKENING] = checkBoxConfigureAllowFieldWeakening.Checked;
             }
             else if (numericUpDownConfigureThermistorThreshhold.Equals(sender))
             {
-                holdingRegister[HoldingRegister.Thermistor_Threshhold] = (ushort)numericUpDownConfigureThermistorThreshhold.Value;
+                holdingRegister[HoldingRegister.ThermistorThreshold] = (ushort)numericUpDownConfigureThermistorThreshhold.Value;
             }
             else
             {
@@ -383,12 +383,12 @@ namespace MCV_PC_Tool
                 // The text is rewritten to the parsed number, so "007" shows as "7", and the box
                 // always agrees with the register.
                 comboBoxConfigureMotorVariant.Text = retValue.ToString();
-                holdingRegister[HoldingRegister.CurrentMotorVariant] = retValue;
+                holdingRegister[HoldingRegister.MotorCfg] = retValue;
             }
             else if (comboBoxConfigureFanVariant.Equals(sender))
             {
                 text = comboBoxConfigureFanVariant.Text = retValue.ToString();
-                holdingRegister[HoldingRegister.CurrentFanVariant] = retValue;
+                holdingRegister[HoldingRegister.FanConfig] = retValue;
             }
         }
 
@@ -446,32 +446,32 @@ namespace MCV_PC_Tool
             // When the drive type control itself started the refresh, its value is left as the
             // user entered it.
             if (!numericUpDownConfigureDriveType.Equals(sender))
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureDriveType, holdingRegister[HoldingRegister.DriveType]);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRampTimeDown, holdingRegister[HoldingRegister.Ramp_Time_Down]);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRampTimeUp, holdingRegister[HoldingRegister.Ramp_Time_Up]);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRPMMax, getRPMHZ(holdingRegister[HoldingRegister.RPM_Max]));
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRPMMin, getRPMHZ(holdingRegister[HoldingRegister.RPM_Min]));
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureMaxIOut, (decimal)holdingRegister[HoldingRegister.Max_IOut] / 1000.0m);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureDriveType, holdingRegister[HoldingRegister.Drive_Type]);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRampTimeDown, holdingRegister[HoldingRegister.RampDownTime]);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRampTimeUp, holdingRegister[HoldingRegister.RampUpTime]);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRPMMax, getRPMHZ(holdingRegister[HoldingRegister.MaxRpm]));
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureRPMMin, getRPMHZ(holdingRegister[HoldingRegister.MinRpm]));
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureMaxIOut, (decimal)holdingRegister[HoldingRegister.Max_I_Out] / 1000.0m);
             // Only firmware 210 or later with an AC motor has this value. Otherwise the control
             // keeps whatever it last showed.
-            if (holdingRegister.Version >= 210 && holdingRegister.IsACMotor()) SetNumericUpDownWithAutoLimit(numericUpDownConfigureBoostIOut, (decimal)holdingRegister[HoldingRegister.BoostJogVoltage] / 1000.0m);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureUMinHz, holdingRegister[HoldingRegister.VMinHz]);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureFreqUMax, (decimal)holdingRegister[HoldingRegister.Vmin_PWM] / 100.0m);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureExpSet, holdingRegister[HoldingRegister.VspeedExp]);
-            checkBoxConfigureAllowFieldWeakening.Checked = coilsBits[CoilBits.DisableFieldWeakning];
-            radioButtonConfigureInversAnalogControlEnabled.Checked = coilsBits[CoilBits.Inverted_Analog_Contol];
-            radioButtonConfigureInversAnalogControlDisabled.Checked = !coilsBits[CoilBits.Inverted_Analog_Contol];
+            if (holdingRegister.Version >= 210 && holdingRegister.IsACMotor()) SetNumericUpDownWithAutoLimit(numericUpDownConfigureBoostIOut, (decimal)holdingRegister[HoldingRegister.BOOST_I_OUT] / 1000.0m);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureUMinHz, holdingRegister[HoldingRegister.UminHz]);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureFreqUMax, (decimal)holdingRegister[HoldingRegister.FreqUmax] / 100.0m);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureExpSet, holdingRegister[HoldingRegister.ExpSet]);
+            checkBoxConfigureAllowFieldWeakening.Checked = coilsBits[CoilBits.ALLOW_USING_FIELD_WEAKENING];
+            radioButtonConfigureInversAnalogControlEnabled.Checked = coilsBits[CoilBits.INVERSE_ANALOG_SPEED_INPUT];
+            radioButtonConfigureInversAnalogControlDisabled.Checked = !coilsBits[CoilBits.INVERSE_ANALOG_SPEED_INPUT];
             // The three-phase coil exists from coil version 203. Earlier versions leave both radio
             // buttons as they were.
             if (coilsBits.Version >= 203)
             {
-                radioButtonConfigure3PhasePowersupplyEnabled.Checked = coilsBits[CoilBits.Three_Phase_Power_Supply];
-                radioButtonConfigure3PhasePowersupplyDisabled.Checked = !coilsBits[CoilBits.Three_Phase_Power_Supply];
+                radioButtonConfigure3PhasePowersupplyEnabled.Checked = coilsBits[CoilBits.CONFIG_3x230V];
+                radioButtonConfigure3PhasePowersupplyDisabled.Checked = !coilsBits[CoilBits.CONFIG_3x230V];
             }
             // The very-high-frequency coil exists from coil version 205.
             if (coilsBits.Version >= 205)
             {
-                checkBoxConfigureVeryHighFrequency.Checked = coilsBits[CoilBits.VeryHighSwitchingFrequencies];
+                checkBoxConfigureVeryHighFrequency.Checked = coilsBits[CoilBits.VERY_HIGH_SWITCH_FREQUENCY];
             }
             comboBoxConfigureMotorVariant.Items.Clear();
             foreach (VariantConfigInfo_t variant in motorVarianter)
@@ -480,13 +480,13 @@ namespace MCV_PC_Tool
             }
             // FindStringExact returns -1 when the stored variant is not in the list, which leaves
             // the box with no selection.
-            comboBoxConfigureMotorVariant.SelectedIndex = comboBoxConfigureMotorVariant.FindStringExact(holdingRegister[HoldingRegister.CurrentMotorVariant].ToString());
+            comboBoxConfigureMotorVariant.SelectedIndex = comboBoxConfigureMotorVariant.FindStringExact(holdingRegister[HoldingRegister.MotorCfg].ToString());
             comboBoxConfigureFanVariant.Items.Clear();
             foreach (VariantConfigInfo_t variant in fanVarianter)
             {
                 comboBoxConfigureFanVariant.Items.Add(variant.Variant);
             }
-            comboBoxConfigureFanVariant.SelectedIndex = comboBoxConfigureFanVariant.FindStringExact(holdingRegister[HoldingRegister.CurrentFanVariant].ToString());
+            comboBoxConfigureFanVariant.SelectedIndex = comboBoxConfigureFanVariant.FindStringExact(holdingRegister[HoldingRegister.FanConfig].ToString());
             comboBoxConfigureRotationDirection.SelectedItem = (Coils_t.RotationDirection_t)coilsBits.RotationDirection;
             comboBoxConfigureSwitchFrequency.SelectedItem = holdingRegister.SwitcheMode;
             comboBoxConfigureSpeedControlleMode.SelectedItem = (Coils_t.SpeedControlSource_t)coilsBits.SpeedControlMode;
@@ -514,22 +514,22 @@ namespace MCV_PC_Tool
             comboBoxConfigureIOM_Option2.SelectedItem = holdingRegister.IOM_PinFunctionOption2;
 
             comboBoxConfigureIOM_AnalogInput2.SelectedItem = holdingRegister.IOM_AnalogInConfig2;
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureThermistorThreshhold, holdingRegister[HoldingRegister.Thermistor_Threshhold]);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureThermistorThreshhold, holdingRegister[HoldingRegister.ThermistorThreshold]);
             // The dual speed and jump frequency registers are read only from firmware 213. Older
             // versions keep the controls' previous values.
             if (holdingRegister.Version >= 213)
             {
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureDualSpeedMin, getRPMHZ(holdingRegister[HoldingRegister.Dual_Speed_Min_RPM]));
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureDualSpeedMax, getRPMHZ(holdingRegister[HoldingRegister.Dual_Speed_Max_RPM]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureDualSpeedMin, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_Low_1]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureDualSpeedMax, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_High_1]));
 
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq1Low, getRPMHZ(holdingRegister[HoldingRegister.Dual_Speed_Min_RPM]));
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq1High, getRPMHZ(holdingRegister[HoldingRegister.Dual_Speed_Max_RPM]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq1Low, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_Low_1]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq1High, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_High_1]));
                 
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq2Low, getRPMHZ(holdingRegister[HoldingRegister.Jump_Speed2_Low_RPM]));
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq2High, getRPMHZ(holdingRegister[HoldingRegister.Jump_Speed2_High_RPM]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq2Low, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_Low_2]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq2High, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_High_2]));
 
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq3Low, getRPMHZ(holdingRegister[HoldingRegister.Jump_Speed3_Low_RPM]));
-                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq3High, getRPMHZ(holdingRegister[HoldingRegister.Jump_Speed3_High_RPM]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq3Low, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_Low_3]));
+                SetNumericUpDownWithAutoLimit(numericUpDownConfigureJumpingFreq3High, getRPMHZ(holdingRegister[HoldingRegister.Jumping_Frequency_High_3]));
             }
         }
 
