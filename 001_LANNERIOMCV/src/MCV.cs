@@ -1667,7 +1667,7 @@ namespace LANNERIO.MCV
 					OnStatusUpdate("Send motor config");
 				else if (cmd == OJ_SUB_cmd.SendUserConfig)
 					OnStatusUpdate("Send user config");
-				else if (cmd == OJ_SUB_cmd.GetGridConfig)
+				else if (cmd == OJ_SUB_cmd.SendGridConfig)
 					OnStatusUpdate("Send grid config");
 
 				modbusPort.ReadTimeout = modbusPort.ReadTimeout < WriteConfigTimeOut ? WriteConfigTimeOut : modbusPort.ReadTimeout;
