@@ -23,7 +23,9 @@ namespace LANNERIO.MCV
 	{
 		/// <summary>
 		/// The data type of a field. The names of the editor's row layout (unsigned, signed,
-		/// BitMaskColorLed, MotorFanConfig, UserConfig) are the storage types they equal.
+		/// BitMaskColorLed, MotorFanConfig, UserConfig) are the storage types they equal. Boolean
+		/// is one bit and Nibble four bits from bit on; Enum is a byte; SFrac16 is the mantissa
+		/// followed by the scale byte; the variants are one word (RAW).
 		/// </summary>
 		public enum DataType
 		{
