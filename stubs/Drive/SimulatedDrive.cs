@@ -370,12 +370,13 @@ namespace LANNERIO.Drive
 
 		/// <summary>
 		/// HWCLocation picks the controller (0 AOC, 0xFFFF MOC, 0xFFFE GOC); the password must be
-		/// the one MCV sends for it, and the firmware must not be locked.
+		/// the one MCV sends for it, and the firmware must not be locked. A refused jump is not
+		/// answered (MCV takes only a timeout there); the AOC restarts into its bootloader without
+		/// an answer; MOC and GOC answer. True when the drive answers.
 		/// </summary>
 		private bool JumpToBootloader()
 		{
 			MCU target;
-			ushort bootVersion = BootVersion;
 			switch (this.highHolding[(ushort)HoldingRegister.HWCLocation])
 			{
 				case 0:
@@ -385,23 +386,20 @@ namespace LANNERIO.Drive
 					target = MCU.MOC;
 					break;
 				case 0xFFFE:
-					if (this.gocVersion == 0)
-						throw new Refused(ModbusExceptionType.IllegalDataValue);
 					target = MCU.GOC;
 					break;
 				default:
-					throw new Refused(ModbusExceptionType.IllegalDataValue);
+					return false;
 			}
-			if (this.coils[(ushort)CoilBits.FIRMWARE_LOCKED])
-				throw new Refused(ModbusExceptionType.IllegalFunction);
-			if (target == MCU.MOC && bootVersion >= 200 && bootVersion < 300)
-				this.NeedPassword("BOOTLOADER_VARIANT_F");
-			else if (target == MCU.MOC && bootVersion >= 300 && bootVersion < 400)
-				this.NeedPassword("BOOTLOADER_VARIANT_I");
-			else
-				this.NeedPassword("BOOTLOADER");
+			string password = "BOOTLOADER";
+			if (target == MCU.MOC && BootVersion >= 200 && BootVersion < 300)
+				password = "BOOTLOADER_VARIANT_F";
+			else if (target == MCU.MOC && BootVersion >= 300 && BootVersion < 400)
+				password = "BOOTLOADER_VARIANT_I";
+			if (this.coils[(ushort)CoilBits.FIRMWARE_LOCKED] || (target == MCU.GOC && this.gocVersion == 0) || this.highHolding[(ushort)HoldingRegister.Password] != PasswordOf(password))
+				return false;
 
-			this.boot = new Bootloader { Target = target, Version = bootVersion, Started = true };
+			this.boot = new Bootloader { Target = target, Version = BootVersion, Started = true };
 			return target != MCU.AOC;
 		}
 
