@@ -87,6 +87,7 @@ namespace LANNERIO.Drive
 			this.address = address;
 			this.SetVersion(version);
 			this.mocVersion = version;
+			// A GOC comes with the BACnet generation (250 on).
 			this.gocVersion = Mcv.HasBACnet(version) ? version : (ushort)0;
 			foreach (ushort register in Enum.GetValues(typeof(HoldingRegister)).Cast<HoldingRegister>().Select(r => (ushort)r).Where(r => r > HoldingRegister_t.LastPublic))
 				this.highHolding[register] = 0;
@@ -98,6 +99,7 @@ namespace LANNERIO.Drive
 			this.Holding(HoldingRegister.Drive_Type, 100);
 			this.Holding(HoldingRegister.ModbusID, address);
 			this.Holding(HoldingRegister.BaudRate, (ushort)Array.IndexOf(HoldingRegister_t.BaudRateList(), ModBusPortConfig.OJDefault.BaudRate));
+			// Even parity (0 none, 1 odd, 2 even), as OJDefault.
 			this.Holding(HoldingRegister.Parity, 2);
 			this.Holding(HoldingRegister.StopBits, 1);
 			if (hmiOnBus)
@@ -165,8 +167,10 @@ namespace LANNERIO.Drive
 
 		public byte[] Handle(byte[] frame)
 		{
+			if (frame.Length < 4)
+				return null;
 			ushort crc = ModBusPort.Crc16(frame, 0, frame.Length - 2);
-			if (frame.Length < 4 || frame[frame.Length - 2] != (byte)crc || frame[frame.Length - 1] != (byte)(crc >> 8))
+			if (frame[frame.Length - 2] != (byte)crc || frame[frame.Length - 1] != (byte)(crc >> 8))
 				return null;
 			this.Advance();
 
@@ -344,8 +348,7 @@ namespace LANNERIO.Drive
 		}
 
 		/// <summary>
-		/// Writes one coil; false when the drive does not answer (the AOC restarts into its
-		/// bootloader).
+		/// Writes one coil; false when the drive does not answer (a bootloader jump).
 		/// </summary>
 		private bool WriteCoil(ushort coil, bool on)
 		{
@@ -425,7 +428,7 @@ namespace LANNERIO.Drive
 			this.energyWh += power * dt / 3600;
 			this.stressS[Math.Min(LogData.StressBandCount - 1, (int)(load * LogData.StressBandCount))] += dt;
 
-			double[] values = { this.temperature, MainsV, power / DcBusV, this.RippleV, power / DcBusV };
+			double[] values = { this.temperature, MainsV, this.CurrentMilliA / 1000, this.RippleV, power / DcBusV };
 			for (int i = 0; i < values.Length; i++)
 			{
 				if (values[i] > this.maxValue[i])
@@ -637,6 +640,8 @@ namespace LANNERIO.Drive
 					return new byte[0];
 				case OJ_SUB_cmd.DeleteMotorConfig:
 				case OJ_SUB_cmd.DeleteFanConfig:
+					if (request.Length != 2)
+						throw new Refused(ModbusExceptionType.IllegalDataValue);
 					ushort deleted = request.GetUShortArrayFromByte(0, 1)[0];
 					if (!configs.Remove(deleted))
 						deleted = 0xFFFF;
