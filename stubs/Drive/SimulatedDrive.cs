@@ -28,7 +28,7 @@ namespace LANNERIO.Drive
 		public const ushort ProductIdCommitRegister = 0x1001;
 		public const ushort ProductIdCommitPassword = 0x0042;
 		private const ushort BootVersion = 200;
-		private const ushort HmiBootVersion = 100;
+		private const ushort HmiBootVersion = 100, BacnetVersion = 100;
 		private const double RatedPowerW = 7500, MainsV = 230, DcBusV = 325, SpeedTimeConstantS = 1, TemperatureTimeConstantS = 30;
 		private const int TableSize = 64;
 
@@ -511,6 +511,7 @@ namespace LANNERIO.Drive
 			this.Input(InputRegister.TOTOAL_POWER_CONSUMPTION_MWh, Math.Floor(this.energyWh / 1000000));
 			this.Input(InputRegister.MOC_PowerOnCyclesCounter, this.powerOnCycles);
 			this.Input(InputRegister.HMI_SOFTWARE_VERSION, this.hmiVersion);
+			this.Input(InputRegister.BACNET_VERSION, Mcv.HasBACnet(this.version) ? BacnetVersion : 0);
 			this.Input(InputRegister.GOC_SW_VERSION, this.gocVersion);
 			this.Input(InputRegister.GOC_BOOT_VERSION, this.gocVersion == 0 ? 0 : BootVersion);
 			this.Input(InputRegister.GOC_INTERN_TEMP, this.gocVersion == 0 ? 0 : this.temperature);
