@@ -5,8 +5,6 @@ using System.Security;
 using System.Threading;
 using System.Windows.Forms;
 
-using LANNERIO.Modbus;
-using LANNERIO.Modbus.ModbusAPI;
 using LANNERIO.DV.Common;
 using LANNERIO.MCV;
 
@@ -14,8 +12,6 @@ using LANNERIO.MCV;
 
 namespace MCV_PC_Tool
 {
-	using LANNERIO.Controls.Availavility.WindowsForms;
-
 	/// <summary>
 	/// Class MainForm.
 	/// </summary>
@@ -23,13 +19,23 @@ namespace MCV_PC_Tool
 	{
 		/// <summary>
 		/// The values are ordered so that &gt;= comparisons grant higher levels everything lower
-		/// levels get. The gaps leave room for levels in between.
+		/// levels get, in ascending order of rights. DEFAULT and Tester are the levels 0 and 1
+		/// that lose the config downloads on the firmware tab. The app.config key AccessLevel
+		/// holds the number.
 		/// </summary>
 		private enum AccessLevel_t
 		{
-			Tester = 0,
-			Developer = 2,
-			Administrator = 6
+			DEFAULT = 0,
+			Tester = 1,
+			Operator_Plus = 2,
+			Service = 3,
+			Production = 4,
+			TORVELOR = 5,
+			Developer = 6,
+			Engineer = 7,
+			Engineer_Plus = 8,
+			Administrator = 9,
+			OJINTERN = 10
 		}
 
         /// <summary>
@@ -346,7 +352,7 @@ namespace MCV_PC_Tool
                     // A chip sitting in its bootloader is accepted whatever boot version is
                     // stored. The return value of this query is ignored, and inBootLoader stays
                     // false if it fails.
-                    mcv.CheckIfAOCInBootloader(ref inBootLoader);
+                    mcv.CheckIfAOCInBootloader(out inBootLoader);
                     // The ranges are half open. For example, boot version 299 passes and 300 is
                     // refused.
                     if (((UInt16)inputRegister.AOC_BootVersion >= 100 && (UInt16)inputRegister.AOC_BootVersion < 300) || inBootLoader)
@@ -636,7 +642,7 @@ namespace MCV_PC_Tool
 		private Boolean CheckFirmwareLockAndGiveErrorMessageBoxWhenItIsSet(MCV mcv)
 		{
 			Boolean firmwareLocked = false;
-			Boolean result = mcv.ReadFirmwareLock_OpenClose(ref firmwareLocked);
+			Boolean result = mcv.ReadFirmwareLock_OpenClose(out firmwareLocked);
 			if (result)
 			{
 				if (firmwareLocked)
@@ -660,12 +666,12 @@ namespace MCV_PC_Tool
 			{
 				// firmwareLocked stays false unless this call runs and reports a lock. So below
 				// Developer or on older versions, no relock is ever attempted.
-				result = mcv.ReadAndClearFirmwareLocked_OpenClose(ref firmwareLocked);
+				result = mcv.ReadAndClearFirmwareLocked_OpenClose(out firmwareLocked);
 			}
 			switch (mcu)
 			{
 				case MCU.AOC:
-					result = mcv.ProgramAOC_OpenClose(this.textBoxFirmwareAOCFile.Text);
+					result = mcv.ProgramAOC_OpenClose(this.textBoxFirmwareAOCFile.Text, -1);
 					break;
 				case MCU.MOC:
 					result = mcv.ProgramMOC_OpenClose(this.textBoxFirmwareMOCFile.Text);
@@ -693,7 +699,7 @@ namespace MCV_PC_Tool
 		private Boolean CheckMOCInBootloaderAndGiveErrorMessageBoxIfTrue(MCV mcv)
 		{
 			Boolean MOCInBootLoader = false;
-			Boolean result = mcv.CheckIfMOCInBootloader(ref MOCInBootLoader);
+			Boolean result = mcv.CheckIfMOCInBootloader(out MOCInBootLoader);
 			if (result)
 			{
 				if (MOCInBootLoader)

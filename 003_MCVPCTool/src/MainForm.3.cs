@@ -40,16 +40,16 @@ namespace MCV_PC_Tool
                 {
                     // Each read after this one runs only while all previous ones succeeded, so the
                     // first failure stops the sequence.
-                    result.successful = m.GetInputRegister_OpenClose(ref inputRegister);
+                    result.successful = m.GetInputRegister_OpenClose(out inputRegister);
                     if (result.successful)
                     {
-                        result.successful = m.GetStatusBits_OpenClose(ref stateBits);
+                        result.successful = m.GetStatusBits_OpenClose(out stateBits);
                     }
                     // HasProductID guards the same way for the info page, skipping the product ID
                     // read on drives without it.
                     if (result.successful && m.HasProductID)
                     {
-                        result.successful = m.GetProductId_OpenClose(ref productID);
+                        result.successful = m.GetProductId_OpenClose(out productID);
                     }
                 }
                 else if (buttonInfoProductIdSet.Equals(e.Argument))
@@ -61,22 +61,22 @@ namespace MCV_PC_Tool
                 {
                     // The configure page needs holding registers, coils, input registers and both
                     // variant lists. A partial failure leaves the later caches stale.
-                    result.successful = m.GetHoldingRegister_OpenClose(ref holdingRegister);
+                    result.successful = m.GetHoldingRegister_OpenClose(out holdingRegister);
                     if (result.successful)
                     {
-                        result.successful = m.GetCoilsBits_OpenClose(ref coilsBits);
+                        result.successful = m.GetCoilsBits_OpenClose(out coilsBits);
                     }
                     if (result.successful)
                     {
-                        result.successful = m.GetInputRegister_OpenClose(ref inputRegister);
+                        result.successful = m.GetInputRegister_OpenClose(out inputRegister);
                     }
                     if (result.successful)
                     {
-                        result.successful = m.GetMotorConfigList_OpenClose(ref motorVarianter);
+                        result.successful = m.GetMotorConfigList_OpenClose(out motorVarianter);
                     }
                     if (result.successful)
                     {
-                        result.successful = m.GetFanConfigList_OpenClose(ref fanVarianter);
+                        result.successful = m.GetFanConfigList_OpenClose(out fanVarianter);
                     }
                 }
                 else if (buttonConfigureMotorVariantDelete.Equals(e.Argument))
@@ -161,11 +161,11 @@ namespace MCV_PC_Tool
                     {
                         // The AOC version is returned with the data because interpreting the user
                         // config depends on which firmware produced it.
-                        result.successful = m.GetAOC_Version_OpenClose(ref AocVersion);
+                        result.successful = m.GetAOC_Version_OpenClose(out AocVersion);
                     }
                     if (result.successful)
                     {
-                        result.successful = m.GetUserConfig_OpenClose(ref UserData);
+                        result.successful = m.GetUserConfig_OpenClose(out UserData);
                     }
                     // UserData and AocVersion are handed back even on failure, in which case they
                     // may still be null or Default.
@@ -408,11 +408,11 @@ namespace MCV_PC_Tool
                     // accepted, and a plain Get uses the same path.
                     if (result.successful)
                     {
-                        result.successful = m.GetHoldingRegister_OpenClose(ref holdingRegister);
+                        result.successful = m.GetHoldingRegister_OpenClose(out holdingRegister);
                     }
                     if (result.successful)
                     {
-                        result.successful = m.GetCoilsBits_OpenClose(ref coilsBits);
+                        result.successful = m.GetCoilsBits_OpenClose(out coilsBits);
                     }
                 }
                 // Log read and write
@@ -422,7 +422,7 @@ namespace MCV_PC_Tool
                 }
                 else if (buttonLogGet.Equals(e.Argument))
                 {
-                    result.successful = m.GetLog_OpenClose(ref logData);
+                    result.successful = m.GetLog_OpenClose(out logData);
                 }
                 else if (buttonLogClearTotalPowerConsumption.Equals(e.Argument))
                 {
@@ -440,7 +440,7 @@ namespace MCV_PC_Tool
                         // If MOC or AOC bootversion is 0 then we need to get it
                         if ((((UInt16)inputRegister.AOC_BootVersion == 0) || ((UInt16)inputRegister.MOC_BootVersion == 0)) && buttonFirmwareAOCDownload.Equals(e.Argument) || buttonFirmwareMOCDownload.Equals(e.Argument))
                         {
-                            m.GetInputRegister_OpenClose(ref inputRegister);
+                            m.GetInputRegister_OpenClose(out inputRegister);
                             // This logs only when both boot versions are still zero after the
                             // re-read. Execution continues into the upload either way.
                             if (((UInt16)inputRegister.AOC_BootVersion == 0) && ((UInt16)inputRegister.MOC_BootVersion == 0))
@@ -598,7 +598,7 @@ namespace MCV_PC_Tool
                             // read the upload goes ahead without asking.
                             ControllerConfigVariant variantConfigFile = configFile.GetData<ControllerConfigVariant>("CT Config Var");
                             bool programControllerConfig = false;
-                            if (m.GetControllerConfigVariant_OpenClose(ref controllerConfigVariant))
+                            if (m.GetControllerConfigVariant_OpenClose(out controllerConfigVariant))
                             {
                                 if (controllerConfigVariant != variantConfigFile)
                                 {
@@ -636,7 +636,7 @@ namespace MCV_PC_Tool
 
                             // The motor file is sent by its path. The parsed copy is used only to
                             // obtain the variant that is selected afterwards.
-                            result.successful = m.SendConfigMotor_OpenClose(textBoxFirmwareMotorFile.Text);
+                            result.successful = m.SendConfigMotor_OpenClose(StringToStringArray(textBoxFirmwareMotorFile.Text));
 
                             ushort motorConfVariant = configFile.GetData<ushort>("Motor Config Var");
                             m.SetMotorVariant_OpenClose(motorConfVariant);
@@ -649,7 +649,7 @@ namespace MCV_PC_Tool
                             LANNERIO.MCV.Config_t configFile = LANNERIO.MCV.Config_t.LoadConfigDescription(configFilePath);
                             configFile.Data = LANNERIO.MCV.Config_t.LoadConfig(textBoxFirmwareFanFile.Text);
 
-                            result.successful = m.SendConfigFan_OpenClose(textBoxFirmwareFanFile.Text);
+                            result.successful = m.SendConfigFan_OpenClose(StringToStringArray(textBoxFirmwareFanFile.Text));
                             // The fan variant is selected after the send, whatever the send
                             // returned.
                             ushort fanConfVariant = configFile.GetData<ushort>("Fan Config Var");
@@ -696,16 +696,16 @@ namespace MCV_PC_Tool
                 }
                 else if (tabPageFirmware_Config.Equals(e.Argument) || buttonFirmwareUpdate.Equals(e.Argument))
                 {
-                    result.successful = m.GetInputRegister_OpenClose(ref inputRegister);
+                    result.successful = m.GetInputRegister_OpenClose(out inputRegister);
                     if (result.successful)
                     {
-                        result.successful = m.GetStatusBits_OpenClose(ref stateBits);
+                        result.successful = m.GetStatusBits_OpenClose(out stateBits);
                     }
                     // The product ID is only read when the drive's compatible version supports it,
                     // because older drives lack that register.
                     if (result.successful && MCV.GetHasProductID(m.CompatibleVersion))
                     {
-                        result.successful = m.GetProductId_OpenClose(ref productID);
+                        result.successful = m.GetProductId_OpenClose(out productID);
                     }
                 }
                 else

@@ -5,7 +5,6 @@ namespace MCV_PC_Tool
     using LANNERIO.DV.Common;
     using LANNERIO.Forms;
     using LANNERIO.MCV;
-    using LANNERIO.Modbus;
     using System;
     using System.Configuration;
     using System.ComponentModel;

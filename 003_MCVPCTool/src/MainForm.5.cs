@@ -13,12 +13,9 @@ using System.Reflection;
 using System.Security;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using AGauge;
 using NPlot;
-using LANNERIO.Controls;
 using LANNERIO.DV.Common;
 using LANNERIO.DataTypes;
-using LANNERIO.Modbus;
 using LANNERIO.MCV;
 using log4net;
 

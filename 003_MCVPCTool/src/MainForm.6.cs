@@ -3,20 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using System.Windows.Forms;
-using LANNERIO.Protocol.Implementations;
 using LANNERIO.DV.Common;
 using log4net;
-using LANNERIO.Protocol;
-using AGauge;
 using NPlot;
 using System.Drawing.Imaging;
 using LANNERIO.Forms;
 using System.Net.Sockets;
 using System.Drawing;
-using MCV_PC_Tool.Udp_protocol_driver;
-using LANNERIO.Concurrency;
 using LANNERIO.MCV;
-using LANNERIO.Controls.Winform.CommonControls;
 
 namespace MCV_PC_Tool
 {
@@ -550,17 +544,6 @@ namespace MCV_PC_Tool
             }
         }
         #endregion
-
-        /// <summary>
-        /// Levels in ascending order of rights. Only OJINTERN unlocks structural cells in the grid.
-        /// </summary>
-        enum AccessLevel_t
-        {
-            DEFAULT,
-            Engineer,
-            Engineer_Plus,
-            OJINTERN
-        }
 
         /// <summary>
         /// Removes the config generator tab for DEFAULT and any level other than the three named

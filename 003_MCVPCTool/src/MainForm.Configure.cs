@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.IO;
-using OJ;
 using LANNERIO.MCV;
 using LANNERIO.DataTypes;
-using OJ.DV.Common;
+using LANNERIO.DV.Common;
 
 namespace MCV_PC_Tool
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using log4net;
-using MCV_LowLevel;
 using Microsoft.Win32;
 using NPlot;
 using LANNERIO;
