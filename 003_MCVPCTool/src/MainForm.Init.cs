@@ -9,6 +9,7 @@ using System.Xml.Serialization;
 using log4net;
 using LANNERIO.DV.Common;
 using LANNERIO.MCV;
+using LANNERIO.ModBus;
 using Appender = log4net.Appender;
 
 namespace MCV_PC_Tool
@@ -60,6 +61,8 @@ namespace MCV_PC_Tool
 			InitializeComponent();
 			SetupEventDisable = false;
 			SetupEventHandler(null, EventArgs.Empty);
+			// The default production config differs from the controls' defaults only here.
+			SetNumericUpDownWithAutoLimit(numericUpDownProductionModbusAfterProgramming, productionConfig.ModbusIdAfterProgramming);
 
 			tabPageConfigureInit();
 			tabPageMotor_FanConfigInit();
@@ -95,8 +98,8 @@ namespace MCV_PC_Tool
 		#region Tool settings
 
 		/// <summary>
-		/// Reads ToolConfig.xml. Without one the first serial port at the drive's default Modbus
-		/// settings is taken.
+		/// Reads ToolConfig.xml. Without one the first serial port is taken, at the drive's default
+		/// Modbus settings.
 		/// </summary>
 		private MCV_Tool_Config_t LoadToolConfig()
 		{
@@ -119,10 +122,10 @@ namespace MCV_PC_Tool
 			string[] portNames = SerialPort.GetPortNames();
 			Array.Sort(portNames);
 			toolConfig.Port.ComPort = portNames.Length > 0 ? portNames[0] : "";
-			toolConfig.Port.BaudRate = 19200;
-			toolConfig.Port.parity = Parity.None;
-			toolConfig.Port.stopBits = StopBits.One;
-			toolConfig.Port.ModBusID = 1;
+			toolConfig.Port.BaudRate = ModBusPortConfig.OJDefault.BaudRate;
+			toolConfig.Port.parity = ModBusPortConfig.OJDefault.Parity;
+			toolConfig.Port.stopBits = ModBusPortConfig.OJDefault.StopBits;
+			toolConfig.Port.ModBusID = ModBusPortConfig.OJDefault.ModBusSlaveAddress;
 			return toolConfig;
 		}
 
@@ -199,7 +202,7 @@ namespace MCV_PC_Tool
 					comboBoxSetupDeviceComParity.SelectedItem = holdingRegister.Parity;
 					comboBoxSetupDeviceComStopBits.SelectedItem = holdingRegister.StopBit;
 					comboBoxSetupActiveProtocols.SelectedItem = coilsBits.ActiveProtocol;
-					SetNumericUpDownWithAutoLimit(numericUpDownSetupDeviceComModbusID, holdingRegister[HoldingRegister.Device_ModbusId]);
+					SetNumericUpDownWithAutoLimit(numericUpDownSetupDeviceComModbusID, holdingRegister[HoldingRegister.ModbusID]);
 					SetNumericUpDownWithAutoLimit(numericUpDownSetupBACnetMAC, holdingRegister[HoldingRegister.BACnetMAC]);
 					SetNumericUpDownWithAutoLimit(numericUpDownSetupBACnetMaxMaster, holdingRegister[HoldingRegister.BACnetMaxMaster]);
 					SetNumericUpDownWithAutoLimit(numericUpDownSetupBACnetDeviceObjectID, holdingRegister.BACnetDeviceObjectInstance);
@@ -247,7 +250,7 @@ namespace MCV_PC_Tool
 				}
 				else if (numericUpDownSetupDeviceComModbusID.Equals(sender))
 				{
-					holdingRegister[HoldingRegister.Device_ModbusId] = (ushort)numericUpDownSetupDeviceComModbusID.Value;
+					holdingRegister[HoldingRegister.ModbusID] = (ushort)numericUpDownSetupDeviceComModbusID.Value;
 				}
 				else if (numericUpDownSetupBACnetMAC.Equals(sender))
 				{
@@ -322,7 +325,7 @@ namespace MCV_PC_Tool
 			textBoxInfoAlarm.Text = stateBits.ToString();
 
 			// The product id controls write back into productID through their change events.
-			textBoxInfoProductId.Text = productID.ToString();
+			textBoxInfoProductId.Text = String.Format("{0}-{1} {2:00}/{3:00}", productID.ProductionOrderNumber, productID.SerialNumberOfBatch, productID.ProductionWeek, productID.ProductionYear);
 			textBoxInfoProductIDName.Text = productID.ProductName;
 			SetNumericUpDownWithAutoLimit(numericUpDownInfoProductIdProductOrderNumber, productID.ProductionOrderNumber);
 			SetNumericUpDownWithAutoLimit(numericUpDownInfoProductIdSerialOfBatch, productID.SerialNumberOfBatch);
