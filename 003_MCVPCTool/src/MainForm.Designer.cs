@@ -1175,10 +1175,10 @@ namespace MCV_PC_Tool
             this.flowLayoutPanel4.WrapContents = false;
             this.tabControlConfigGeneratorChart.Dock = DockStyle.Fill;
             this.tabPage1.Text = "Current controller";
-            this.chartConfigGeneratorIRegResponse.ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea("ChartArea1"));
+            this.chartConfigGeneratorIRegResponse.ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea { Name = "ChartArea1" });
             this.chartConfigGeneratorIRegResponse.Dock = DockStyle.Fill;
             this.tabPage2.Text = "Speed controller";
-            this.chartConfigGeneratorSpeedRegulatorResponse.ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea("ChartArea1"));
+            this.chartConfigGeneratorSpeedRegulatorResponse.ChartAreas.Add(new System.Windows.Forms.DataVisualization.Charting.ChartArea { Name = "ChartArea1" });
             this.chartConfigGeneratorSpeedRegulatorResponse.Dock = DockStyle.Fill;
             this.splitContainerAbout.Dock = DockStyle.Fill;
             this.splitContainerAbout.Size = new Size(1272, 800);
