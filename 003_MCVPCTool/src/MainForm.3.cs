@@ -219,7 +219,7 @@ namespace MCV_PC_Tool
                         MessageBox.Show("The config is empty and will not be send to the drive.");
                         result.successful = false;
                     }
-                    else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.Controller)
+                    else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.ControllerConfig)
                     {
                         // Variant Empty or version 0 marks an unfilled config. Sending one would
                         // leave the drive with an unidentifiable setting.
@@ -283,7 +283,7 @@ namespace MCV_PC_Tool
                             result.successful = m.SendConfigGrid_OpenClose(ControllerMotorFanUserConfig.Data);
                         }
                     }
-                    else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.User)
+                    else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.UserConfigVersion1)
                     {
                         ushort[] ModBusID = new ushort[] {
                             ControllerMotorFanUserConfig.GetData<ushort>("ModbusID_E_S"), ControllerMotorFanUserConfig.GetData<ushort>("ModbusID_S_S"),

@@ -70,7 +70,7 @@ namespace MCV_PC_Tool
                         // The raw bytes must be assigned before ConfigType and GetData are read,
                         // because both are taken from this data.
                         ControllerMotorFanUserConfig.Data = (byte[])result.data;
-                        if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.UD)
+                        if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.UserConfigVersion1)
                         {
                             // A structure version of 0 means "unknown". Only 2 and 3 load a
                             // descriptor file. Any other value keeps whatever ContentDescriptions
@@ -111,7 +111,7 @@ namespace MCV_PC_Tool
                                 ControllerMotorFanUserConfig.ConfigVersion = configFromFile.ConfigVersion;
                             }
                         }
-                        else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.MD)
+                        else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.Motor)
                         {
                             
                             // Only three-phase AC motor configs get a descriptor file. Other motor
@@ -388,9 +388,10 @@ namespace MCV_PC_Tool
             ConfigStruct cfg;
             if (ConfigStruct.TryParse(textBoxFirmwareControllerFile.Text, out cfg))
             {
-                // Each config slot accepts only its own ConfigType (AD, MD, FD, GC, UD). The drive
-                // side is formatted with the same type, so the two strings can be compared.
-                if (cfg.ConfigType == ConfigType_t.AD)
+                // Each config slot accepts only its own ConfigType (ControllerConfig, Motor, Fan,
+                // Grid, UserConfigVersion1). The drive side is formatted with the same type, so the
+                // two strings can be compared.
+                if (cfg.ConfigType == ConfigType_t.ControllerConfig)
                 {
                     textBoxFirmwareCCFFileVersion.Text = cfg.ToStringVariantVersion();
                 }
@@ -403,11 +404,11 @@ namespace MCV_PC_Tool
             {
                 textBoxFirmwareCCFFileVersion.Text = "Invalid";
             }
-            textBoxFirmwareCCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.ControllerConfigVariant.RAW, inputRegister.ControllerConfigVersion, ConfigType_t.AD);
+            textBoxFirmwareCCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.ControllerConfigVariant.RAW, inputRegister.ControllerConfigVersion, ConfigType_t.ControllerConfig);
 
             if (ConfigStruct.TryParse(textBoxFirmwareMotorFile.Text, out cfg))
             {
-                if (cfg.ConfigType == ConfigType_t.MD)
+                if (cfg.ConfigType == ConfigType_t.Motor)
                 {
                     textBoxFirmwareMCFFileVersion.Text = cfg.ToStringVariantVersion();
                 }
@@ -420,11 +421,11 @@ namespace MCV_PC_Tool
             {
                 textBoxFirmwareMCFFileVersion.Text = "Invalid";
             }
-            textBoxFirmwareMCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.MotorConfigVariant.RAW, inputRegister.MotorConfigVersion, ConfigType_t.MD);
+            textBoxFirmwareMCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.MotorConfigVariant.RAW, inputRegister.MotorConfigVersion, ConfigType_t.Motor);
 
             if (ConfigStruct.TryParse(textBoxFirmwareFanFile.Text, out cfg))
             {
-                if (cfg.ConfigType == ConfigType_t.FD)
+                if (cfg.ConfigType == ConfigType_t.Fan)
                 {
                     textBoxFirmwareFCFFileVersion.Text = cfg.ToStringVariantVersion();
                 }
@@ -437,12 +438,12 @@ namespace MCV_PC_Tool
             {
                 textBoxFirmwareFCFFileVersion.Text = "Invalid";
             }
-            textBoxFirmwareFCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.FanConfigVariant.RAW, inputRegister.FanConfigVersion, ConfigType_t.FD);
+            textBoxFirmwareFCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.FanConfigVariant.RAW, inputRegister.FanConfigVersion, ConfigType_t.Fan);
 
 
             if (ConfigStruct.TryParse(textBoxFirmwareGridFile.Text, out cfg))
             {
-                if (cfg.ConfigType == ConfigType_t.GC)
+                if (cfg.ConfigType == ConfigType_t.Grid)
                 {
                     textBoxFirmwareGCFFileVersion.Text = cfg.ToStringVariantVersion();
                 }
@@ -455,11 +456,11 @@ namespace MCV_PC_Tool
             {
                 textBoxFirmwareGCFFileVersion.Text = "Invalid";
             }
-            textBoxFirmwareGCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.GridConfigVariant.RAW, inputRegister.GridConfigVersion, ConfigType_t.GC);
+            textBoxFirmwareGCFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.GridConfigVariant.RAW, inputRegister.GridConfigVersion, ConfigType_t.Grid);
 
             if (ConfigStruct.TryParse(textBoxFirmwareUserFile.Text, out cfg))
             {
-                if (cfg.ConfigType == ConfigType_t.UD)
+                if (cfg.ConfigType == ConfigType_t.UserConfigVersion1)
                 {
                     textBoxFirmwareUSFFileVersion.Text = cfg.ToStringVariantVersion();
                 }
@@ -472,7 +473,7 @@ namespace MCV_PC_Tool
             {
                 textBoxFirmwareUSFFileVersion.Text = "Invalid";
             }
-            textBoxFirmwareUSFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.UserConfigVariant.RAW, inputRegister.UserConfigVersion, ConfigType_t.UD);
+            textBoxFirmwareUSFDriveVersion.Text = ConfigStruct.ToStringVariantVersion(inputRegister.UserConfigVariant.RAW, inputRegister.UserConfigVersion, ConfigType_t.UserConfigVersion1);
 
         }
 
