@@ -744,6 +744,7 @@ namespace MCV_PC_Tool
             this.tableLayoutPanelSetupAlternativeCommunicationGetSet.AutoSize = true;
             this.tableLayoutPanelSetupAlternativeCommunicationGetSet.AutoSizeMode = AutoSizeMode.GrowAndShrink;
             this.tableLayoutPanelSetupAlternativeCommunicationGetSet.ColumnCount = 2;
+            this.comboBoxSetupSerialComPort.DropDownStyle = ComboBoxStyle.DropDownList;
             this.comboBoxSetupSerialBaudRate.DropDownStyle = ComboBoxStyle.DropDownList;
             this.comboBoxSetupSerialParity.DropDownStyle = ComboBoxStyle.DropDownList;
             this.comboBoxSetupSerialStopBits.DropDownStyle = ComboBoxStyle.DropDownList;
