@@ -230,7 +230,7 @@ namespace MCV_PC_Tool
             {
                 try
                 {
-                    string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+                    string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
 
                     string extentionOfFile = System.IO.Path.GetExtension(fileName);
                     if (extentionOfFile == fileDialogFilterMotor)
@@ -270,11 +270,11 @@ namespace MCV_PC_Tool
                             ushort structureVersion = LANNERIO.MCV.MCV.GetUsesUDFStructureVersionFromUDFVersion((ushort)buildNumber);
                             if (structureVersion == 2)
                             {
-                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
+                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
                             }
                             else if (structureVersion == 3)
                             {
-                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion3"];
+                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion3"];
                             }
                             // Structure version 1, or any value other than 2 or 3, keeps the
                             // version 1 descriptor. Otherwise only the descriptions and version
@@ -295,7 +295,7 @@ namespace MCV_PC_Tool
                         byte type = ControllerMotorFanUserConfig.GetData<byte>("MotorType", 1);
                         if (type == 2)
                         {
-                            pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" +
+                            pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar +
                                                            ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
                             Config_t config = Config_t.LoadConfigDescription(pathFileName);
                             ControllerMotorFanUserConfig.ContentDescriptions = config.ContentDescriptions;
@@ -514,7 +514,7 @@ namespace MCV_PC_Tool
 			textBoxMotorFanConfigFileName.Text = "";
 			try
 			{
-				string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
                 if (buttonMotorFanConfigGetControllerConfig.Equals(sender))
                 {
                     pathFileName += ConfigurationManager.AppSettings["ControllerConfigDescriptorFile"];
@@ -697,6 +697,12 @@ namespace MCV_PC_Tool
 			// UserAddedRow reports the new empty row that follows the one the user just started,
 			// so the added entry is one row before it.
 			int index = e.Row.Index - 1;
+			// Mono also reports the new row as added when the empty grid first gets its current
+			// cell; no row comes before it then.
+			if (index < 0)
+			{
+				return;
+			}
 			ControllerMotorFanUserConfig.Insert(index);
             MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
         }

@@ -98,8 +98,8 @@ namespace MCV_PC_Tool
 			{
 				// Both folders must be readable. If either GetFiles call throws, tmpBool stays
 				// false and no chooser is built at all.
-				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Motor", "*_???.mcf");
-				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Fan", "*_???.fcf");
+				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
+				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Fan", "*_???.fcf");
 				tmpBool = true;
 			}
 			catch (Exception x)
@@ -170,8 +170,8 @@ namespace MCV_PC_Tool
 			string[] fanConfigFiles = new string[] { };
 			try
 			{
-				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Motor", "*_???.mcf");
-				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Fan", "*_???.fcf");
+				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
+				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Fan", "*_???.fcf");
 				tmpBool = true;
 			}
 			catch (Exception x)
@@ -506,7 +506,7 @@ namespace MCV_PC_Tool
 			{
 				// A descriptor is only loaded while ContentDescriptions is null. A descriptor
 				// already loaded is kept, along with its data.
-				string str = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string str = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
 
 				if (configConfigGeneratorMotor_PM.ContentDescriptions == null)
 				{
@@ -537,7 +537,7 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string str = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string str = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
 
 				if (configConfigGeneratorMotor_AC.ContentDescriptions == null)
 				{
@@ -704,7 +704,7 @@ namespace MCV_PC_Tool
 			bool retVal = false;
 			try
 			{
-				string configDescriptorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string configDescriptorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
 			
 				// Compared against the extension constant itself, so an exact match, including
 				// case, is needed. Both branches load into the PM objects only. A file with any
@@ -748,8 +748,8 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
-				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
 
 				pmFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"];
 				fanFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
@@ -778,8 +778,8 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
-				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
 
 				pmFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
 				fanFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];

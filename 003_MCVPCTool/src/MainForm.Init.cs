@@ -37,9 +37,10 @@ namespace MCV_PC_Tool
 		private BindingList<UInt16> ConfigGeneratorMotorTypeList = new BindingList<UInt16>();
 
 		/// <summary>
-		/// The per-user settings folder holding ToolConfig.xml and the log file.
+		/// The per-user settings folder holding ToolConfig.xml and the log file, with the
+		/// platform's separator.
 		/// </summary>
-		private readonly string settingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + AppsettingsPath;
+		private readonly string settingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + AppsettingsPath.Replace('\\', Path.DirectorySeparatorChar);
 
 		public MainForm()
 		{
