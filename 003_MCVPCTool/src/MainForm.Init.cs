@@ -10,7 +10,6 @@ using log4net;
 using LANNERIO.DV.Common;
 using LANNERIO.MCV;
 using LANNERIO.ModBus;
-using Appender = log4net.Appender;
 
 namespace MCV_PC_Tool
 {
@@ -37,8 +36,8 @@ namespace MCV_PC_Tool
 		private BindingList<UInt16> ConfigGeneratorMotorTypeList = new BindingList<UInt16>();
 
 		/// <summary>
-		/// The per-user settings folder holding ToolConfig.xml and the log file, with the
-		/// platform's separator.
+		/// The per-user settings folder holding ToolConfig.xml (app.config puts the log file
+		/// there too), with the platform's separator.
 		/// </summary>
 		private readonly string settingsFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + AppsettingsPath.Replace('\\', Path.DirectorySeparatorChar);
 
@@ -47,15 +46,6 @@ namespace MCV_PC_Tool
 			// The settings exist before the controls, so value-change events raised while the
 			// controls are made find them.
 			AccessLevel = (AccessLevel_t)getAppsetting_int("AccessLevel", (int)AccessLevel_t.DEFAULT);
-			foreach (Appender.IAppender appender in LogManager.GetRepository().GetAppenders())
-			{
-				Appender.FileAppender fileAppender = appender as Appender.FileAppender;
-				if (fileAppender != null)
-				{
-					fileAppender.File = settingsFolder + Default_LoggingFileName;
-					fileAppender.ActivateOptions();
-				}
-			}
 			config = LoadToolConfig();
 			productionConfig = MCV_Production_Config_t.GetDefault();
 			SetupEventDisable = true;
