@@ -586,8 +586,8 @@ namespace MCV_PC_Tool
                         else if (buttonFirmwareControllerDownload.Equals(e.Argument))
                         {
                             // The descriptor file that gives the field layout comes from app
-                            // settings, as ConfigPath plus a separator plus the file name.
-                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+                            // settings, as ConfigPath plus a backslash plus the file name.
+                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
                             configFilePath += ConfigurationManager.AppSettings["ControllerConfigDescriptorFile"];
 
                             LANNERIO.MCV.Config_t configFile = LANNERIO.MCV.Config_t.LoadConfigDescription(configFilePath);
@@ -628,7 +628,7 @@ namespace MCV_PC_Tool
                         }
                         else if (buttonFirmwareMotorDownload.Equals(e.Argument))
                         {
-                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
                             configFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"];
 
                             LANNERIO.MCV.Config_t configFile = LANNERIO.MCV.Config_t.LoadConfigDescription(configFilePath);
@@ -643,7 +643,7 @@ namespace MCV_PC_Tool
                         }
                         else if (buttonFirmwareFanDownload.Equals(e.Argument))
                         {
-                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
                             configFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
 
                             LANNERIO.MCV.Config_t configFile = LANNERIO.MCV.Config_t.LoadConfigDescription(configFilePath);
@@ -657,7 +657,7 @@ namespace MCV_PC_Tool
                         }
                         else if (buttonFirmwareGridDownload.Equals(e.Argument))
                         {
-                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+                            String configFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
                             configFilePath += ConfigurationManager.AppSettings["GridConfigDescriptorFile"];
 
                             // These loads only parse the files, so bad files throw into the catch

@@ -93,10 +93,10 @@ namespace MCV_PC_Tool
                             }
                             if (usesUDFstructureVersion == 2)
                             {
-                                // The descriptor path is ConfigPath, then a separator, then the
+                                // The descriptor path is ConfigPath, then a backslash, then the
                                 // file name. A missing app setting therefore gives a path with an
                                 // empty part rather than null.
-                                string fileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
+                                string fileName = ConfigurationManager.AppSettings["ConfigPath"] + @"\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
                                 Config_t configFromFile = Config_t.LoadConfigDescription(fileName);
                                 //Copy the description to ControllerMotorFanUserConfig for GUI to use
                                 ControllerMotorFanUserConfig.ContentDescriptions = configFromFile.ContentDescriptions;
@@ -104,7 +104,7 @@ namespace MCV_PC_Tool
                             }
                             else if (usesUDFstructureVersion == 3)
                             {
-                                string fileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion3"];
+                                string fileName = ConfigurationManager.AppSettings["ConfigPath"] + @"\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion3"];
                                 Config_t configFromFile = Config_t.LoadConfigDescription(fileName);
                                 //Copy the description to ControllerMotorFanUserConfig for GUI to use
                                 ControllerMotorFanUserConfig.ContentDescriptions = configFromFile.ContentDescriptions;
@@ -119,7 +119,7 @@ namespace MCV_PC_Tool
                             byte motorType = ControllerMotorFanUserConfig.GetData<byte>("MotorType", 1);
                             if (motorType == (byte)MotorType_t.AC3ph)
                             {
-                                string fileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
+                                string fileName = ConfigurationManager.AppSettings["ConfigPath"] + @"\" + ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
                                 Config_t configFromFile = Config_t.LoadConfigDescription(fileName);
                                 //Copy the description to ControllerMotorFanUserConfig for GUI to use
                                 ControllerMotorFanUserConfig.ContentDescriptions = configFromFile.ContentDescriptions;
@@ -177,7 +177,7 @@ namespace MCV_PC_Tool
                         // The AC motor descriptor is used only to read MotorType from the first
                         // returned config. Its result decides whether the AC or PM completion path
                         // handles the full set.
-                        string fileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
+                        string fileName = ConfigurationManager.AppSettings["ConfigPath"] + @"\" + ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
                         Config_t configFromFile = Config_t.LoadConfigDescription(fileName);
                         // result.data is expected to be an array of config byte arrays here.
                         // Element 0 must be the motor config for the MotorType lookup to work.

@@ -230,7 +230,7 @@ namespace MCV_PC_Tool
             {
                 try
                 {
-                    string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+                    string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
                     string extentionOfFile = System.IO.Path.GetExtension(fileName);
                     if (extentionOfFile == fileDialogFilterMotor)
@@ -270,11 +270,11 @@ namespace MCV_PC_Tool
                             ushort structureVersion = LANNERIO.MCV.MCV.GetUsesUDFStructureVersionFromUDFVersion((ushort)buildNumber);
                             if (structureVersion == 2)
                             {
-                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
+                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
                             }
                             else if (structureVersion == 3)
                             {
-                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion3"];
+                                pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion3"];
                             }
                             // Structure version 1, or any value other than 2 or 3, keeps the
                             // version 1 descriptor. Otherwise only the descriptions and version
@@ -295,7 +295,7 @@ namespace MCV_PC_Tool
                         byte type = ControllerMotorFanUserConfig.GetData<byte>("MotorType", 1);
                         if (type == 2)
                         {
-                            pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar +
+                            pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" +
                                                            ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
                             Config_t config = Config_t.LoadConfigDescription(pathFileName);
                             ControllerMotorFanUserConfig.ContentDescriptions = config.ContentDescriptions;
@@ -514,7 +514,7 @@ namespace MCV_PC_Tool
 			textBoxMotorFanConfigFileName.Text = "";
 			try
 			{
-				string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
                 if (buttonMotorFanConfigGetControllerConfig.Equals(sender))
                 {
                     pathFileName += ConfigurationManager.AppSettings["ControllerConfigDescriptorFile"];

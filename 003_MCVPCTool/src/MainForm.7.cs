@@ -506,7 +506,7 @@ namespace MCV_PC_Tool
 			{
 				// A descriptor is only loaded while ContentDescriptions is null. A descriptor
 				// already loaded is kept, along with its data.
-				string str = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string str = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
 				if (configConfigGeneratorMotor_PM.ContentDescriptions == null)
 				{
@@ -537,7 +537,7 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string str = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string str = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
 				if (configConfigGeneratorMotor_AC.ContentDescriptions == null)
 				{
@@ -704,7 +704,7 @@ namespace MCV_PC_Tool
 			bool retVal = false;
 			try
 			{
-				string configDescriptorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string configDescriptorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 			
 				// Compared against the extension constant itself, so an exact match, including
 				// case, is needed. Both branches load into the PM objects only. A file with any
@@ -748,8 +748,8 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
-				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
 				pmFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"];
 				fanFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
@@ -778,8 +778,8 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
-				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + Path.DirectorySeparatorChar;
+				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
 				pmFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
 				fanFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
