@@ -13,12 +13,9 @@ using System.Reflection;
 using System.Security;
 using System.Windows.Forms;
 using System.Windows.Forms.DataVisualization.Charting;
-using AGauge;
 using NPlot;
-using LANNERIO.Controls;
 using LANNERIO.DV.Common;
 using LANNERIO.DataTypes;
-using LANNERIO.Modbus;
 using LANNERIO.MCV;
 using log4net;
 
@@ -700,6 +697,12 @@ namespace MCV_PC_Tool
 			// UserAddedRow reports the new empty row that follows the one the user just started,
 			// so the added entry is one row before it.
 			int index = e.Row.Index - 1;
+			// Mono also reports the new row as added when the empty grid first gets its current
+			// cell; no row comes before it then.
+			if (index < 0)
+			{
+				return;
+			}
 			ControllerMotorFanUserConfig.Insert(index);
             MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
         }

@@ -98,8 +98,8 @@ namespace MCV_PC_Tool
 			{
 				// Both folders must be readable. If either GetFiles call throws, tmpBool stays
 				// false and no chooser is built at all.
-				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Motor", "*_???.mcf");
-				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Fan", "*_???.fcf");
+				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
+				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Fan", "*_???.fcf");
 				tmpBool = true;
 			}
 			catch (Exception x)
@@ -170,8 +170,8 @@ namespace MCV_PC_Tool
 			string[] fanConfigFiles = new string[] { };
 			try
 			{
-				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Motor", "*_???.mcf");
-				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + "\\Fan", "*_???.fcf");
+				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
+				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Fan", "*_???.fcf");
 				tmpBool = true;
 			}
 			catch (Exception x)
