@@ -1288,6 +1288,41 @@ namespace LANNERIO.MCV
 				WriteSingleRegister(holdReg, HoldingRegister.HMILimitMinAirflow_prc);
 				WriteSingleRegister(holdReg, HoldingRegister.OperationLevel);
 			}
+
+			// The rest of what the Configure tab edits, with the tab's version gates.
+			WriteSingleCoil(coil, CoilBits.CONTROL_ANALOG_INPUT);
+			WriteSingleCoil(coil, CoilBits.ANALOG_START_SIGNAL);
+			WriteSingleCoil(coil, CoilBits.ALLOW_USING_FIELD_WEAKENING);
+			if (this.CompatibleVersion >= 203)
+			{
+				WriteSingleCoil(coil, CoilBits.START_VOLTAGE_1V);
+				WriteSingleCoil(coil, CoilBits.CONFIG_3x230V);
+			}
+			if (this.CompatibleVersion >= 205)
+			{
+				WriteSingleCoil(coil, CoilBits.VERY_HIGH_SWITCH_FREQUENCY);
+			}
+			foreach (HoldingRegister register in new[] { HoldingRegister.RampUpTime, HoldingRegister.RampDownTime, HoldingRegister.Max_I_Out,
+				HoldingRegister.SwitchMode, HoldingRegister.UminHz, HoldingRegister.FreqUmax, HoldingRegister.ExpSet, HoldingRegister.DigIn1Cfg,
+				HoldingRegister.DigIn2Cfg, HoldingRegister.DigOutCfg, HoldingRegister.IOM_DigIn3Cfg, HoldingRegister.IOM_DigIn4Cfg,
+				HoldingRegister.IOM_IO_OPTION_1_Cfg, HoldingRegister.IOM_IO_OPTION_2_Cfg, HoldingRegister.IOM_AnalogIn2Cfg,
+				HoldingRegister.ThermistorThreshold, HoldingRegister.MotorCfg, HoldingRegister.FanConfig })
+			{
+				WriteSingleRegister(holdReg, register);
+			}
+			if (this.CompatibleVersion >= 210 && holdReg.IsACMotor())
+			{
+				WriteSingleRegister(holdReg, HoldingRegister.BOOST_I_OUT);
+			}
+			if (this.CompatibleVersion >= 213)
+			{
+				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_Low_1);
+				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_High_1);
+				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_Low_2);
+				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_High_2);
+				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_Low_3);
+				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_High_3);
+			}
 		}
 
 		public bool SetConfigure_OpenClose(HoldingRegister_t holdReg, Coils_t coil, HoldingRegister_t.DriveTypeEnum type)
@@ -1427,6 +1462,10 @@ namespace LANNERIO.MCV
 			WriteSingleRegister(holdReg, HoldingRegister.APP_UARTTimeout);
 			WriteSingleRegister(holdReg, HoldingRegister.APP_UARTReceiveStart);
 			WriteSingleRegister(holdReg, HoldingRegister.HMI_BL_UART_Timeout);
+			// The line settings the Setup tab edits.
+			WriteSingleRegister(holdReg, HoldingRegister.BaudRate);
+			WriteSingleRegister(holdReg, HoldingRegister.Parity);
+			WriteSingleRegister(holdReg, HoldingRegister.StopBits);
 			WriteSingleCoil(coils, CoilBits.RS_485_Terminated);
 			if (HasBACnet(coils.Version))
 			{
@@ -1440,6 +1479,8 @@ namespace LANNERIO.MCV
 				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceObjectInstanceHIGH);
 				WriteSingleRegister(holdReg, HoldingRegister.BACnetDeviceNetworkNumber);
 				WriteSingleRegister(holdReg, HoldingRegister.BACnetSpeedSetpointCorrectionInPrc);
+				WriteSingleRegister(holdReg, HoldingRegister.BACnetMAC);
+				WriteSingleRegister(holdReg, HoldingRegister.BACnetMaxMaster);
 			}
 		
 			try

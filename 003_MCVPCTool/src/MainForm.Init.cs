@@ -180,7 +180,13 @@ namespace MCV_PC_Tool
 				{
 					SetupUpdateComPorts();
 					// The Modbus ID found by the search is written into the control as text, which
-					// the control takes as its value only when read.
+					// the control takes as its value only when read (on Mono not always: then the
+					// text is taken here, unless the user is typing in the control).
+					if (!numericUpDownSetupSerialPortModBusId.ContainsFocus && Decimal.TryParse(numericUpDownSetupSerialPortModBusId.Text, out decimal shownId)
+						&& shownId >= numericUpDownSetupSerialPortModBusId.Minimum && shownId <= numericUpDownSetupSerialPortModBusId.Maximum)
+					{
+						numericUpDownSetupSerialPortModBusId.Value = shownId;
+					}
 					if (config.Port.ModBusID != (byte)numericUpDownSetupSerialPortModBusId.Value)
 					{
 						config.Port.ModBusID = (byte)numericUpDownSetupSerialPortModBusId.Value;

@@ -313,7 +313,8 @@ namespace LANNERIO.Drive
 					{
 						case HoldingRegister.MotorCfg:
 						case HoldingRegister.FanConfig:
-							if (!(register == (ushort)HoldingRegister.MotorCfg ? this.motorConfigs : this.fanConfigs).ContainsKey(value))
+							// 0 selects no variant; the variant held may be written again.
+							if (value != 0 && value != this.holding[register] && !(register == (ushort)HoldingRegister.MotorCfg ? this.motorConfigs : this.fanConfigs).ContainsKey(value))
 								throw new Refused(ModbusExceptionType.IllegalDataValue);
 							break;
 						case HoldingRegister.ModbusID:
