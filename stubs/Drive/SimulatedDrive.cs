@@ -462,9 +462,13 @@ namespace LANNERIO.Drive
 			get { return RatedPowerW * this.Load * this.Load * this.Load; }
 		}
 
+		/// <summary>
+		/// The load current plus, while the motor is on, the constant D current (0.01 % of
+		/// Max_I_Out, as the tool writes it in percent).
+		/// </summary>
 		private double CurrentMilliA
 		{
-			get { return this.PowerW / MainsV * 1000; }
+			get { return this.PowerW / MainsV * 1000 + (this.coils[(ushort)CoilBits.MOTOR_ON_OFF] ? this.Holding(HoldingRegister.ConstantDCurrentValue) / 10000.0 * this.Holding(HoldingRegister.Max_I_Out) : 0); }
 		}
 
 		private double RippleV
