@@ -11,43 +11,49 @@ namespace MCV.Tests
 {
 	/// <summary>
 	/// The main window as a user runs it against the simulated drive: made as Program makes it
-	/// (from the exe's folder, on an STA thread with its own message loop), its tool settings
-	/// pointed at the drive's line before it is shown. Tests act on it through Ui.
+	/// (from the exe's folder, on an STA thread with a message loop), its tool settings pointed at
+	/// the drive's line before it is shown. Tests act on it through Ui. All windows share one UI
+	/// thread: Mono posts every BackgroundWorker completion to the first thread that ran a window,
+	/// so the jobs of a window on a later thread would never end.
 	/// </summary>
 	public sealed class FormHarness : IDisposable
 	{
 		public readonly MainForm Form;
-		private readonly Thread thread;
+		private static Control uiThreadControl;
 
 		public FormHarness(DriveFixture drive)
 		{
-			ManualResetEvent shown = new ManualResetEvent(false);
-			Exception error = null;
-			MainForm form = null;
-			this.thread = new Thread(() =>
+			lock (typeof(FormHarness))
 			{
-				try
+				if (uiThreadControl == null)
 				{
-					Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-					form = new MainForm();
-					MCV_Tool_Config_t config = Field<MCV_Tool_Config_t>(form, "config");
-					config.Port.ComPort = drive.PortName;
-					config.Port.ModBusID = DriveFixture.Address;
-					form.Shown += (s, e) => shown.Set();
-					Application.Run(form);
+					ManualResetEvent ready = new ManualResetEvent(false);
+					Thread thread = new Thread(() =>
+					{
+						uiThreadControl = new Control();
+						uiThreadControl.CreateControl();
+						ready.Set();
+						Application.Run();
+					});
+					thread.SetApartmentState(ApartmentState.STA);
+					thread.IsBackground = true;
+					thread.Start();
+					ready.WaitOne();
 				}
-				catch (Exception ex)
-				{
-					error = ex;
-					shown.Set();
-				}
-			});
-			this.thread.SetApartmentState(ApartmentState.STA);
-			this.thread.Start();
+			}
+			ManualResetEvent shown = new ManualResetEvent(false);
+			this.Form = (MainForm)uiThreadControl.Invoke((Func<MainForm>)(() =>
+			{
+				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+				MainForm form = new MainForm();
+				MCV_Tool_Config_t config = Field<MCV_Tool_Config_t>(form, "config");
+				config.Port.ComPort = drive.PortName;
+				config.Port.ModBusID = DriveFixture.Address;
+				form.Shown += (s, e) => shown.Set();
+				form.Show();
+				return form;
+			}));
 			shown.WaitOne(TimeSpan.FromSeconds(60));
-			if (error != null)
-				throw new Exception(error.ToString());
-			this.Form = form;
 			this.WaitIdle();
 		}
 
@@ -122,7 +128,6 @@ namespace MCV.Tests
 		{
 			if (this.Form != null)
 				this.Ui(() => this.Form.Close());
-			this.thread.Join(TimeSpan.FromSeconds(30));
 		}
 	}
 }
