@@ -2187,6 +2187,13 @@ namespace MCV_PC_Tool
             this.buttonProductionWriteFanConfigSelect.Click += new System.EventHandler(this.buttonOpenSelectClick);
             this.buttonProductionWriteGridConfigSelect.Click += new System.EventHandler(this.buttonOpenSelectClick);
             this.buttonProductionWriteUserConfigSelect.Click += new System.EventHandler(this.buttonOpenSelectClick);
+            this.buttonProductionOpen.Click += new System.EventHandler(this.ButtonProductionOpenClick);
+            this.buttonProductionSave.Click += new System.EventHandler(this.ButtonProductionSaveClick);
+            this.buttonProductionProgramStart.Click += new System.EventHandler(this.ButtonProductionProgramStartClick);
+            this.buttonProductionProgramCancel.Click += new System.EventHandler(this.ButtonProductionProgramCancelClick);
+            this.backgroundWorkerProgram.DoWork += new System.ComponentModel.DoWorkEventHandler(this.BackgroundWorkerProgramDoWork);
+            this.backgroundWorkerProgram.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(this.BackgroundWorkerProgramRunWorkerCompleted);
+            this.backgroundWorkerProgram.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(this.BackgroundWorkerProgressChanged);
             this.buttonFirmwareAOCSelectFile.Click += new System.EventHandler(this.buttonOpenSelectClick);
             this.buttonFirmwareMOCSelectFile.Click += new System.EventHandler(this.buttonOpenSelectClick);
             this.buttonFirmwareGOCSelectFile.Click += new System.EventHandler(this.buttonOpenSelectClick);
