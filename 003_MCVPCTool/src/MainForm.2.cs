@@ -97,6 +97,8 @@ namespace MCV_PC_Tool
             this.checkBoxProductionWriteUserConfig.Checked = productionConfig.UserConfigWrite;
             SetNumericUpDownWithAutoLimit(this.numericUpDownProductionMotorVariant, (Decimal)this.productionConfig.MotorVariant);
             SetNumericUpDownWithAutoLimit(this.numericUpDownProductionFanVariant, (Decimal)this.productionConfig.FanVariant);
+            this.checkBoxProductionSetDefaultMotorVariant.Checked = this.productionConfig.SetDefaultMotorVariant;
+            this.checkBoxProductionSetDefaultFanVariant.Checked = this.productionConfig.SetDefaultFanVariant;
             this.checkBoxProductionModbusAfterProgramming.Checked = this.productionConfig.ChangeModbusIdAfterProgramming;
             // Valid Modbus IDs are 1–148 here. Anything outside that range, including 0 from a
             // default or hand-edited file, is replaced with 79 before it reaches the control.
