@@ -1773,7 +1773,7 @@ namespace LANNERIO.MCV
 		
 		/// <summary>
 		/// Converts the S-record text, gets the target into its bootloader, and writes the image to
-		/// bootloader address 248. It then restores the configured address and baud rate. A
+		/// bootloader address 248. It then restores the configured address and line settings. A
 		/// modbusIdAfterPrograming in 1..255 replaces the address; -1 or 0 keeps the configured
 		/// one.
 		/// </summary>
@@ -1848,6 +1848,8 @@ namespace LANNERIO.MCV
 
 			modbusPort.ModBusSlaveAddress = config.Port.ModBusID;
 			modbusPort.BaudRate = config.Port.BaudRate;
+			modbusPort.Parity = config.Port.parity;
+			modbusPort.StopBits = config.Port.stopBits;
 
 			if (modbusIdAfterPrograming > 0 && modbusIdAfterPrograming <= 255)
 			{
