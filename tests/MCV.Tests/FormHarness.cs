@@ -11,20 +11,41 @@ namespace MCV.Tests
 {
 	/// <summary>
 	/// The main window as a user runs it against the simulated drive: made as Program makes it
-	/// (from the exe's folder, on an STA thread with its own message loop), its tool settings
+	/// (from the exe's folder, on an STA thread with its message loop), its tool settings
 	/// pointed at the drive's line before it is shown. Tests act on it through Ui.
 	/// </summary>
 	public sealed class FormHarness : IDisposable
 	{
 		public readonly MainForm Form;
-		private readonly Thread thread;
+
+		/// <summary>
+		/// One STA thread with its message loop for all windows of the test run: Mono posts the
+		/// BackgroundWorker completions of every window to the thread that made the process's
+		/// first control, so a window on a thread of its own never sees its jobs end.
+		/// </summary>
+		private static readonly Lazy<Control> UiThread = new Lazy<Control>(() =>
+		{
+			Control invoker = null;
+			ManualResetEvent made = new ManualResetEvent(false);
+			Thread thread = new Thread(() =>
+			{
+				invoker = new Control();
+				invoker.CreateControl();
+				made.Set();
+				Application.Run();
+			}) { IsBackground = true };
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			made.WaitOne();
+			return invoker;
+		});
 
 		public FormHarness(DriveFixture drive)
 		{
 			ManualResetEvent shown = new ManualResetEvent(false);
 			Exception error = null;
 			MainForm form = null;
-			this.thread = new Thread(() =>
+			UiThread.Value.BeginInvoke((Action)(() =>
 			{
 				try
 				{
@@ -34,16 +55,14 @@ namespace MCV.Tests
 					config.Port.ComPort = drive.PortName;
 					config.Port.ModBusID = DriveFixture.Address;
 					form.Shown += (s, e) => shown.Set();
-					Application.Run(form);
+					form.Show();
 				}
 				catch (Exception ex)
 				{
 					error = ex;
 					shown.Set();
 				}
-			});
-			this.thread.SetApartmentState(ApartmentState.STA);
-			this.thread.Start();
+			}));
 			shown.WaitOne(TimeSpan.FromSeconds(60));
 			if (error != null)
 				throw new Exception(error.ToString());
@@ -122,7 +141,6 @@ namespace MCV.Tests
 		{
 			if (this.Form != null)
 				this.Ui(() => this.Form.Close());
-			this.thread.Join(TimeSpan.FromSeconds(30));
 		}
 	}
 }
