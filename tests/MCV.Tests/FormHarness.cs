@@ -11,49 +11,62 @@ namespace MCV.Tests
 {
 	/// <summary>
 	/// The main window as a user runs it against the simulated drive: made as Program makes it
-	/// (from the exe's folder, on an STA thread with a message loop), its tool settings pointed at
-	/// the drive's line before it is shown. Tests act on it through Ui. All windows share one UI
-	/// thread: Mono posts every BackgroundWorker completion to the first thread that ran a window,
-	/// so the jobs of a window on a later thread would never end.
+	/// (from the exe's folder, on an STA thread with its message loop), its tool settings
+	/// pointed at the drive's line before it is shown. Tests act on it through Ui.
 	/// </summary>
 	public sealed class FormHarness : IDisposable
 	{
 		public readonly MainForm Form;
-		private static Control uiThreadControl;
+
+		/// <summary>
+		/// One STA thread with its message loop for all windows of the test run: Mono posts the
+		/// BackgroundWorker completions of every window to the thread that made the process's
+		/// first control, so a window on a thread of its own never sees its jobs end.
+		/// </summary>
+		private static readonly Lazy<Control> UiThread = new Lazy<Control>(() =>
+		{
+			Control invoker = null;
+			ManualResetEvent made = new ManualResetEvent(false);
+			Thread thread = new Thread(() =>
+			{
+				invoker = new Control();
+				invoker.CreateControl();
+				made.Set();
+				Application.Run();
+			}) { IsBackground = true };
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			made.WaitOne();
+			return invoker;
+		});
 
 		public FormHarness(DriveFixture drive)
 		{
-			lock (typeof(FormHarness))
-			{
-				if (uiThreadControl == null)
-				{
-					ManualResetEvent ready = new ManualResetEvent(false);
-					Thread thread = new Thread(() =>
-					{
-						uiThreadControl = new Control();
-						uiThreadControl.CreateControl();
-						ready.Set();
-						Application.Run();
-					});
-					thread.SetApartmentState(ApartmentState.STA);
-					thread.IsBackground = true;
-					thread.Start();
-					ready.WaitOne();
-				}
-			}
 			ManualResetEvent shown = new ManualResetEvent(false);
-			this.Form = (MainForm)uiThreadControl.Invoke((Func<MainForm>)(() =>
+			Exception error = null;
+			MainForm form = null;
+			UiThread.Value.BeginInvoke((Action)(() =>
 			{
-				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-				MainForm form = new MainForm();
-				MCV_Tool_Config_t config = Field<MCV_Tool_Config_t>(form, "config");
-				config.Port.ComPort = drive.PortName;
-				config.Port.ModBusID = DriveFixture.Address;
-				form.Shown += (s, e) => shown.Set();
-				form.Show();
-				return form;
+				try
+				{
+					Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+					form = new MainForm();
+					MCV_Tool_Config_t config = Field<MCV_Tool_Config_t>(form, "config");
+					config.Port.ComPort = drive.PortName;
+					config.Port.ModBusID = DriveFixture.Address;
+					form.Shown += (s, e) => shown.Set();
+					form.Show();
+				}
+				catch (Exception ex)
+				{
+					error = ex;
+					shown.Set();
+				}
 			}));
 			shown.WaitOne(TimeSpan.FromSeconds(60));
+			if (error != null)
+				throw new Exception(error.ToString());
+			this.Form = form;
 			this.WaitIdle();
 		}
 
