@@ -89,8 +89,8 @@ namespace MCV.Tests
 		{
 			using (FormHarness window = new FormHarness(this.drive))
 			{
-				// The box starts at the drive default 54 and the tab takes it into the settings.
 				window.SelectTab("tabPageSetup");
+				Set(window, "numericUpDownSetupSerialPortModBusId", 1);
 				window.Click("buttonSetupSearchModbusId");
 				Assert.Equal(DriveFixture.Address.ToString(), window.Text("numericUpDownSetupSerialPortModBusId"));
 				Thread.Sleep(500);
