@@ -7,6 +7,10 @@ using System.Windows.Forms;
 using LANNERIO.MCV;
 using MCV_PC_Tool;
 
+// The windows share one UI thread, and a test that answers a window's dialog looks for it among
+// the open forms: the test classes run one after another.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MCV.Tests
 {
 	/// <summary>
