@@ -206,12 +206,14 @@ namespace MCV_PC_Tool
                     ConfigEdit_LoadingConfigDiscriptor = true;
                     int index = dataGridViewMotorFanConfig.Rows.Add();
                     MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
-                    // Cleared before the per-type update, which sets its own flag,
-                    // DoNotHandleValueChange, around its cell changes.
-                    ConfigEdit_LoadingConfigDiscriptor = false;
                     // Passes false so the grid is not repainted once per row. The single Update
                     // below redraws it after all rows are done.
                     DataGridViewMotorFanConfig_CellDataTypeChangedUpdate(i, false);
+                    // Cleared only after the per-type update: its blanked Value and Default_Value
+                    // cells must not be copied back over the loaded config, and the row is written
+                    // again to show them.
+                    MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
+                    ConfigEdit_LoadingConfigDiscriptor = false;
                 }
                 ConfigEdit_LoadingConfigDiscriptor = false;
             }
@@ -230,6 +232,11 @@ namespace MCV_PC_Tool
         void MotorFanConfig_CopyConfigDescriptionToGridView(int index, string column = "")
         {
         
+            // Mono raises CellValueChanged for every cell write, also of an equal value (.NET only
+            // for a changed one), so these writes are kept from being copied back, as in a load;
+            // else the handler's rewrite of the row would re-enter itself without end.
+            bool loading = ConfigEdit_LoadingConfigDiscriptor;
+            ConfigEdit_LoadingConfigDiscriptor = true;
             if (ControllerMotorFanUserConfig.ContentDescriptions != null && ControllerMotorFanUserConfig.ContentDescriptions.Length > index)
             {
                 LANNERIO.MCV.Config_t.ContentDescription_t cd = ControllerMotorFanUserConfig.ContentDescriptions[index];
@@ -296,6 +303,7 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Style.BackColor = System.Drawing.Color.Yellow;
                 }
             }
+            ConfigEdit_LoadingConfigDiscriptor = loading;
             // When the written row is the grid's placeholder new row, these steps end the edit,
             // flag the current cell dirty and then clean, so the grid commits the row.
             if (dataGridViewMotorFanConfig.Rows[index].IsNewRow)
@@ -304,6 +312,19 @@ namespace MCV_PC_Tool
                 dataGridViewMotorFanConfig.NotifyCurrentCellDirty(true);
                 dataGridViewMotorFanConfig.EndEdit();
                 dataGridViewMotorFanConfig.NotifyCurrentCellDirty(false);
+            }
+        }
+        /// <summary>
+        /// Puts cell in the place of the row's cell of column. Mono's cell collection inserts the
+        /// cell there and pushes the old one on (.NET replaces it), so the old one is taken out.
+        /// </summary>
+        void DataGridViewMotorFanConfig_ReplaceCell(int index, string column, DataGridViewCell cell)
+        {
+            DataGridViewCellCollection cells = dataGridViewMotorFanConfig.Rows[index].Cells;
+            cells[column] = cell;
+            if (cells.Count > dataGridViewMotorFanConfig.Columns.Count)
+            {
+                cells.RemoveAt(cell.ColumnIndex + 1);
             }
         }
         /// <summary>
@@ -374,15 +395,25 @@ namespace MCV_PC_Tool
                     // The column's cell is replaced with a check box. Its true and false values
                     // are the strings "True" and "False", from bool.ToString, so they must match
                     // what the config parse expects.
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewCheckBoxCell() { FalseValue = false.ToString(), TrueValue = true.ToString(), Value = false.ToString(), Style = { Alignment = DataGridViewContentAlignment.MiddleCenter } };
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewCheckBoxCell() { FalseValue = false.ToString(), TrueValue = true.ToString(), Value = false.ToString(), Style = { Alignment = DataGridViewContentAlignment.MiddleCenter } });
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].ReadOnly = false;                    
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewCheckBoxCell() { FalseValue = false.ToString(), TrueValue = true.ToString(), Value = false.ToString(), Style = { Alignment = DataGridViewContentAlignment.MiddleCenter } };
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewCheckBoxCell() { FalseValue = false.ToString(), TrueValue = true.ToString(), Value = false.ToString(), Style = { Alignment = DataGridViewContentAlignment.MiddleCenter } });
                     
                     // This sets a bool false, while the value cell above uses the string "False".
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = false;
                     #endregion
                     break;
+                // The storage types the value check names take the numeric layout; a nibble,
+                // which starts at Bit as a memory bit does, takes the memory bit's.
+                case LANNERIO.MCV.Config_t.DataType.Byte:
+                case LANNERIO.MCV.Config_t.DataType.SByte:
+                case LANNERIO.MCV.Config_t.DataType.UInt24:
+                case LANNERIO.MCV.Config_t.DataType.UInt32:
+                case LANNERIO.MCV.Config_t.DataType.Int32:
+                case LANNERIO.MCV.Config_t.DataType.Frac16:
+                case LANNERIO.MCV.Config_t.DataType.SFrac16:
+                case LANNERIO.MCV.Config_t.DataType.Enum:
                 case LANNERIO.MCV.Config_t.DataType.unsigned:                   
                 case LANNERIO.MCV.Config_t.DataType.Fix16_4:
                 case LANNERIO.MCV.Config_t.DataType.mY_plus_C:
@@ -406,11 +437,11 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].Style = editable;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].ReadOnly = !(AccessLevel == AccessLevel_t.OJINTERN);
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].ReadOnly = false;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = "";
                     #endregion
                     break;
@@ -431,10 +462,10 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].Style = editable;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].ReadOnly = !(AccessLevel == AccessLevel_t.OJINTERN);
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = "";
                     #endregion                    
                     break;
@@ -453,10 +484,10 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].Style = editable;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].ReadOnly = !(AccessLevel == AccessLevel_t.OJINTERN);
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = "";
                     #endregion
                     break;
@@ -475,14 +506,15 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].Style = editable;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].ReadOnly = !(AccessLevel == AccessLevel_t.OJINTERN);
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = "";
                     #endregion
                     break;
                 // A memory bit leaves every column open to OJINTERN, including Bit and the range.
+                case LANNERIO.MCV.Config_t.DataType.Nibble:
                 case LANNERIO.MCV.Config_t.DataType.memory_Bit:
                     #region memory_Bit
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnBit"].Style = editable;
@@ -496,11 +528,11 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].Style = editable;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].ReadOnly = !(AccessLevel == AccessLevel_t.OJINTERN);
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].ReadOnly = false;                    
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = "";
                     #endregion
                     break;
@@ -519,12 +551,12 @@ namespace MCV_PC_Tool
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].Style = reonly;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnUnit"].ReadOnly = true;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnValue", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Style = reonly;                    
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].ReadOnly = true;                    
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = null;
-                    dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"] = new DataGridViewTextBoxCell();
+                    DataGridViewMotorFanConfig_ReplaceCell(index, "ColumnDefault_Value", new DataGridViewTextBoxCell());
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Style = reonly;
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].Value = "";
                     dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDefault_Value"].ReadOnly = true;
