@@ -119,9 +119,11 @@ namespace MCV_PC_Tool
 		{
 			comboBoxMotorFanConfigConfigType.Items.Clear();
 			comboBoxMotorFanConfigConfigType.Items.AddRange(Enum.GetNames(typeof(ConfigType_t)));
-			comboBoxMotorFanConfigConfigType.Items.Remove(ConfigType_t.UserConfigVersion3);
-			comboBoxMotorFanConfigConfigType.Items.Remove(ConfigType_t.UserConfigVersion2);
-			comboBoxMotorFanConfigConfigType.Items.Remove(ConfigType_t.None);
+			// Removed by name, as the list holds names; they are the enum's last values, so each
+			// remaining index is still its value.
+			comboBoxMotorFanConfigConfigType.Items.Remove(ConfigType_t.UserConfigVersion3.ToString());
+			comboBoxMotorFanConfigConfigType.Items.Remove(ConfigType_t.UserConfigVersion2.ToString());
+			comboBoxMotorFanConfigConfigType.Items.Remove(ConfigType_t.None.ToString());
 			// Setting the index raises SelectedIndexChanged, which sets ConfigType from the first
 			// entry.
 			comboBoxMotorFanConfigConfigType.SelectedIndex = 0;
@@ -616,6 +618,12 @@ namespace MCV_PC_Tool
 				{
 					return;
 				}
+				// A row typed into the new row has no entry before UserAddedRow, which Mono raises
+				// after this commit; that handler takes the cell.
+				if (ControllerMotorFanUserConfig.ContentDescriptions == null || e.RowIndex >= ControllerMotorFanUserConfig.ContentDescriptions.Length)
+				{
+					return;
+				}
 
 				if (dataGridViewMotorFanConfig.Columns[e.ColumnIndex].Name == "ColumnName")
 				{
@@ -697,13 +705,23 @@ namespace MCV_PC_Tool
 			// UserAddedRow reports the new empty row that follows the one the user just started,
 			// so the added entry is one row before it.
 			int index = e.Row.Index - 1;
-			// Mono also reports the new row as added when the empty grid first gets its current
-			// cell; no row comes before it then.
-			if (index < 0)
+			// Mono also reports the new row as added when it becomes the current row, before the
+			// user typed; the rows before it have their entries then (no row at all in an empty
+			// grid).
+			if (index < 0 || (ControllerMotorFanUserConfig.ContentDescriptions != null && index < ControllerMotorFanUserConfig.ContentDescriptions.Length))
 			{
 				return;
 			}
 			ControllerMotorFanUserConfig.Insert(index);
+			// Mono reports the added row only once the first typed cell is committed, so the
+			// cells already filled are taken into the new entry.
+			foreach (DataGridViewCell cell in dataGridViewMotorFanConfig.Rows[index].Cells)
+			{
+				if (cell.Value != null)
+				{
+					DataGridViewMotorFanConfig_CopyToConfigDescription(index, cell.OwningColumn.Name);
+				}
+			}
             MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
         }
 
