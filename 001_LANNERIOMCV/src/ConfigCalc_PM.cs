@@ -186,6 +186,7 @@ namespace LANNERIO.MCV
 			double j = Inertia + FanInertia;
 			SpeedReg_Kp = 2 * SpeedRegBandwidth * j / TorqueConstant;
 			SpeedReg_Ki = SpeedRegBandwidth * SpeedRegBandwidth * j / TorqueConstant;
+			OnGainsChanged();
 		}
 
 		/// <summary>
@@ -224,9 +225,9 @@ namespace LANNERIO.MCV
 		/// <summary>
 		/// Copies between the calculator and the fields of config that have these names, scaled by
 		/// their Resolution: toConfig writes the quantities into the config, else reads them.
-		/// Fields the config lacks are left out.
+		/// Fields the config lacks are left out. Reading announces the new gains.
 		/// </summary>
-		protected static void Copy(Config_t config, bool toConfig, Field[] fields)
+		protected void Copy(Config_t config, bool toConfig, Field[] fields)
 		{
 			foreach (var (name, get, set) in fields)
 			{
@@ -244,6 +245,10 @@ namespace LANNERIO.MCV
 				{
 					set(Config_t.ToNumber(config.GetData(index)) * resolution);
 				}
+			}
+			if (!toConfig)
+			{
+				OnGainsChanged();
 			}
 		}
 
@@ -278,6 +283,17 @@ namespace LANNERIO.MCV
 				("Nominal load", () => FanNominalLoad, v => FanNominalLoad = v),
 				("Nominal RPM", () => FanNominalRpm, v => FanNominalRpm = v),
 			};
+		}
+
+		/// <summary>
+		/// Raises both gain events once all quantities are in place: a current regulator's gain
+		/// event comes as soon as its gain changes, before the speed gains and the fan are set,
+		/// and not at all where its gains come out the same.
+		/// </summary>
+		private void OnGainsChanged()
+		{
+			IReg_gain_dChangedEventHandler?.Invoke(this, EventArgs.Empty);
+			IReg_gain_qChangedEventHandler?.Invoke(this, EventArgs.Empty);
 		}
 
 		private void SetGain(ref double gain, double value, EventHandler changed)

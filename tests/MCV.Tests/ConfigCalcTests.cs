@@ -53,16 +53,18 @@ namespace MCV.Tests
 			Assert.Equal(calc.IReg_Ki_d, calc.IReg_Ki_q, 9);
 			Assert.Equal(calc.R / calc.L_d, calc.IReg_Ki_d / calc.IReg_Kp_d, 9);
 
+			// The same gains found again are announced once, after the speed gains.
 			d = q = 0;
 			calc.TriggerFindGain();
-			Assert.Equal(0, d + q);
+			Assert.Equal(2, d + q);
 
 			double kid = calc.IReg_Ki_d, kpd = calc.IReg_Kp_d;
+			d = 0;
 			calc.R = 4;
 			calc.TriggerFindGain();
 			Assert.Equal(2 * kid, calc.IReg_Ki_d, 9);
 			Assert.Equal(kpd, calc.IReg_Kp_d, 9);
-			Assert.Equal(1, d);
+			Assert.Equal(2, d);
 			Assert.True(calc.SpeedReg_Kp > 0 && calc.SpeedReg_Ki > 0);
 
 			ConfigCalc_AC ac = new ConfigCalc_AC { R_s = 3, L_s = 0.4, L_r = 0.4, L_m = 0.38 };
