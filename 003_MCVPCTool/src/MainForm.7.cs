@@ -573,7 +573,7 @@ namespace MCV_PC_Tool
 			string filter = fileDialogFilterMotorConfig + "|" + fileDialogFilterFanConfig;
 			if (this.ShowOpenDialog(filter, "", out file, 0))
 			{
-				if (this.ConfigGenerator_OpenConfig(file))
+				if (this.ConfigGenerator_OpenConfig(file, buttonConfigGeneratorOpen_AC.Equals(sender)))
 				{
 					ConfigGeneratorSetActive(true);
 				}
@@ -699,7 +699,7 @@ namespace MCV_PC_Tool
 		}
 		//-----------
 
-		private bool ConfigGenerator_OpenConfig(string fileName)
+		private bool ConfigGenerator_OpenConfig(string fileName, bool ac = false)
 		{
 			bool retVal = false;
 			try
@@ -707,9 +707,26 @@ namespace MCV_PC_Tool
 				string configDescriptorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 			
 				// Compared against the extension constant itself, so an exact match, including
-				// case, is needed. Both branches load into the PM objects only. A file with any
-				// other extension returns false and leaves the state unchanged.
-				if (Path.GetExtension(fileName) == MainForm.fileDialogFilterMotor)
+				// case, is needed. The AC half's Open loads into the AC objects with the AC motor
+				// descriptor, the PM half's into the PM objects. A file with any other extension
+				// returns false and leaves the state unchanged.
+				if (Path.GetExtension(fileName) == MainForm.fileDialogFilterMotor && ac)
+				{
+					configDescriptorFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
+					this.configConfigGeneratorMotor_AC = Config_t.LoadConfigDescription(configDescriptorFilePath);
+					this.configConfigGeneratorMotor_AC.Data = Config_t.LoadConfig(fileName);
+					ConfigGeneratorSetMotorConfig_AC(this.configConfigGeneratorMotor_AC);
+					retVal = true;
+				}
+				else if (Path.GetExtension(fileName) == MainForm.fileDialogFilterFan && ac)
+				{
+					configDescriptorFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
+					this.configConfigGeneratorFan_AC = Config_t.LoadConfigDescription(configDescriptorFilePath);
+					this.configConfigGeneratorFan_AC.Data = Config_t.LoadConfig(fileName);
+					ConfigGeneratorSetFanConfig_AC(this.configConfigGeneratorFan_AC);
+					retVal = true;
+				}
+				else if (Path.GetExtension(fileName) == MainForm.fileDialogFilterMotor)
 				{
 					configDescriptorFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"];
 					
