@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
@@ -11,20 +12,40 @@ namespace MCV.Tests
 {
 	/// <summary>
 	/// The main window as a user runs it against the simulated drive: made as Program makes it
-	/// (from the exe's folder, on an STA thread with its own message loop), its tool settings
+	/// (from the exe's folder, on an STA thread with its message loop), its tool settings
 	/// pointed at the drive's line before it is shown. Tests act on it through Ui.
 	/// </summary>
 	public sealed class FormHarness : IDisposable
 	{
 		public readonly MainForm Form;
-		private readonly Thread thread;
+		private readonly ManualResetEvent closed = new ManualResetEvent(false);
+
+		/// <summary>
+		/// One STA thread runs the windows one after the other: Mono's
+		/// WindowsFormsSynchronizationContext posts every BackgroundWorker event through one control
+		/// made on the first thread that uses it, so a window on a later thread hears no job end.
+		/// </summary>
+		private static readonly BlockingCollection<Action> Windows = StartWindowThread();
+
+		private static BlockingCollection<Action> StartWindowThread()
+		{
+			BlockingCollection<Action> windows = new BlockingCollection<Action>();
+			Thread thread = new Thread(() =>
+			{
+				foreach (Action window in windows.GetConsumingEnumerable())
+					window();
+			}) { IsBackground = true };
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			return windows;
+		}
 
 		public FormHarness(DriveFixture drive)
 		{
 			ManualResetEvent shown = new ManualResetEvent(false);
 			Exception error = null;
 			MainForm form = null;
-			this.thread = new Thread(() =>
+			Windows.Add(() =>
 			{
 				try
 				{
@@ -41,10 +62,10 @@ namespace MCV.Tests
 					error = ex;
 					shown.Set();
 				}
+				this.closed.Set();
 			});
-			this.thread.SetApartmentState(ApartmentState.STA);
-			this.thread.Start();
-			shown.WaitOne(TimeSpan.FromSeconds(60));
+			// A window of a test running beside this one is served first.
+			shown.WaitOne(TimeSpan.FromSeconds(600));
 			if (error != null)
 				throw new Exception(error.ToString());
 			this.Form = form;
@@ -122,7 +143,7 @@ namespace MCV.Tests
 		{
 			if (this.Form != null)
 				this.Ui(() => this.Form.Close());
-			this.thread.Join(TimeSpan.FromSeconds(30));
+			this.closed.WaitOne(TimeSpan.FromSeconds(30));
 		}
 	}
 }
