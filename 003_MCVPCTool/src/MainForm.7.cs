@@ -398,6 +398,8 @@ namespace MCV_PC_Tool
 		{
 			if (buttonConfigGeneratorAutoGain_AC.Equals(sender))
 			{
+				// The text boxes are read first, so edited quantities count (the sanity check's read).
+				this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_AC);
 				configGenerator_mfccs_AC.TriggerFindGain();
 				this.TextBoxConfigGeneratorSyncFromStruct_AC(null);
 			}
@@ -410,6 +412,7 @@ namespace MCV_PC_Tool
 				// Order matters: the descriptors must be loaded before GetMotorConfig/GetFanConfig
 				// fill the data, and the data must be filled before the files are written.
 				this.ConfigGeneratorLoadDescriptor_AC();
+				this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_AC);
 				this.ConfigGeneratorGetMotorConfig_AC(ref this.configConfigGeneratorMotor_AC);
 				this.ConfigGeneratorGetFanConfig_AC(ref this.configConfigGeneratorFan_AC);
 				this.ConfigGenerator_SaveMotorConfigClick_AC(sender, e);
@@ -432,6 +435,7 @@ namespace MCV_PC_Tool
 		{
 			if (buttonConfigGeneratorAutoGain_PM.Equals(sender))
 			{
+					this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_PM);
 					configGenerator_mfccs_PM.TriggerFindGain();
 					this.TextBoxConfigGeneratorSyncFromStruct_PM(null);
 			}
@@ -442,6 +446,7 @@ namespace MCV_PC_Tool
 			else if (buttonConfigGeneratorSave_PM.Equals(sender))
 			{
 						this.ConfigGeneratorLoadDescriptor_PM();
+						this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_PM);
 						this.ConfigGeneratorGetMotorConfig_PM(ref this.configConfigGeneratorMotor_PM);
 						this.ConfigGeneratorGetFanConfig_PM(ref this.configConfigGeneratorFan_PM);
 						this.ConfigGenerator_SaveMotorConfigClick_PM(sender, e);

@@ -224,6 +224,7 @@ namespace MCV_PC_Tool
 			else
 			{
 				calc = ConfigGeneratorUsingAC ? configGenerator_mfccs_AC : configGenerator_mfccs_PM;
+				ConfigGeneratorReadTextBoxes(calc);
 			}
 			if (trackBarConfigGeneratorIRegGain_d.Equals(sender))
 			{

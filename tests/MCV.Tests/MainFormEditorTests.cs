@@ -171,8 +171,12 @@ namespace MCV.Tests
 					Assert.Equal("2.5", window.Text("textBoxConfigGeneratorMotorR"));
 					Assert.Equal("0.025", window.Text("textBoxConfigGeneratorFanInertia"));
 
+					// An edited quantity counts for the gains.
+					window.Ui(() => window.Field<TextBox>("textBoxConfigGeneratorMotorR").Text = "5");
 					window.Click("buttonConfigGeneratorAutoGain_PM");
 					ConfigCalc_PM pm = window.Field<ConfigCalc_PM>("configGenerator_mfccs_PM");
+					Assert.Equal("5", window.Text("textBoxConfigGeneratorMotorR"));
+					Assert.Equal("10000", window.Text("textBoxConfigGeneratorIReg_Ki_d"));
 					Assert.Equal("24", window.Text("textBoxConfigGeneratorIReg_Kp_d"));
 					Assert.Equal("0.19657", window.Text("textBoxConfigGeneratorSpeedReg_Kp"));
 					Assert.Equal(pm.SpeedRegStepResponseFunction(1.0), SpeedChartAt(window, 10), 9);
@@ -185,7 +189,7 @@ namespace MCV.Tests
 					Assert.Equal("0.24", window.Text("textBoxConfigGeneratorMotor_L_m"));
 					Assert.Equal("", window.Text("textBoxConfigGeneratorMotorR"));
 					Assert.Equal(2.5, window.Field<ConfigCalc_AC>("configGenerator_mfccs_AC").R_s, 9);
-					Assert.Equal(2.5, pm.R, 9);
+					Assert.Equal(5, pm.R, 9);
 				}
 			}
 			finally
