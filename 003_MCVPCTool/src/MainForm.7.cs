@@ -398,6 +398,8 @@ namespace MCV_PC_Tool
 		{
 			if (buttonConfigGeneratorAutoGain_AC.Equals(sender))
 			{
+				// The text boxes are read first, so edited quantities count (the sanity check's read).
+				this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_AC);
 				configGenerator_mfccs_AC.TriggerFindGain();
 				this.TextBoxConfigGeneratorSyncFromStruct_AC(null);
 			}
@@ -410,6 +412,7 @@ namespace MCV_PC_Tool
 				// Order matters: the descriptors must be loaded before GetMotorConfig/GetFanConfig
 				// fill the data, and the data must be filled before the files are written.
 				this.ConfigGeneratorLoadDescriptor_AC();
+				this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_AC);
 				this.ConfigGeneratorGetMotorConfig_AC(ref this.configConfigGeneratorMotor_AC);
 				this.ConfigGeneratorGetFanConfig_AC(ref this.configConfigGeneratorFan_AC);
 				this.ConfigGenerator_SaveMotorConfigClick_AC(sender, e);
@@ -432,6 +435,7 @@ namespace MCV_PC_Tool
 		{
 			if (buttonConfigGeneratorAutoGain_PM.Equals(sender))
 			{
+					this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_PM);
 					configGenerator_mfccs_PM.TriggerFindGain();
 					this.TextBoxConfigGeneratorSyncFromStruct_PM(null);
 			}
@@ -442,6 +446,7 @@ namespace MCV_PC_Tool
 			else if (buttonConfigGeneratorSave_PM.Equals(sender))
 			{
 						this.ConfigGeneratorLoadDescriptor_PM();
+						this.ConfigGeneratorReadTextBoxes(configGenerator_mfccs_PM);
 						this.ConfigGeneratorGetMotorConfig_PM(ref this.configConfigGeneratorMotor_PM);
 						this.ConfigGeneratorGetFanConfig_PM(ref this.configConfigGeneratorFan_PM);
 						this.ConfigGenerator_SaveMotorConfigClick_PM(sender, e);
@@ -573,7 +578,7 @@ namespace MCV_PC_Tool
 			string filter = fileDialogFilterMotorConfig + "|" + fileDialogFilterFanConfig;
 			if (this.ShowOpenDialog(filter, "", out file, 0))
 			{
-				if (this.ConfigGenerator_OpenConfig(file))
+				if (this.ConfigGenerator_OpenConfig(file, buttonConfigGeneratorOpen_AC.Equals(sender)))
 				{
 					ConfigGeneratorSetActive(true);
 				}
@@ -699,7 +704,7 @@ namespace MCV_PC_Tool
 		}
 		//-----------
 
-		private bool ConfigGenerator_OpenConfig(string fileName)
+		private bool ConfigGenerator_OpenConfig(string fileName, bool ac = false)
 		{
 			bool retVal = false;
 			try
@@ -707,9 +712,26 @@ namespace MCV_PC_Tool
 				string configDescriptorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 			
 				// Compared against the extension constant itself, so an exact match, including
-				// case, is needed. Both branches load into the PM objects only. A file with any
-				// other extension returns false and leaves the state unchanged.
-				if (Path.GetExtension(fileName) == MainForm.fileDialogFilterMotor)
+				// case, is needed. The AC half's Open loads into the AC objects with the AC motor
+				// descriptor, the PM half's into the PM objects. A file with any other extension
+				// returns false and leaves the state unchanged.
+				if (Path.GetExtension(fileName) == MainForm.fileDialogFilterMotor && ac)
+				{
+					configDescriptorFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
+					this.configConfigGeneratorMotor_AC = Config_t.LoadConfigDescription(configDescriptorFilePath);
+					this.configConfigGeneratorMotor_AC.Data = Config_t.LoadConfig(fileName);
+					ConfigGeneratorSetMotorConfig_AC(this.configConfigGeneratorMotor_AC);
+					retVal = true;
+				}
+				else if (Path.GetExtension(fileName) == MainForm.fileDialogFilterFan && ac)
+				{
+					configDescriptorFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
+					this.configConfigGeneratorFan_AC = Config_t.LoadConfigDescription(configDescriptorFilePath);
+					this.configConfigGeneratorFan_AC.Data = Config_t.LoadConfig(fileName);
+					ConfigGeneratorSetFanConfig_AC(this.configConfigGeneratorFan_AC);
+					retVal = true;
+				}
+				else if (Path.GetExtension(fileName) == MainForm.fileDialogFilterMotor)
 				{
 					configDescriptorFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"];
 					
