@@ -1236,18 +1236,25 @@ namespace LANNERIO.MCV
 			WriteSingleCoil(coil, CoilBits.INVERSE_ANALOG_SPEED_INPUT);
 			WriteSingleCoil(coil, CoilBits.CheckMotorInsulationResistance);
 			WriteSingleCoil(coil, CoilBits.CheckNetworkVoltageExistence);
+			WriteSingleCoil(coil, CoilBits.CONTROL_ANALOG_INPUT);
+			WriteSingleCoil(coil, CoilBits.ANALOG_START_SIGNAL);
+			WriteSingleCoil(coil, CoilBits.ALLOW_USING_FIELD_WEAKENING);
 			if (this.CompatibleVersion >= 203)
 			{
 				WriteSingleCoil(coil, CoilBits.VerificationAfterDeleting);
 				WriteSingleCoil(coil, CoilBits.VerificationAfterWriting);
+				WriteSingleCoil(coil, CoilBits.START_VOLTAGE_1V);
+				WriteSingleCoil(coil, CoilBits.CONFIG_3x230V);
 			}
 			if (this.CompatibleVersion >= 205)
 			{
 				WriteSingleCoil(coil, CoilBits.SpeedResponseIfNoResponse);
+				WriteSingleCoil(coil, CoilBits.VERY_HIGH_SWITCH_FREQUENCY);
 			}
 			if (this.CompatibleVersion >= 210)
 			{
 				WriteSingleCoil(coil, CoilBits.AUTODETECT_CONTROL_MODE);
+				if (holdReg.IsACMotor()) WriteSingleRegister(holdReg, HoldingRegister.BOOST_I_OUT);
 			}
 			WriteSingleRegister(holdReg, HoldingRegister.FiremodeInput);
 			WriteSingleRegister(holdReg, HoldingRegister.Iedump);
@@ -1263,6 +1270,14 @@ namespace LANNERIO.MCV
 			WriteSingleRegister(holdReg, HoldingRegister.Stop);
 			WriteSingleRegister(holdReg, HoldingRegister.HMIRegulationMode);
 			WriteSingleRegister(holdReg, HoldingRegister.HMIOperationMode);
+			foreach (HoldingRegister register in new[] { HoldingRegister.RampUpTime, HoldingRegister.RampDownTime, HoldingRegister.Max_I_Out,
+				HoldingRegister.SwitchMode, HoldingRegister.UminHz, HoldingRegister.FreqUmax, HoldingRegister.ExpSet, HoldingRegister.DigIn1Cfg,
+				HoldingRegister.DigIn2Cfg, HoldingRegister.DigOutCfg, HoldingRegister.IOM_DigIn3Cfg, HoldingRegister.IOM_DigIn4Cfg,
+				HoldingRegister.IOM_IO_OPTION_1_Cfg, HoldingRegister.IOM_IO_OPTION_2_Cfg, HoldingRegister.IOM_AnalogIn2Cfg,
+				HoldingRegister.ThermistorThreshold, HoldingRegister.MotorCfg, HoldingRegister.FanConfig })
+			{
+				WriteSingleRegister(holdReg, register);
+			}
 			if (driveType == HoldingRegister_t.DriveTypeEnum.AC_ClosedLoop || driveType == HoldingRegister_t.DriveTypeEnum.AC_OpenLoop)
 			{
 				WriteSingleRegister(holdReg, HoldingRegister.Max_Voltage);
@@ -1287,35 +1302,6 @@ namespace LANNERIO.MCV
 				WriteSingleRegister(holdReg, HoldingRegister.HMILimitMinAirflow_RPM);
 				WriteSingleRegister(holdReg, HoldingRegister.HMILimitMinAirflow_prc);
 				WriteSingleRegister(holdReg, HoldingRegister.OperationLevel);
-			}
-
-			// The rest of what the Configure tab edits, with the tab's version gates.
-			WriteSingleCoil(coil, CoilBits.CONTROL_ANALOG_INPUT);
-			WriteSingleCoil(coil, CoilBits.ANALOG_START_SIGNAL);
-			WriteSingleCoil(coil, CoilBits.ALLOW_USING_FIELD_WEAKENING);
-			if (this.CompatibleVersion >= 203)
-			{
-				WriteSingleCoil(coil, CoilBits.START_VOLTAGE_1V);
-				WriteSingleCoil(coil, CoilBits.CONFIG_3x230V);
-			}
-			if (this.CompatibleVersion >= 205)
-			{
-				WriteSingleCoil(coil, CoilBits.VERY_HIGH_SWITCH_FREQUENCY);
-			}
-			foreach (HoldingRegister register in new[] { HoldingRegister.RampUpTime, HoldingRegister.RampDownTime, HoldingRegister.Max_I_Out,
-				HoldingRegister.SwitchMode, HoldingRegister.UminHz, HoldingRegister.FreqUmax, HoldingRegister.ExpSet, HoldingRegister.DigIn1Cfg,
-				HoldingRegister.DigIn2Cfg, HoldingRegister.DigOutCfg, HoldingRegister.IOM_DigIn3Cfg, HoldingRegister.IOM_DigIn4Cfg,
-				HoldingRegister.IOM_IO_OPTION_1_Cfg, HoldingRegister.IOM_IO_OPTION_2_Cfg, HoldingRegister.IOM_AnalogIn2Cfg,
-				HoldingRegister.ThermistorThreshold, HoldingRegister.MotorCfg, HoldingRegister.FanConfig })
-			{
-				WriteSingleRegister(holdReg, register);
-			}
-			if (this.CompatibleVersion >= 210 && holdReg.IsACMotor())
-			{
-				WriteSingleRegister(holdReg, HoldingRegister.BOOST_I_OUT);
-			}
-			if (this.CompatibleVersion >= 213)
-			{
 				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_Low_1);
 				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_High_1);
 				WriteSingleRegister(holdReg, HoldingRegister.Jumping_Frequency_Low_2);
