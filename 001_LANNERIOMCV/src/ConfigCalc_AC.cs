@@ -35,12 +35,7 @@ namespace LANNERIO.MCV
 		/// </summary>
 		public override void TriggerFindGain()
 		{
-			double l = Sigma * L_s;
-			IReg_Kp_d = IReg_gain_d * l;
-			IReg_Ki_d = IReg_gain_d * R_s;
-			IReg_Kp_q = IReg_gain_q * l;
-			IReg_Ki_q = IReg_gain_q * R_s;
-			FindSpeedGain();
+			FindGains(Sigma * L_s, Sigma * L_s, R_s);
 		}
 
 		public void SetMotorConfig_AC(Config_t config)

@@ -148,17 +148,9 @@ namespace LANNERIO.MCV
 			return StepResponse(SpeedReg_Kp * k, SpeedReg_Kp * k, SpeedReg_Ki * k, t);
 		}
 
-		/// <summary>
-		/// Current regulators by pole-zero cancellation (Ki/Kp = R/L, closed loop first order at
-		/// IReg_gain), the speed regulator critically damped at SpeedRegBandwidth.
-		/// </summary>
 		public virtual void TriggerFindGain()
 		{
-			IReg_Kp_d = IReg_gain_d * L_d;
-			IReg_Ki_d = IReg_gain_d * R;
-			IReg_Kp_q = IReg_gain_q * L_q;
-			IReg_Ki_q = IReg_gain_q * R;
-			FindSpeedGain();
+			FindGains(L_d, L_q, R);
 		}
 
 		public void SetMotorConfig(Config_t config)
@@ -181,8 +173,16 @@ namespace LANNERIO.MCV
 			Copy(config, true, FanFields());
 		}
 
-		protected void FindSpeedGain()
+		/// <summary>
+		/// Current regulators by pole-zero cancellation (Ki/Kp = r/l, closed loop first order at
+		/// IReg_gain), the speed regulator critically damped at SpeedRegBandwidth.
+		/// </summary>
+		protected void FindGains(double l_d, double l_q, double r)
 		{
+			IReg_Kp_d = IReg_gain_d * l_d;
+			IReg_Ki_d = IReg_gain_d * r;
+			IReg_Kp_q = IReg_gain_q * l_q;
+			IReg_Ki_q = IReg_gain_q * r;
 			double j = Inertia + FanInertia;
 			SpeedReg_Kp = 2 * SpeedRegBandwidth * j / TorqueConstant;
 			SpeedReg_Ki = SpeedRegBandwidth * SpeedRegBandwidth * j / TorqueConstant;
