@@ -152,8 +152,8 @@ namespace LANNERIO.MCV
 		}
 
 		/// <summary>
-		/// Same codes as IOM_PinFunctionOption. Only the member name for code 5 and its label refer
-		/// to a different coil.
+		/// Same codes as IOM_PinFunctionOption, less 120 and 121. Only the member name for code 5 and
+		/// its label refer to a different coil.
 		/// </summary>
 		public enum IOM_PinFunctionOption_2 : ushort
 		{
