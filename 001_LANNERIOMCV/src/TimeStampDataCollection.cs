@@ -20,12 +20,7 @@ namespace LANNERIO.MCV
 	{
 		public void Add(T data)
 		{
-			Add(DateTime.Now, data);
-		}
-
-		public void Add(DateTime time, T data)
-		{
-			Add(new TimeStampData<T> { Time = time, Data = data });
+			Add(new TimeStampData<T> { Time = DateTime.Now, Data = data });
 		}
 
 		/// <summary>
