@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using LANNERIO.MCV;
 using LANNERIO.ModBus;
+using Xunit;
 using Mcv = LANNERIO.MCV.MCV;
 
 namespace MCV.Tests
@@ -93,6 +94,19 @@ namespace MCV.Tests
 		{
 			Stop(this.drive);
 			Stop(this.line);
+		}
+	}
+
+	/// <summary>
+	/// A test class with a simulated drive of its own.
+	/// </summary>
+	public abstract class DriveTests : IClassFixture<DriveFixture>
+	{
+		protected readonly DriveFixture drive;
+
+		protected DriveTests(DriveFixture drive)
+		{
+			this.drive = drive;
 		}
 	}
 }

@@ -60,22 +60,6 @@ namespace MCV.Tests
 		}
 
 		[Fact]
-		public void AFileOfFiveHundredTwelveBytesAndAnEmptyLogDecode()
-		{
-			// The Log tab loads a .clf file into a 512-byte buffer; the bytes past the block are
-			// ignored and the raw data is kept for saving.
-			byte[] file = new byte[512];
-			Array.Copy(BuildBlock(), file, LogData.Size);
-			var log = new LogData(file, 0, 0, 0);
-			Assert.Same(file, log.data);
-			Assert.Equal(2, log.AlarmLog.Count());
-
-			var empty = new LogData();
-			Assert.Empty(empty.AlarmLog);
-			Assert.Equal(0f, empty.DeviceStressPrc[1]);
-		}
-
-		[Fact]
 		public void CsvAndTextCarryTheDecodedValues()
 		{
 			var log = new LogData(BuildBlock(), 3012.25f, 5, 251);

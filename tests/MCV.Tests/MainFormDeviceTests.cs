@@ -1,12 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using LANNERIO.Drive;
 using LANNERIO.MCV;
 using Xunit;
+using Mcv = LANNERIO.MCV.MCV;
 
 namespace MCV.Tests
 {
@@ -14,9 +14,8 @@ namespace MCV.Tests
 	/// The device tabs' jobs started from their buttons in the main window, against the simulated
 	/// drive, with the result read in the window.
 	/// </summary>
-	public class MainFormDeviceTests : IClassFixture<DriveFixture>, IDisposable
+	public class MainFormDeviceTests : DriveTests, IDisposable
 	{
-		private readonly DriveFixture drive;
 		private readonly string folder = Path.Combine(Path.GetTempPath(), "mcv-window-" + Guid.NewGuid().ToString("N"));
 
 		static MainFormDeviceTests()
@@ -26,9 +25,8 @@ namespace MCV.Tests
 			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "mcv-tests-settings"));
 		}
 
-		public MainFormDeviceTests(DriveFixture drive)
+		public MainFormDeviceTests(DriveFixture drive) : base(drive)
 		{
-			this.drive = drive;
 			Directory.CreateDirectory(this.folder);
 		}
 
@@ -84,24 +82,48 @@ namespace MCV.Tests
 			}
 		}
 
+		/// <summary>
+		/// The tool's Modbus id, once timerSetup (100 ms) has taken the id the search shows.
+		/// </summary>
+		private static byte ToolModbusId(FormHarness window, byte shown)
+		{
+			Func<byte> id = () => window.Ui(() => window.Field<MCV_Tool_Config_t>("config").Port.ModBusID);
+			for (int i = 0; i < 50 && id() != shown; i++)
+				Thread.Sleep(100);
+			return id();
+		}
+
+		/// <summary>
+		/// The drive is moved to another id by Set and found there by the search; at the end it is
+		/// moved back.
+		/// </summary>
 		[Fact]
 		public void SetupSearchPutsTheDrivesIdInTheSettingsAndTheDeviceSettingsAreSetAndGot()
 		{
+			const byte moved = 52;
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				window.SelectTab("tabPageSetup");
 				Set(window, "numericUpDownSetupSerialPortModBusId", 1);
 				window.Click("buttonSetupSearchModbusId");
 				Assert.Equal(DriveFixture.Address.ToString(), window.Text("numericUpDownSetupSerialPortModBusId"));
-				Thread.Sleep(500);
-				Assert.Equal(DriveFixture.Address, window.Ui(() => window.Field<MCV_Tool_Config_t>("config").Port.ModBusID));
+				Assert.Equal(DriveFixture.Address, ToolModbusId(window, DriveFixture.Address));
 
 				window.Click("buttonSetupDeviceComGet");
 				Assert.Equal(DriveFixture.Address.ToString(), window.Text("numericUpDownSetupDeviceComModbusID"));
 				Set(window, "numericUpDownSetupBACnetMAC", 7);
-				// Set shows what the drive holds afterwards.
+				Set(window, "numericUpDownSetupDeviceComModbusID", moved);
+				// Set shows what the drive holds afterwards, read at its new id.
 				window.Click("buttonSetupDeviceComSet");
 				Assert.Equal("7", window.Text("numericUpDownSetupBACnetMAC"));
+				Assert.Equal(moved.ToString(), window.Text("numericUpDownSetupDeviceComModbusID"));
+
+				window.Click("buttonSetupSearchModbusId");
+				Assert.Equal(moved.ToString(), window.Text("numericUpDownSetupSerialPortModBusId"));
+				Assert.Equal(moved, ToolModbusId(window, moved));
+				Set(window, "numericUpDownSetupDeviceComModbusID", DriveFixture.Address);
+				window.Click("buttonSetupDeviceComSet");
+				Assert.Equal(DriveFixture.Address.ToString(), window.Text("numericUpDownSetupDeviceComModbusID"));
 			}
 		}
 
@@ -118,18 +140,73 @@ namespace MCV.Tests
 				window.Click("buttonConfigureSet");
 				Assert.Equal(17, window.Ui(() => window.Field<NumericUpDown>("numericUpDownConfigureRampTimeUp").Value));
 				Assert.Equal(fieldWeakening, window.Ui(() => window.Field<CheckBox>("checkBoxConfigureAllowFieldWeakening").Checked));
+
+				// So does Set drive type, after its 5 s countdown.
+				Set(window, "numericUpDownConfigureDriveType", 5);
+				window.Click("buttonConfigureSetDriveType");
+				Assert.Equal(HoldingRegister_t.DriveTypeEnum.AC_OpenLoop, window.Field<HoldingRegister_t>("holdingRegister").DriveType);
+				Assert.Equal(5, window.Field<InputRegister_t>("inputRegister")[InputRegister.DRIVE_TYPE]);
 			}
 		}
 
-		[Fact]
-		public void LogGetFillsTheGridsAndTheCounters()
+		/// <summary>
+		/// Operate polls until the condition holds, for at most 5 s.
+		/// </summary>
+		private static bool Operate(Mcv m, ref OperateData_t operate, Func<OperateData_t, bool> until)
 		{
+			for (int i = 0; i < 50; i++)
+			{
+				if (!m.Operate(ref operate))
+					return false;
+				if (until(operate))
+					return true;
+				Thread.Sleep(100);
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// The motor runs into an overcurrent alarm (through MCV, as the Operate tab does); the Log
+		/// tab shows it and clears the log and the power counter.
+		/// </summary>
+		[Fact]
+		public void LogGetFillsTheGridsAndTheCountersAndClearsThem()
+		{
+			Mcv m = this.drive.NewMcv();
+			Assert.True(m.SerialPortOpen() && m.Preamble() && m.GetMCV_Version());
+			try
+			{
+				OperateData_t operate = new OperateData_t { On_Off = true, On_OffDataToSet = true, PrcSet = 10000, PrcSetDataToSet = true };
+				Assert.True(Operate(m, ref operate, o => o.InputRegister.RPM > 1400 && o.InputRegister.PowerIn > 0));
+				m.WriteSingleRegister(HoldingRegister.Max_I_Out, 1000);
+				Assert.True(Operate(m, ref operate, o => o.Status[StateBits.I_HI_Alarm]));
+				m.WriteSingleRegister(HoldingRegister.Max_I_Out, 40000);
+				operate.On_Off = false;
+				operate.On_OffDataToSet = operate.ResetAlarm = operate.ResetAlarmDataToSet = true;
+				Assert.True(Operate(m, ref operate, o => !o.Status[StateBits.I_HI_Alarm]));
+			}
+			finally
+			{
+				m.SerialPortClose();
+			}
+
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				window.SelectTab("tabPageLog");
 				window.Click("buttonLogGet");
 				Assert.Equal(5, window.Ui(() => window.Field<DataGridView>("dataGridViewLogMaxData").Rows.Count));
 				Assert.EndsWith("kWh", window.Text("textBoxLogTotalPowerConsumption"));
+				LogData log = window.Field<LogData>("logData");
+				Assert.Contains(StateBits.I_HI_Alarm, log.AlarmLog.Select(a => a.Type));
+				Assert.True(log.TotalPowerConsumption > 0);
+				Assert.True(log.Max_Input_Voltage.Value > 0);
+
+				// Each clear reads the log again.
+				window.Click("buttonLogClearTotalPowerConsumption");
+				window.Click("buttonLogClear");
+				log = window.Field<LogData>("logData");
+				Assert.Empty(log.AlarmLog);
+				Assert.Equal(0, log.TotalPowerConsumption);
 			}
 		}
 
@@ -162,17 +239,8 @@ namespace MCV.Tests
 		[Fact]
 		public void FirmwareAndConfigDownloadsThenRefreshShowTheNewVersions()
 		{
-			// An S-record image whose header holds its file name, as SoftwareStruct names firmware.
-			const string image = "1014_MOC_F_V253";
-			Func<int, byte[], string> record = (type, body) => "S" + type + BitConverter.ToString(body).Replace("-", "") + ((byte)~body.Sum(b => b)).ToString("X2");
-			string firmware = Path.Combine(this.folder, image + ".srec"), motor = Path.Combine(this.folder, "Motor_33_2.mcf");
-			File.WriteAllLines(firmware, new[]
-			{
-				record(0, new byte[] { (byte)(image.Length + 3), 0, 0 }.Concat(Encoding.ASCII.GetBytes(image)).ToArray()),
-				record(1, new byte[] { 7, 0x10, 0, 1, 2, 3, 4 }),
-				record(9, new byte[] { 3, 0x10, 0 }),
-			});
-			File.WriteAllBytes(motor, new byte[] { 0, 33, 0, 2 }.Concat(new byte[58]).ToArray());
+			string firmware = DeviceJobsTests.WriteImage(this.folder, "1014_MOC_F_V253"), motor = Path.Combine(this.folder, "Motor_33_2.mcf");
+			File.WriteAllBytes(motor, DeviceJobsTests.Config(33, 2, 62));
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				window.SelectTab("tabPageFirmware_Config");

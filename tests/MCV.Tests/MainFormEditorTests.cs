@@ -16,13 +16,10 @@ namespace MCV.Tests
 	/// behind the dialog (the editor's descriptor and file load with its grid fill, the
 	/// generator's ConfigGenerator_OpenConfig); saving is left to the manual run.
 	/// </summary>
-	public class MainFormEditorTests : IClassFixture<DriveFixture>
+	public class MainFormEditorTests : DriveTests
 	{
-		private readonly DriveFixture drive;
-
-		public MainFormEditorTests(DriveFixture drive)
+		public MainFormEditorTests(DriveFixture drive) : base(drive)
 		{
-			this.drive = drive;
 		}
 
 		private static object Call(FormHarness window, string method, params object[] arguments)

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using LANNERIO.DV.Common;
 using LANNERIO.MCV;
 using Xunit;
@@ -117,41 +116,6 @@ namespace MCV.Tests
 
 			bits[(int)StateBits.Rotor_Blocked] = true;
 			Assert.True(new StateBits_t(203, bits).ThereIsAnError());
-		}
-	}
-
-	public class ProductionConfigTests
-	{
-		[Fact]
-		public void SavedConfigLoadsBackAndOtherXmlDoesNot()
-		{
-			string file = Path.GetTempFileName();
-			try
-			{
-				var cfg = MCV_Production_Config_t.GetDefault();
-				cfg.MOC_ProgrammWrite = true;
-				cfg.MOC_ProgrammFile = "moc.s";
-				cfg.MotorConfigFiles = new[] { "a.mcf", "b.mcf" };
-				cfg.ModbusIdAfterProgramming = 12;
-				cfg.FanVariant = 0x0203;
-				MCV_Production_Config_t.SaveConfig(file, cfg);
-
-				var loaded = MCV_Production_Config_t.LoadConfig(file);
-				Assert.True(loaded.MOC_ProgrammWrite);
-				Assert.Equal("moc.s", loaded.MOC_ProgrammFile);
-				Assert.Equal(new[] { "a.mcf", "b.mcf" }, loaded.MotorConfigFiles);
-				Assert.Equal(12, loaded.ModbusIdAfterProgramming);
-				Assert.Equal(0x0203, loaded.FanVariant);
-				Assert.False(loaded.AOC_ProgrammWrite);
-
-				// The Production tab falls back to the default on InvalidOperationException.
-				File.WriteAllText(file, "<ToolConfig />");
-				Assert.Throws<InvalidOperationException>(() => MCV_Production_Config_t.LoadConfig(file));
-			}
-			finally
-			{
-				File.Delete(file);
-			}
 		}
 	}
 }

@@ -12,13 +12,10 @@ namespace MCV.Tests
 	/// The Operate tab against the simulated drive. Its rounds run while the tab is shown, so the
 	/// tab is shown directly (FormHarness.SelectTab waits for idle jobs) and left before the end.
 	/// </summary>
-	public class OperateTests : IClassFixture<DriveFixture>
+	public class OperateTests : DriveTests
 	{
-		private readonly DriveFixture drive;
-
-		public OperateTests(DriveFixture drive)
+		public OperateTests(DriveFixture drive) : base(drive)
 		{
-			this.drive = drive;
 		}
 
 		private static void ShowOperate(FormHarness window)

@@ -14,13 +14,10 @@ namespace MCV.Tests
 	/// The production recipe: run through MCV against the simulated drive, and saved and opened
 	/// on the Production tab.
 	/// </summary>
-	public class ProductionTests : IClassFixture<DriveFixture>
+	public class ProductionTests : DriveTests
 	{
-		private readonly DriveFixture drive;
-
-		public ProductionTests(DriveFixture drive)
+		public ProductionTests(DriveFixture drive) : base(drive)
 		{
-			this.drive = drive;
 		}
 
 		/// <summary>
@@ -29,7 +26,7 @@ namespace MCV.Tests
 		private static string WriteConfig(string folder, string name, ushort variant, ushort version, string extension)
 		{
 			string path = Path.Combine(folder, String.Format("{0}_{1}_{2}.{3}", name, variant, version, extension));
-			File.WriteAllBytes(path, new byte[] { (byte)(variant >> 8), (byte)variant, (byte)(version >> 8), (byte)version, 1, 2, 3, 4 });
+			File.WriteAllBytes(path, DeviceJobsTests.Config(variant, version, 8));
 			return path;
 		}
 
@@ -67,12 +64,7 @@ namespace MCV.Tests
 				VariantConfigInfo_t[] motors;
 				Assert.True(m.GetInputRegister_OpenClose(out inputs));
 				Assert.True(m.GetMotorConfigList_OpenClose(out motors));
-				Assert.Equal(new ushort[] { 1201, 3, 41, 2, 51, 4, 61, 5, 7, 301 }, new[]
-				{
-					inputs.ControllerConfigVariant.RAW, inputs.ControllerConfigVersion, inputs.MotorConfigVariant.RAW, inputs.MotorConfigVersion,
-					inputs.FanConfigVariant.RAW, inputs.FanConfigVersion, inputs.GridConfigVariant.RAW, inputs.GridConfigVersion,
-					inputs.UserConfigVariant.RAW, inputs.UserConfigVersion,
-				});
+				Assert.Equal(new ushort[] { 1201, 3, 41, 2, 51, 4, 61, 5, 7, 301 }, DeviceJobsTests.ConfigVariantsAndVersions(inputs));
 				Assert.Equal(new ushort[] { 41, 42 }, motors.Select(v => v.Variant));
 			}
 			finally
@@ -84,7 +76,8 @@ namespace MCV.Tests
 		/// <summary>
 		/// Every Production control is set, the recipe saved, the controls changed and the recipe
 		/// opened again: saving once more (as Start, through SyncProductionConfig) gives the same
-		/// file, the flags the tab has no control for included.
+		/// file, the flags the tab has no control for included. A file that is not a recipe throws
+		/// the exception on which the tab falls back to the default recipe.
 		/// </summary>
 		[Fact]
 		public void RecipeSavedAndOpenedOnTheTabIsTheOneStartRuns()
@@ -125,6 +118,8 @@ namespace MCV.Tests
 					Assert.Contains("<MotorVariant>42</MotorVariant>", File.ReadAllText(first));
 					Assert.Equal(File.ReadAllText(first), File.ReadAllText(second));
 				}
+				File.WriteAllText(second, "<ToolConfig />");
+				Assert.Throws<InvalidOperationException>(() => MCV_Production_Config_t.LoadConfig(second));
 			}
 			finally
 			{
