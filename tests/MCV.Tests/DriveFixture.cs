@@ -18,7 +18,10 @@ namespace MCV.Tests
 	/// </summary>
 	public sealed class DriveFixture : IDisposable
 	{
-		public const byte Address = 60;
+		/// <summary>
+		/// Not among the ids the search tries first (52..57, 248), and low: the search then scans up from 1.
+		/// </summary>
+		public const byte Address = 2;
 
 		public readonly string PortName;
 		private readonly Process line, drive;
