@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using LANNERIO.MCV;
 using LANNERIO.ModBus;
+using Xunit;
 using Mcv = LANNERIO.MCV.MCV;
 
 namespace MCV.Tests
@@ -17,7 +18,10 @@ namespace MCV.Tests
 	/// </summary>
 	public sealed class DriveFixture : IDisposable
 	{
-		public const byte Address = 60;
+		/// <summary>
+		/// Not among the ids the search tries first (52..57, 248), and low: the search then scans up from 1.
+		/// </summary>
+		public const byte Address = 2;
 
 		public readonly string PortName;
 		private readonly Process line, drive;
@@ -93,6 +97,19 @@ namespace MCV.Tests
 		{
 			Stop(this.drive);
 			Stop(this.line);
+		}
+	}
+
+	/// <summary>
+	/// A test class with a simulated drive of its own.
+	/// </summary>
+	public abstract class DriveTests : IClassFixture<DriveFixture>
+	{
+		protected readonly DriveFixture drive;
+
+		protected DriveTests(DriveFixture drive)
+		{
+			this.drive = drive;
 		}
 	}
 }
