@@ -229,8 +229,9 @@ namespace LANNERIO.Drive
 				case MB_cmd.WriteMultipleCoils:
 					if (frame[6] != (value + 7) / 8)
 						throw new Refused(ModbusExceptionType.IllegalDataValue);
+					bool[] on = ByteArrayHelpers.GetBoolArrayFromBitMap(frame, 7, value);
 					for (int i = 0; i < value; i++)
-						this.WriteCoil((ushort)(start + i), (frame[7 + i / 8] & (1 << (i % 8))) != 0);
+						this.WriteCoil((ushort)(start + i), on[i]);
 					return echo;
 				case MB_cmd.WriteMultipleRegisters:
 					if (frame[6] != 2 * value)
@@ -255,31 +256,22 @@ namespace LANNERIO.Drive
 				throw new Refused(ModbusExceptionType.IllegalDataValue);
 			if (start + count > tableCount)
 				throw new Refused(ModbusExceptionType.IllegalDataAddress);
-			byte[] pdu = new byte[2 + (count + 7) / 8];
-			pdu[0] = frame[1];
-			pdu[1] = (byte)(pdu.Length - 2);
-			for (int i = 0; i < count; i++)
-			{
-				if (table[start + i])
-					pdu[2 + i / 8] |= (byte)(1 << (i % 8));
-			}
-			return ModBusPort.BuildFrame(frame[0], pdu);
+			return DataReply(frame, ModBusPort.GetBitMap(table.Skip(start).Take(count).ToArray()));
 		}
 
 		private byte[] ReadRegisters(byte[] frame, ushort start, ushort count, Func<ushort, ushort> read)
 		{
 			if (count < 1 || count > 125)
 				throw new Refused(ModbusExceptionType.IllegalDataValue);
-			byte[] pdu = new byte[2 + 2 * count];
-			pdu[0] = frame[1];
-			pdu[1] = (byte)(2 * count);
-			for (int i = 0; i < count; i++)
-			{
-				ushort word = read((ushort)(start + i));
-				pdu[2 + 2 * i] = (byte)(word >> 8);
-				pdu[3 + 2 * i] = (byte)word;
-			}
-			return ModBusPort.BuildFrame(frame[0], pdu);
+			return DataReply(frame, ModBusPort.GetBytes(Enumerable.Range(start, count).Select(r => read((ushort)r)).ToArray()));
+		}
+
+		/// <summary>
+		/// The reply to a read: function code, byte count, the data.
+		/// </summary>
+		private static byte[] DataReply(byte[] frame, byte[] data)
+		{
+			return ModBusPort.BuildFrame(frame[0], new[] { frame[1], (byte)data.Length }.Concat(data).ToArray());
 		}
 
 		#endregion Frames

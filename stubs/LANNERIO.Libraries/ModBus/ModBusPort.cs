@@ -59,10 +59,10 @@ namespace LANNERIO.ModBus
 		public const int OJMaxPiece = 240;
 		public const byte OJPhaseRequest = 0;
 		public const byte OJPhaseReply = 1;
-		public const ushort PasswordRegister = 4096;
+		private const ushort PasswordRegister = 4096;
 		public const ushort ProductIdRegister = 0x1100;
 		public const ushort ProductIdRegisterCount = 21;
-		public const int MaxSRecLineLength = MaxFrameLength - 5;
+		private const int MaxSRecLineLength = MaxFrameLength - 5;
 
 		public ModBusPort(byte slaveAddress, string portName, int baudRate, Parity parity, int dataBits, StopBits stopBits)
 			: base(portName, baudRate, parity, dataBits, stopBits)
@@ -138,6 +138,34 @@ namespace LANNERIO.ModBus
 			frame[frame.Length - 2] = (byte)crc;
 			frame[frame.Length - 1] = (byte)(crc >> 8);
 			return frame;
+		}
+
+		/// <summary>
+		/// The bits as Modbus packs them, least significant bit of each byte first.
+		/// </summary>
+		public static byte[] GetBitMap(bool[] bits)
+		{
+			byte[] data = new byte[(bits.Length + 7) / 8];
+			for (int i = 0; i < bits.Length; i++)
+			{
+				if (bits[i])
+					data[i / 8] |= (byte)(1 << (i % 8));
+			}
+			return data;
+		}
+
+		/// <summary>
+		/// The words big-endian.
+		/// </summary>
+		public static byte[] GetBytes(ushort[] words)
+		{
+			byte[] data = new byte[2 * words.Length];
+			for (int i = 0; i < words.Length; i++)
+			{
+				data[2 * i] = (byte)(words[i] >> 8);
+				data[2 * i + 1] = (byte)words[i];
+			}
+			return data;
 		}
 
 		/// <summary>
@@ -350,28 +378,18 @@ namespace LANNERIO.ModBus
 
 		public void WriteCoils(ushort address, bool[] values)
 		{
-			byte[] pdu = Pdu(MB_cmd.WriteMultipleCoils, address, (ushort)values.Length);
-			int byteCount = (values.Length + 7) / 8;
-			Array.Resize(ref pdu, 6 + byteCount);
-			pdu[5] = (byte)byteCount;
-			for (int i = 0; i < values.Length; i++)
-			{
-				if (values[i])
-					pdu[6 + i / 8] |= (byte)(1 << (i % 8));
-			}
-			CheckEcho(pdu, this.Request(0, pdu));
+			this.WriteMultiple(MB_cmd.WriteMultipleCoils, address, values.Length, GetBitMap(values));
 		}
 
-		private void WriteRegisters(ushort address, ushort[] values)
+		/// <summary>
+		/// FC 0F and 10: address, quantity, byte count, then the data.
+		/// </summary>
+		private void WriteMultiple(MB_cmd command, ushort address, int quantity, byte[] data)
 		{
-			byte[] pdu = Pdu(MB_cmd.WriteMultipleRegisters, address, (ushort)values.Length);
-			Array.Resize(ref pdu, 6 + 2 * values.Length);
-			pdu[5] = (byte)(2 * values.Length);
-			for (int i = 0; i < values.Length; i++)
-			{
-				pdu[6 + 2 * i] = (byte)(values[i] >> 8);
-				pdu[7 + 2 * i] = (byte)values[i];
-			}
+			byte[] pdu = Pdu(command, address, (ushort)quantity);
+			Array.Resize(ref pdu, 6 + data.Length);
+			pdu[5] = (byte)data.Length;
+			data.CopyTo(pdu, 6);
 			CheckEcho(pdu, this.Request(0, pdu));
 		}
 
@@ -458,19 +476,13 @@ namespace LANNERIO.ModBus
 		public ProductID GetProductId()
 		{
 			ushort[] words = this.ReadHoldingRegister(ProductIdRegister, ProductIdRegisterCount);
-			byte[] name = new byte[2 * (ProductIdRegisterCount - 5)];
-			for (int i = 0; i < name.Length / 2; i++)
-			{
-				name[2 * i] = (byte)(words[5 + i] >> 8);
-				name[2 * i + 1] = (byte)words[5 + i];
-			}
 			return new ProductID
 			{
 				ProductionOrderNumber = words[0] << 16 | words[1],
 				SerialNumberOfBatch = words[2],
 				ProductionWeek = (byte)words[3],
 				ProductionYear = (byte)words[4],
-				ProductName = Encoding.ASCII.GetString(name).TrimEnd('\0'),
+				ProductName = Encoding.ASCII.GetString(GetBytes(words), 10, 2 * (ProductIdRegisterCount - 5)).TrimEnd('\0'),
 			};
 		}
 
@@ -490,7 +502,7 @@ namespace LANNERIO.ModBus
 				words[5 + i / 2] |= (ushort)(name[i] << (i % 2 == 0 ? 8 : 0));
 
 			this.WriteSingleRegister(PasswordRegister, password);
-			this.WriteRegisters(ProductIdRegister, words);
+			this.WriteMultiple(MB_cmd.WriteMultipleRegisters, ProductIdRegister, words.Length, GetBytes(words));
 		}
 
 		#endregion Product id
