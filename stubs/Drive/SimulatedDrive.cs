@@ -21,12 +21,12 @@ namespace LANNERIO.Drive
 	/// </summary>
 	public class SimulatedDrive
 	{
-		public const byte BootloaderAddress = 248;
+		private const byte BootloaderAddress = 248;
 		/// <summary>The password under which the product id may be written.</summary>
 		public const ushort ProductIdPassword = 4711;
 		/// <summary>Holding register whose bit 0x0100, set under password 0x0042, stores the product id.</summary>
-		public const ushort ProductIdCommitRegister = 0x1001;
-		public const ushort ProductIdCommitPassword = 0x0042;
+		private const ushort ProductIdCommitRegister = 0x1001;
+		private const ushort ProductIdCommitPassword = 0x0042;
 		private const ushort BootVersion = 200;
 		private const ushort HmiBootVersion = 100, BacnetVersion = 100;
 		private const double RatedPowerW = 7500, MainsV = 230, DcBusV = 325, SpeedTimeConstantS = 1, TemperatureTimeConstantS = 30;
@@ -387,11 +387,8 @@ namespace LANNERIO.Drive
 				default:
 					return false;
 			}
-			string password = "BOOTLOADER";
-			if (target == MCU.MOC && BootVersion >= 200 && BootVersion < 300)
-				password = "BOOTLOADER_VARIANT_F";
-			else if (target == MCU.MOC && BootVersion >= 300 && BootVersion < 400)
-				password = "BOOTLOADER_VARIANT_I";
+			// MCV sends the variant F password to a MOC bootloader of version 2.xx (BootVersion).
+			string password = target == MCU.MOC ? "BOOTLOADER_VARIANT_F" : "BOOTLOADER";
 			if (this.coils[(ushort)CoilBits.FIRMWARE_LOCKED] || (target == MCU.GOC && this.gocVersion == 0) || this.highHolding[(ushort)HoldingRegister.Password] != PasswordOf(password))
 				return false;
 
