@@ -62,7 +62,6 @@ namespace LANNERIO.DV.Common
 	/// </summary>
 	public struct Product
 	{
-		public int ProductNumber;
 		public BootloaderProductId[] BootloaderHWId;
 	}
 
@@ -110,7 +109,7 @@ namespace LANNERIO.DV.Common
 				case MCU.GOC: id = BootloaderProductId.GOC; break;
 				default: id = BootloaderProductId.HMI; break;
 			}
-			return new Product { ProductNumber = this.ProductNumber, BootloaderHWId = new[] { id } };
+			return new Product { BootloaderHWId = new[] { id } };
 		}
 	}
 

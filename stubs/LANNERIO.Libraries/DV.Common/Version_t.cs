@@ -8,7 +8,7 @@ namespace LANNERIO.DV.Common
 	/// A firmware version as the drive reports it in one register: 202 is v2.02. A version with
 	/// bit 15 set (0x8000) is a debug build; its lower 15 bits give the version it was built from.
 	/// </summary>
-	public struct Version_t : IComparable, IComparable<Version_t>, IEquatable<Version_t>
+	public struct Version_t : IComparable<Version_t>
 	{
 		private const ushort DebugFlag = 0x8000;
 
@@ -54,23 +54,9 @@ namespace LANNERIO.DV.Common
 			return this.value.CompareTo(other.value);
 		}
 
-		public int CompareTo(object obj)
-		{
-			if (obj == null)
-				return 1;
-			if (!(obj is Version_t))
-				throw new ArgumentException("Object is not a Version_t");
-			return this.CompareTo((Version_t)obj);
-		}
-
-		public bool Equals(Version_t other)
-		{
-			return this.value == other.value;
-		}
-
 		public override bool Equals(object obj)
 		{
-			return obj is Version_t && this.Equals((Version_t)obj);
+			return obj is Version_t && ((Version_t)obj).value == this.value;
 		}
 
 		public override int GetHashCode()
