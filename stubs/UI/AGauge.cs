@@ -33,12 +33,11 @@ namespace System.Windows.Forms
 	using Dial = global::AGauge.Dial;
 
 	/// <summary>
-	/// A needle gauge: a numbered dial from MinValue to MaxValue, a needle at Value and Value in
-	/// figures below the centre, with Text as caption above it.
+	/// A needle gauge: a numbered dial from 0 to MaxValue, a needle at Value and Value in figures
+	/// below the centre.
 	/// </summary>
 	public class AGauge : Control
 	{
-		private float minValue = 0;
 		private float maxValue = 100;
 		private float value = 0;
 
@@ -46,12 +45,6 @@ namespace System.Windows.Forms
 		{
 			DoubleBuffered = true;
 			ResizeRedraw = true;
-		}
-
-		public float MinValue
-		{
-			get { return minValue; }
-			set { minValue = value; Invalidate(); }
 		}
 
 		public float MaxValue
@@ -64,12 +57,6 @@ namespace System.Windows.Forms
 		{
 			get { return value; }
 			set { this.value = value; Invalidate(); }
-		}
-
-		protected override void OnTextChanged(EventArgs e)
-		{
-			base.OnTextChanged(e);
-			Invalidate();
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -88,8 +75,8 @@ namespace System.Windows.Forms
 			float scale = radius - 6;
 			g.DrawArc(Pens.Black, centre.X - scale, centre.Y - scale, 2 * scale, 2 * scale, Dial.StartAngle, Dial.SweepAngle);
 
-			double lo = Math.Min(minValue, maxValue);
-			double hi = Math.Max(minValue, maxValue);
+			double lo = Math.Min(0, maxValue);
+			double hi = Math.Max(0, maxValue);
 			double step = 0;
 			double first = lo;
 			double last = hi;
@@ -109,11 +96,6 @@ namespace System.Windows.Forms
 				g.DrawString(s, Font, Brushes.Black, at.X - size.Width / 2, at.Y - size.Height / 2);
 			}
 
-			if (!string.IsNullOrEmpty(Text))
-			{
-				SizeF size = g.MeasureString(Text, Font);
-				g.DrawString(Text, Font, Brushes.DimGray, centre.X - size.Width / 2, centre.Y - radius / 2.5f - size.Height / 2);
-			}
 			string figures = value.ToString("0.##");
 			using (var bold = new Font(Font, FontStyle.Bold))
 			{

@@ -1,6 +1,6 @@
 // Stand-in for the chart types of System.Windows.Forms.DataVisualization.Charting. Mono ships that
 // assembly without implementing it (adding a chart area or a series throws), so these types take
-// its place in the same namespace: a chart that draws line series in its chart areas.
+// its place in the same namespace: a chart that draws line series in its chart area.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -12,9 +12,8 @@ using UIStandIns;
 namespace System.Windows.Forms.DataVisualization.Charting
 {
 	/// <summary>
-	/// A chart: each chart area takes an equal horizontal band of the control and draws the series
-	/// that name it (a series without a chart area name goes to the first area). It repaints when
-	/// areas, series or points are added or the collections cleared.
+	/// A chart that draws all its series in its first chart area, which fills the control. It
+	/// repaints when areas, series or points are added or the collections cleared.
 	/// </summary>
 	public class Chart : Control, ISupportInitialize
 	{
@@ -25,12 +24,12 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			DoubleBuffered = true;
 			ResizeRedraw = true;
 			BackColor = Color.White;
-			ChartAreas = new ChartAreaCollection(this);
-			Series = new SeriesCollection(this);
+			ChartAreas = new ChartNamedElementCollection<ChartArea>(this);
+			Series = new ChartNamedElementCollection<Series>(this);
 		}
 
-		public ChartAreaCollection ChartAreas { get; }
-		public SeriesCollection Series { get; }
+		public ChartNamedElementCollection<ChartArea> ChartAreas { get; }
+		public ChartNamedElementCollection<Series> Series { get; }
 
 		public void BeginInit()
 		{
@@ -56,49 +55,42 @@ namespace System.Windows.Forms.DataVisualization.Charting
 			base.OnPaint(e);
 			Graphics g = e.Graphics;
 			int text = (int)Font.GetHeight(g);
-			for (int a = 0; a < ChartAreas.Count; a++)
+			var r = new Rectangle(60, text / 2 + 6, Width - 80, Height - 2 * text - 14);
+			if (ChartAreas.Count == 0 || r.Width < 10 || r.Height < 10)
 			{
-				ChartArea area = ChartAreas[a];
-				int bandTop = Height * a / ChartAreas.Count;
-				int bandHeight = Height * (a + 1) / ChartAreas.Count - bandTop;
-				var r = new Rectangle(60, bandTop + text / 2 + 6, Width - 80, bandHeight - 2 * text - 14);
-				if (r.Width < 10 || r.Height < 10)
-				{
-					continue;
-				}
-				List<Series> series = Series.Where(s => s.ChartArea == area.Name || (string.IsNullOrEmpty(s.ChartArea) && a == 0)).ToList();
-				var xs = new List<double>[series.Count];
-				double xlo = double.MaxValue, xhi = double.MinValue;
-				// The Y axis starts from zero, as the chart's does by default.
-				double ylo = 0, yhi = 0;
-				for (int i = 0; i < series.Count; i++)
-				{
-					DataPointCollection points = series[i].Points;
-					xs[i] = series[i].IsXValueIndexed ? Enumerable.Range(1, points.Y.Count).Select(k => (double)k).ToList() : points.X;
-					PlotDrawing.MinMax(xs[i], xs[i].Count, ref xlo, ref xhi);
-					PlotDrawing.MinMax(points.Y, points.Y.Count, ref ylo, ref yhi);
-				}
-				if (xlo > xhi)
-				{
-					yhi = 1;
-				}
-				double xstep = area.AxisX.Interval;
-				double ystep = area.AxisY.Interval;
-				PlotDrawing.Scale(ref xlo, ref xhi, ref xstep, Math.Max(r.Width / 80, 2));
-				PlotDrawing.Scale(ref ylo, ref yhi, ref ystep, Math.Max(r.Height / 35, 2));
-				PlotDrawing.XTicks(g, Font, r, xlo, xhi, xstep, false, true, v => PlotDrawing.Number(v, xstep));
-				PlotDrawing.YTicks(g, Font, r, ylo, yhi, ystep, false, true, v => PlotDrawing.Number(v, ystep));
-				g.DrawRectangle(Pens.Black, r);
-				g.SmoothingMode = SmoothingMode.AntiAlias;
-				for (int i = 0; i < series.Count; i++)
-				{
-					using (var pen = new Pen(series[i].Color.IsEmpty ? Color.SteelBlue : series[i].Color, 2))
-					{
-						PlotDrawing.Line(g, pen, r, xs[i], series[i].Points.Y, xs[i].Count, xlo, xhi, ylo, yhi);
-					}
-				}
-				g.SmoothingMode = SmoothingMode.Default;
+				return;
 			}
+			var xs = new List<double>[Series.Count];
+			double xlo = double.MaxValue, xhi = double.MinValue;
+			// The Y axis starts from zero, as the chart's does by default.
+			double ylo = 0, yhi = 0;
+			for (int i = 0; i < Series.Count; i++)
+			{
+				DataPointCollection points = Series[i].Points;
+				xs[i] = Series[i].IsXValueIndexed ? Enumerable.Range(1, points.Y.Count).Select(k => (double)k).ToList() : points.X;
+				PlotDrawing.MinMax(xs[i], xs[i].Count, ref xlo, ref xhi);
+				PlotDrawing.MinMax(points.Y, points.Y.Count, ref ylo, ref yhi);
+			}
+			if (xlo > xhi)
+			{
+				yhi = 1;
+			}
+			double xstep = ChartAreas[0].AxisX.Interval;
+			double ystep = 0;
+			PlotDrawing.Scale(ref xlo, ref xhi, ref xstep, Math.Max(r.Width / 80, 2));
+			PlotDrawing.Scale(ref ylo, ref yhi, ref ystep, Math.Max(r.Height / 35, 2));
+			PlotDrawing.XTicks(g, Font, r, xlo, xhi, xstep, v => PlotDrawing.Number(v, xstep));
+			PlotDrawing.YTicks(g, Font, r, ylo, yhi, ystep, false, true, v => PlotDrawing.Number(v, ystep));
+			g.DrawRectangle(Pens.Black, r);
+			g.SmoothingMode = SmoothingMode.AntiAlias;
+			for (int i = 0; i < Series.Count; i++)
+			{
+				using (var pen = new Pen(Series[i].Color.IsEmpty ? Color.SteelBlue : Series[i].Color, 2))
+				{
+					PlotDrawing.Line(g, pen, r, xs[i], Series[i].Points.Y, xs[i].Count, xlo, xhi, ylo, yhi);
+				}
+			}
+			g.SmoothingMode = SmoothingMode.Default;
 		}
 	}
 
@@ -147,25 +139,10 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		}
 	}
 
-	public class ChartAreaCollection : ChartNamedElementCollection<ChartArea>
-	{
-		internal ChartAreaCollection(Chart chart) : base(chart)
-		{
-		}
-	}
-
-	public class SeriesCollection : ChartNamedElementCollection<Series>
-	{
-		internal SeriesCollection(Chart chart) : base(chart)
-		{
-		}
-	}
-
-	/// <summary>A plot area with its X and Y axes.</summary>
+	/// <summary>A plot area with its X axis.</summary>
 	public class ChartArea : ChartNamedElement
 	{
 		public Axis AxisX { get; } = new Axis();
-		public Axis AxisY { get; } = new Axis();
 	}
 
 	public class Axis
@@ -191,8 +168,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		/// <summary>True places the points 1, 2, 3... along X whatever their X values.</summary>
 		public bool IsXValueIndexed { get; set; }
 		public SeriesChartType ChartType { get; set; } = SeriesChartType.Line;
-		/// <summary>The name of the chart area that draws the series; empty means the first.</summary>
-		public string ChartArea { get; set; } = "";
 		public DataPointCollection Points { get; }
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for the LANNERIO.Forms controls library, which cannot be had here: the application's
-// theme colours, a blinking LED indicator and a label whose text runs vertically.
+// theme colours, a blinking LED and a label whose text runs vertically.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
@@ -19,8 +19,7 @@ namespace LANNERIO.Forms
 	}
 
 	/// <summary>
-	/// A round LED with its Text beside it. While Active it blinks in LedColor (on and off every
-	/// half second); otherwise it is dark.
+	/// A round LED. While Active it blinks red (on and off every half second); otherwise it is dark.
 	/// </summary>
 	public class FlashLed : Control
 	{
@@ -51,14 +50,6 @@ namespace LANNERIO.Forms
 			}
 		}
 
-		public Color LedColor { get; set; } = Color.Red;
-
-		protected override void OnTextChanged(EventArgs e)
-		{
-			base.OnTextChanged(e);
-			Invalidate();
-		}
-
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
@@ -70,16 +61,11 @@ namespace LANNERIO.Forms
 			}
 			var led = new Rectangle(2, (Height - size) / 2, size, size);
 			g.SmoothingMode = SmoothingMode.AntiAlias;
-			Color colour = lit ? LedColor : Color.FromArgb(LedColor.R / 4, LedColor.G / 4, LedColor.B / 4);
-			using (var brush = new SolidBrush(colour))
+			using (var brush = new SolidBrush(lit ? Color.Red : Color.FromArgb(63, 0, 0)))
 			{
 				g.FillEllipse(brush, led);
 			}
 			g.DrawEllipse(Pens.DimGray, led);
-			using (var brush = new SolidBrush(ForeColor))
-			{
-				g.DrawString(Text, Font, brush, led.Right + 4, (Height - Font.GetHeight(g)) / 2);
-			}
 		}
 
 		protected override void Dispose(bool disposing)

@@ -13,8 +13,8 @@ namespace NPlot
 {
 	/// <summary>
 	/// A line through the points (AbscissaData[i], OrdinateData[i]). Both take an IList or array of
-	/// numbers or DateTime; without AbscissaData the x values are 0, 1, 2... The data is read each
-	/// time the surface paints, so a Refresh() shows the current content of the lists.
+	/// numbers or DateTime. The data is read each time the surface paints, so a Refresh() shows the
+	/// current content of the lists.
 	/// </summary>
 	public class LinePlot
 	{
@@ -86,15 +86,14 @@ namespace NPlot
 namespace NPlot.Windows
 {
 	/// <summary>
-	/// A control that draws its line plots against a bottom or top X axis and a left or right Y
-	/// axis, each axis scaled to the data of the plots on it. It paints the plots' current data
-	/// whenever it is refreshed or invalidated.
+	/// A control that draws its line plots against the bottom X axis and a left or right Y axis,
+	/// each axis scaled to the data of the plots on it. It paints the plots' current data whenever
+	/// it is refreshed or invalidated.
 	/// </summary>
 	public class PlotSurface2D : Control
 	{
 		public enum XAxisPosition
 		{
-			Top,
 			Bottom
 		}
 
@@ -105,7 +104,6 @@ namespace NPlot.Windows
 		}
 
 		private readonly List<LinePlot> plots = new List<LinePlot>();
-		private readonly List<XAxisPosition> xPositions = new List<XAxisPosition>();
 		private readonly List<YAxisPosition> yPositions = new List<YAxisPosition>();
 
 		public PlotSurface2D()
@@ -123,14 +121,12 @@ namespace NPlot.Windows
 		public void Clear()
 		{
 			plots.Clear();
-			xPositions.Clear();
 			yPositions.Clear();
 		}
 
 		public void Add(LinePlot plot, XAxisPosition xp, YAxisPosition yp)
 		{
 			plots.Add(plot);
-			xPositions.Add(xp);
 			yPositions.Add(yp);
 		}
 
@@ -138,44 +134,36 @@ namespace NPlot.Windows
 		{
 			base.OnPaint(e);
 			Graphics g = e.Graphics;
-			// Axes: 0 bottom, 1 top, 2 left, 3 right.
-			var lo = new double[] { double.MaxValue, double.MaxValue, double.MaxValue, double.MaxValue };
-			var hi = new double[] { double.MinValue, double.MinValue, double.MinValue, double.MinValue };
-			var step = new double[4];
-			var used = new bool[4];
-			var time = new bool[2];
+			// Axes: 0 bottom, 1 left, 2 right.
+			var lo = new double[] { double.MaxValue, double.MaxValue, double.MaxValue };
+			var hi = new double[] { double.MinValue, double.MinValue, double.MinValue };
+			var step = new double[3];
+			var used = new bool[3];
+			bool time = false;
 			var xs = new List<double>[plots.Count];
 			var ys = new List<double>[plots.Count];
 			var counts = new int[plots.Count];
 			for (int i = 0; i < plots.Count; i++)
 			{
-				int x = xPositions[i] == XAxisPosition.Bottom ? 0 : 1;
-				int y = yPositions[i] == YAxisPosition.Left ? 2 : 3;
+				int y = yPositions[i] == YAxisPosition.Left ? 1 : 2;
 				bool notTime = false;
 				ys[i] = LinePlot.Values(plots[i].OrdinateData, ref notTime);
-				xs[i] = LinePlot.Values(plots[i].AbscissaData, ref time[x]);
-				if (plots[i].AbscissaData == null)
-				{
-					for (int k = 0; k < ys[i].Count; k++)
-					{
-						xs[i].Add(k);
-					}
-				}
+				xs[i] = LinePlot.Values(plots[i].AbscissaData, ref time);
 				counts[i] = Math.Min(xs[i].Count, ys[i].Count);
-				PlotDrawing.MinMax(xs[i], counts[i], ref lo[x], ref hi[x]);
+				PlotDrawing.MinMax(xs[i], counts[i], ref lo[0], ref hi[0]);
 				PlotDrawing.MinMax(ys[i], counts[i], ref lo[y], ref hi[y]);
-				used[x] = used[y] = true;
+				used[y] = true;
 			}
 			// The bottom and left axes are drawn even without plots.
-			used[0] |= !used[1];
-			used[2] |= !used[3];
+			used[0] = true;
+			used[1] |= !used[2];
 
 			float text = Font.GetHeight(g);
 			float titleHeight = string.IsNullOrEmpty(Title) ? 0 : text + 4;
-			int top = (int)(titleHeight + (used[1] ? text + 8 : 0)) + 8;
+			int top = (int)titleHeight + 8;
 			int bottom = (int)text + 10;
-			int left = used[2] ? 60 : 12;
-			int right = used[3] ? 60 : 16;
+			int left = used[1] ? 60 : 12;
+			int right = used[2] ? 60 : 16;
 			var r = new Rectangle(left, top, Width - left - right, Height - top - bottom);
 			if (r.Width < 10 || r.Height < 10)
 			{
@@ -186,45 +174,38 @@ namespace NPlot.Windows
 				SizeF size = g.MeasureString(Title, Font);
 				g.DrawString(Title, Font, Brushes.Black, (Width - size.Width) / 2, 4);
 			}
-			for (int a = 0; a < 4; a++)
+			for (int a = 0; a < 3; a++)
 			{
 				if (used[a])
 				{
-					// X axes span exactly their data; Y axes widen to whole ticks.
-					PlotDrawing.Scale(ref lo[a], ref hi[a], ref step[a], a < 2 ? Math.Max(r.Width / 90, 2) : Math.Max(r.Height / 40, 2), a >= 2, a < 2 && time[a]);
+					// The X axis spans exactly its data; Y axes widen to whole ticks.
+					PlotDrawing.Scale(ref lo[a], ref hi[a], ref step[a], a == 0 ? Math.Max(r.Width / 90, 2) : Math.Max(r.Height / 40, 2), a > 0, a == 0 && time);
 				}
 			}
-			for (int a = 0; a < 4; a++)
+			double xstep = step[0];
+			Func<double, string> xlabel = v => PlotDrawing.Number(v, xstep);
+			if (time)
 			{
-				if (!used[a])
+				xlabel = v => new DateTime((long)Math.Round(v * 1000) * TimeSpan.TicksPerMillisecond).ToString(xstep < 1 ? "HH:mm:ss.f" : "HH:mm:ss");
+			}
+			PlotDrawing.XTicks(g, Font, r, lo[0], hi[0], xstep, xlabel);
+			for (int a = 1; a < 3; a++)
+			{
+				if (used[a])
 				{
-					continue;
-				}
-				double s = step[a];
-				Func<double, string> label = v => PlotDrawing.Number(v, s);
-				if (a < 2 && time[a])
-				{
-					label = v => new DateTime((long)Math.Round(v * 1000) * TimeSpan.TicksPerMillisecond).ToString(s < 1 ? "HH:mm:ss.f" : "HH:mm:ss");
-				}
-				// Grid lines come from the bottom axis (else the top) and the left axis (else the right).
-				if (a < 2)
-				{
-					PlotDrawing.XTicks(g, Font, r, lo[a], hi[a], s, a == 1, a == 0 || !used[0], label);
-				}
-				else
-				{
-					PlotDrawing.YTicks(g, Font, r, lo[a], hi[a], s, a == 3, a == 2 || !used[2], label);
+					double s = step[a];
+					// Grid lines come from the left axis (else the right).
+					PlotDrawing.YTicks(g, Font, r, lo[a], hi[a], s, a == 2, a == 1 || !used[1], v => PlotDrawing.Number(v, s));
 				}
 			}
 			g.DrawRectangle(Pens.Black, r);
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 			for (int i = 0; i < plots.Count; i++)
 			{
-				int x = xPositions[i] == XAxisPosition.Bottom ? 0 : 1;
-				int y = yPositions[i] == YAxisPosition.Left ? 2 : 3;
+				int y = yPositions[i] == YAxisPosition.Left ? 1 : 2;
 				using (var pen = new Pen(plots[i].Color))
 				{
-					PlotDrawing.Line(g, pen, r, xs[i], ys[i], counts[i], lo[x], hi[x], lo[y], hi[y]);
+					PlotDrawing.Line(g, pen, r, xs[i], ys[i], counts[i], lo[0], hi[0], lo[y], hi[y]);
 				}
 			}
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.Default;

@@ -68,8 +68,8 @@ namespace UIStandIns
 			return (Math.Abs(v) < step * 1e-6 ? 0 : v).ToString("G4");
 		}
 
-		/// <summary>Ticks and labels of an X axis below (or above) r, with grid lines if asked.</summary>
-		internal static void XTicks(Graphics g, Font font, Rectangle r, double lo, double hi, double step, bool top, bool grid, Func<double, string> label)
+		/// <summary>Ticks, labels and grid lines of an X axis below r.</summary>
+		internal static void XTicks(Graphics g, Font font, Rectangle r, double lo, double hi, double step, Func<double, string> label)
 		{
 			float free = float.MinValue;
 			double first = Math.Ceiling(lo / step - 1e-6) * step;
@@ -77,17 +77,14 @@ namespace UIStandIns
 			{
 				double v = first + k * step;
 				float x = Map(v, lo, hi, r.Left, r.Right);
-				if (grid)
-				{
-					g.DrawLine(Pens.Gainsboro, x, r.Top, x, r.Bottom);
-				}
-				g.DrawLine(Pens.Black, x, top ? r.Top - 4 : r.Bottom, x, top ? r.Top : r.Bottom + 4);
+				g.DrawLine(Pens.Gainsboro, x, r.Top, x, r.Bottom);
+				g.DrawLine(Pens.Black, x, r.Bottom, x, r.Bottom + 4);
 				string s = label(v);
 				SizeF size = g.MeasureString(s, font);
 				// Labels that would overlap the previous one are left out.
 				if (x - size.Width / 2 > free)
 				{
-					g.DrawString(s, font, Brushes.Black, x - size.Width / 2, top ? r.Top - 4 - size.Height : r.Bottom + 4);
+					g.DrawString(s, font, Brushes.Black, x - size.Width / 2, r.Bottom + 4);
 					free = x + size.Width / 2 + 4;
 				}
 			}
