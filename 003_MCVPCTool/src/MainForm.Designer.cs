@@ -2337,17 +2337,9 @@ namespace MCV_PC_Tool
             this.numericUpDownProductionMotorVariant.ValueChanged += new System.EventHandler(this.NumericUpDownProductionValueChanged);
             this.numericUpDownProductionFanVariant.ValueChanged += new System.EventHandler(this.NumericUpDownProductionValueChanged);
             this.numericUpDownProductionModbusAfterProgramming.ValueChanged += new System.EventHandler(this.NumericUpDownProductionValueChanged);
-            this.checkBoxProductionWriteGridConfig.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteGOC_SW.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
             this.checkBoxProductionModbusAfterProgramming.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
             this.checkBoxProductionSetDefaultFanVariant.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
             this.checkBoxProductionSetDefaultMotorVariant.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteMOC_SW.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteAOC_SW.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteUserConfig.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteFanConfig.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteMotorConfig.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
-            this.checkBoxProductionWriteControllerConfig.CheckedChanged += new System.EventHandler(this.CheckBoxProductionCheckedChanged);
             this.trackBarConfigGeneratorIRegGain_d.ValueChanged += new System.EventHandler(this.TrackBarValueChangedConfigGenerator);
             this.trackBarConfigGeneratorIRegGain_q.ValueChanged += new System.EventHandler(this.TrackBarValueChangedConfigGenerator);
             this.tabControlMain.SelectedIndexChanged += new System.EventHandler(this.TabControlMainSelectedIndexChanged);

@@ -394,42 +394,11 @@ namespace MCV_PC_Tool
 		}
 
 		/// <summary>
-		/// Copies the production check boxes into productionConfig; with no sender all of them.
+		/// Copies the production check boxes SyncProductionConfig does not copy itself into
+		/// productionConfig; with no sender all of them.
 		/// </summary>
 		private void CheckBoxProductionCheckedChanged(object sender, EventArgs e)
 		{
-			if (sender == null || checkBoxProductionWriteAOC_SW.Equals(sender))
-			{
-				productionConfig.AOC_ProgrammWrite = checkBoxProductionWriteAOC_SW.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteMOC_SW.Equals(sender))
-			{
-				productionConfig.MOC_ProgrammWrite = checkBoxProductionWriteMOC_SW.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteGOC_SW.Equals(sender))
-			{
-				productionConfig.GOC_ProgrammWrite = checkBoxProductionWriteGOC_SW.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteControllerConfig.Equals(sender))
-			{
-				productionConfig.ControllerConfigWrite = checkBoxProductionWriteControllerConfig.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteMotorConfig.Equals(sender))
-			{
-				productionConfig.MotorConfigWrite = checkBoxProductionWriteMotorConfig.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteFanConfig.Equals(sender))
-			{
-				productionConfig.FanConfigWrite = checkBoxProductionWriteFanConfig.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteGridConfig.Equals(sender))
-			{
-				productionConfig.GridConfigWrite = checkBoxProductionWriteGridConfig.Checked;
-			}
-			if (sender == null || checkBoxProductionWriteUserConfig.Equals(sender))
-			{
-				productionConfig.UserConfigWrite = checkBoxProductionWriteUserConfig.Checked;
-			}
 			if (sender == null || checkBoxProductionSetDefaultMotorVariant.Equals(sender))
 			{
 				productionConfig.SetDefaultMotorVariant = checkBoxProductionSetDefaultMotorVariant.Checked;
