@@ -127,7 +127,6 @@ namespace MCV_PC_Tool
 				BackgroundWorker worker = sender as BackgroundWorker;
 				BackgroundWorkerResult result = new BackgroundWorkerResult();
 				OperateData_t operateData = e.Argument as OperateData_t;
-				result.sender = e.Argument;
 				if (operateMCV == null)
 				{
 					MCV m = new MCV(config, worker);
@@ -253,8 +252,8 @@ namespace MCV_PC_Tool
 				int line = i;
 				operateLinePlot[i].LinePlot.AbscissaData = times;
 				operateLinePlot[i].LinePlot.OrdinateData = values.Select(v => v[line]).ToList();
-				operateLinePlot[i].YAxis = yAxis1[i].Checked ? NPlot.Windows.PlotSurface2D.YAxisPosition.Left : NPlot.Windows.PlotSurface2D.YAxisPosition.Right;
-				operatePlotSurface2D1.Add(operateLinePlot[i].LinePlot, NPlot.Windows.PlotSurface2D.XAxisPosition.Bottom, operateLinePlot[i].YAxis);
+				operatePlotSurface2D1.Add(operateLinePlot[i].LinePlot, NPlot.Windows.PlotSurface2D.XAxisPosition.Bottom,
+					yAxis1[i].Checked ? NPlot.Windows.PlotSurface2D.YAxisPosition.Left : NPlot.Windows.PlotSurface2D.YAxisPosition.Right);
 			}
 			operatePlotSurface2D1.Refresh();
 		}
