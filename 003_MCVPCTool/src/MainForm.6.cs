@@ -209,11 +209,10 @@ namespace MCV_PC_Tool
                     // Passes false so the grid is not repainted once per row. The single Update
                     // below redraws it after all rows are done.
                     DataGridViewMotorFanConfig_CellDataTypeChangedUpdate(i, false);
-                    // Cleared only after the per-type update: its blanked Value and Default_Value
-                    // cells must not be copied back over the loaded config, and the row is written
-                    // again to show them.
+                    // The flag stays set over the per-type update, so its blanked Value and
+                    // Default_Value cells are not copied back over the loaded config; the row is
+                    // written again to show them.
                     MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
-                    ConfigEdit_LoadingConfigDiscriptor = false;
                 }
                 ConfigEdit_LoadingConfigDiscriptor = false;
             }

@@ -230,7 +230,7 @@ namespace MCV_PC_Tool
             }
             else if (numericUpDownConfigureBoostIOut.Equals(sender))
             {
-                // Same factor of 1000 as Max_IOut; tabPageConfigureUpdate divides by 1000 when
+                // Same factor of 1000 as Max_I_Out; tabPageConfigureUpdate divides by 1000 when
                 // reading back.
                 holdingRegister[HoldingRegister.BOOST_I_OUT] = (ushort)(numericUpDownConfigureBoostIOut.Value * 1000);
             }
@@ -268,7 +268,7 @@ namespace MCV_PC_Tool
             }
             else if (numericUpDownConfigureJumpingFreq1High.Equals(sender))
             {
-                // Shares Dual_Speed_Max_RPM with the dual speed maximum, as above.
+                // Shares Jumping_Frequency_High_1 with the dual speed maximum, as above.
                 holdingRegister[HoldingRegister.Jumping_Frequency_High_1] = getRegisterValue_fromRPMHZ(numericUpDownConfigureJumpingFreq1High);
             }
             else if (numericUpDownConfigureJumpingFreq2Low.Equals(sender))
