@@ -10,6 +10,46 @@ namespace MCV_PC_Tool
 		#region Production tab
 
 		/// <summary>
+		/// Copies the variants and the Modbus ID after programming into productionConfig; with no
+		/// sender all three.
+		/// </summary>
+		private void NumericUpDownProductionValueChanged(object sender, EventArgs e)
+		{
+			if (sender == null || numericUpDownProductionMotorVariant.Equals(sender))
+			{
+				productionConfig.MotorVariant = (ushort)numericUpDownProductionMotorVariant.Value;
+			}
+			if (sender == null || numericUpDownProductionFanVariant.Equals(sender))
+			{
+				productionConfig.FanVariant = (ushort)numericUpDownProductionFanVariant.Value;
+			}
+			if (sender == null || numericUpDownProductionModbusAfterProgramming.Equals(sender))
+			{
+				productionConfig.ModbusIdAfterProgramming = (byte)numericUpDownProductionModbusAfterProgramming.Value;
+			}
+		}
+
+		/// <summary>
+		/// Copies the production check boxes SyncProductionConfig does not copy itself into
+		/// productionConfig; with no sender all of them.
+		/// </summary>
+		private void CheckBoxProductionCheckedChanged(object sender, EventArgs e)
+		{
+			if (sender == null || checkBoxProductionSetDefaultMotorVariant.Equals(sender))
+			{
+				productionConfig.SetDefaultMotorVariant = checkBoxProductionSetDefaultMotorVariant.Checked;
+			}
+			if (sender == null || checkBoxProductionSetDefaultFanVariant.Equals(sender))
+			{
+				productionConfig.SetDefaultFanVariant = checkBoxProductionSetDefaultFanVariant.Checked;
+			}
+			if (sender == null || checkBoxProductionModbusAfterProgramming.Equals(sender))
+			{
+				productionConfig.ChangeModbusIdAfterProgramming = checkBoxProductionModbusAfterProgramming.Checked;
+			}
+		}
+
+		/// <summary>
 		/// Opens a production recipe (XML) into the tab.
 		/// </summary>
 		private void ButtonProductionOpenClick(object sender, EventArgs e)
