@@ -100,20 +100,20 @@ namespace MCV_PC_Tool
 
 		private void TextBoxConfigGeneratorSyncFromStruct_PM(object sender)
 		{
-			ConfigGeneratorSyncFromStruct(configGenerator_mfccs_PM, sender);
+			ConfigGeneratorSyncFromStruct(configGenerator_mfccs_PM);
 		}
 
 		private void TextBoxConfigGeneratorSyncFromStruct_AC(object sender)
 		{
-			ConfigGeneratorSyncFromStruct(configGenerator_mfccs_AC, sender);
+			ConfigGeneratorSyncFromStruct(configGenerator_mfccs_AC);
 		}
 
 		/// <summary>
-		/// Shows the calculator's values in the text boxes (all but the sender, the box being
-		/// edited), its current regulator bandwidths on the track bars and its motor type in the
-		/// motor type box. The boxes of the other motor type are emptied.
+		/// Shows the calculator's values in the text boxes, its current regulator bandwidths on
+		/// the track bars and its motor type in the motor type box. The boxes of the other motor
+		/// type are emptied.
 		/// </summary>
-		private void ConfigGeneratorSyncFromStruct(ConfigCalc_PM calc, object sender)
+		private void ConfigGeneratorSyncFromStruct(ConfigCalc_PM calc)
 		{
 			ConfigCalc_PM other = calc is ConfigCalc_AC ? configGenerator_mfccs_PM : (ConfigCalc_PM)configGenerator_mfccs_AC;
 			ConfigGeneratorField[] fields = ConfigGeneratorFields(calc);
@@ -123,11 +123,8 @@ namespace MCV_PC_Tool
 			}
 			foreach (ConfigGeneratorField field in fields)
 			{
-				if (!field.Item1.Equals(sender))
-				{
-					field.Item1.Text = field.Item2().ToString(ConfigGeneratorStringFormat);
-					field.Item1.BackColor = ApplicationLookAndFeel.TextBoxBackGround;
-				}
+				field.Item1.Text = field.Item2().ToString(ConfigGeneratorStringFormat);
+				field.Item1.BackColor = ApplicationLookAndFeel.TextBoxBackGround;
 			}
 			ConfigGenerator_TrackBarDoNotHandelValueChangedEvent = true;
 			trackBarConfigGeneratorIRegGain_d.Value = ConfigGeneratorTrackBarPosition(trackBarConfigGeneratorIRegGain_d, calc.IReg_gain_d);
@@ -242,7 +239,7 @@ namespace MCV_PC_Tool
 				calc.IReg_Kp_q *= factor;
 				calc.IReg_Ki_q *= factor;
 			}
-			ConfigGeneratorSyncFromStruct(calc, null);
+			ConfigGeneratorSyncFromStruct(calc);
 			if (calc is ConfigCalc_AC)
 			{
 				DrawIRegResponseGraf_AC();
