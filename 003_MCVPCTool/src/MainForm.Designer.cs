@@ -1191,6 +1191,8 @@ namespace MCV_PC_Tool
             this.textBoxAbout.Multiline = true;
             this.textBoxAbout.ReadOnly = true;
             this.statusStrip1.Items.AddRange(new ToolStripItem[] { this.toolStripStatusLabelStatus, this.toolStripProgressBarStatus, this.toolStripStatusLabelPullRate });
+            this.statusStrip1.BackColor = Color.FromArgb(64, 64, 64);
+            this.statusStrip1.ForeColor = Color.White;
             this.toolStripStatusLabelStatus.Spring = true;
             this.toolStripStatusLabelStatus.TextAlign = ContentAlignment.MiddleLeft;
             this.backgroundWorkerGetVersion.WorkerReportsProgress = true;
