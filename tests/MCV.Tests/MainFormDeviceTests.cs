@@ -22,7 +22,12 @@ namespace MCV.Tests
 		{
 			// The Setup tab saves ToolConfig.xml in the user's settings folder: a folder of the
 			// tests' own keeps the user's file.
-			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "mcv-tests-settings"));
+			string settings = Path.Combine(Path.GetTempPath(), "mcv-tests-settings");
+			Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", settings);
+			// Mono's file dialog opens at the desktop folder when it knows no last folder, and stops
+			// at a message box when that folder does not exist (a fresh machine has no ~/Desktop).
+			Directory.CreateDirectory(settings);
+			File.WriteAllText(Path.Combine(settings, "user-dirs.dirs"), "XDG_DESKTOP_DIR=\"" + Path.GetTempPath().TrimEnd('/') + "\"\n");
 		}
 
 		public MainFormDeviceTests(DriveFixture drive) : base(drive)
