@@ -41,6 +41,7 @@ namespace LANNERIO.MCV
 		public void SetMotorConfig_AC(Config_t config)
 		{
 			Copy(config, false, ACMotorFields());
+			BandwidthsFromGains(Sigma * L_s, Sigma * L_s);
 		}
 
 		public void GetMotorConfig_AC(ref Config_t config)

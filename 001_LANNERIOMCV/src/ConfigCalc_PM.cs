@@ -156,6 +156,7 @@ namespace LANNERIO.MCV
 		public void SetMotorConfig(Config_t config)
 		{
 			Copy(config, false, PMMotorFields());
+			BandwidthsFromGains(L_d, L_q);
 		}
 
 		public void GetMotorConfig(ref Config_t config)
@@ -187,6 +188,23 @@ namespace LANNERIO.MCV
 			SpeedReg_Kp = 2 * SpeedRegBandwidth * j / TorqueConstant;
 			SpeedReg_Ki = SpeedRegBandwidth * SpeedRegBandwidth * j / TorqueConstant;
 			OnGainsChanged();
+		}
+
+		/// <summary>
+		/// The current regulators' bandwidths of the gains read, by FindGains' Kp = IReg_gain * l,
+		/// so the track bars show and scale from them. An inductance or gain of zero keeps the
+		/// old bandwidth.
+		/// </summary>
+		protected void BandwidthsFromGains(double l_d, double l_q)
+		{
+			if (l_d > 0 && IReg_Kp_d > 0)
+			{
+				IReg_gain_d = IReg_Kp_d / l_d;
+			}
+			if (l_q > 0 && IReg_Kp_q > 0)
+			{
+				IReg_gain_q = IReg_Kp_q / l_q;
+			}
 		}
 
 		/// <summary>

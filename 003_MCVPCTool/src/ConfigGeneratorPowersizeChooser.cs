@@ -19,8 +19,12 @@ namespace MCV_PC_Tool
 			public string FanConfigFilename;
 		}
 
+		private readonly List<PowerSizeStruct> powerSizes;
+		private readonly ListBox listBoxPowerSize = new ListBox();
+
 		public ConfigGeneratorPowersizeChooser(List<PowerSizeStruct> powerSizes)
 		{
+			this.powerSizes = powerSizes;
 			Text = "Choose power size";
 			FormBorderStyle = FormBorderStyle.FixedDialog;
 			StartPosition = FormStartPosition.CenterParent;
@@ -28,7 +32,7 @@ namespace MCV_PC_Tool
 			MaximizeBox = false;
 			Button buttonOk = new Button { Text = "OK", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };
 			Button buttonCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Dock = DockStyle.Bottom };
-			ListBox listBoxPowerSize = new ListBox { Dock = DockStyle.Fill };
+			listBoxPowerSize.Dock = DockStyle.Fill;
 			foreach (PowerSizeStruct powerSize in powerSizes)
 			{
 				listBoxPowerSize.Items.Add(powerSize.Name);
@@ -42,6 +46,14 @@ namespace MCV_PC_Tool
 			Controls.Add(buttonCancel);
 			AcceptButton = buttonOk;
 			CancelButton = buttonCancel;
+		}
+
+		/// <summary>
+		/// The pair chosen when the dialog closes with OK.
+		/// </summary>
+		public PowerSizeStruct SelectedPowerSize
+		{
+			get { return powerSizes[listBoxPowerSize.SelectedIndex]; }
 		}
 	}
 }

@@ -407,6 +407,10 @@ namespace MCV_PC_Tool
 			{
 				this.ConfigGenerator_OpenConfigClick(sender, e);
 			}
+			else if (buttonConfigGeneratorNewConfig_AC.Equals(sender))
+			{
+				this.ConfigGenerator_NewConfig(true);
+			}
 			else if (buttonConfigGeneratorSave_AC.Equals(sender))
 			{
 				// Order matters: the descriptors must be loaded before GetMotorConfig/GetFanConfig
@@ -442,6 +446,10 @@ namespace MCV_PC_Tool
 			else if (buttonConfigGeneratorOpen_PM.Equals(sender))
 			{
 					this.ConfigGenerator_OpenConfigClick(sender, e);
+			}
+			else if (buttonConfigGeneratorNewConfig_PM.Equals(sender))
+			{
+					this.ConfigGenerator_NewConfig(false);
 			}
 			else if (buttonConfigGeneratorSave_PM.Equals(sender))
 			{
@@ -582,6 +590,20 @@ namespace MCV_PC_Tool
 				{
 					ConfigGeneratorSetActive(true);
 				}
+			}
+		}
+
+		/// <summary>
+		/// New: the default motor and fan pair of the power size chosen in psc, loaded as Open
+		/// loads a file. Cancel loads nothing.
+		/// </summary>
+		private void ConfigGenerator_NewConfig(bool ac)
+		{
+			if (psc != null && psc.ShowDialog(this) == DialogResult.OK
+				&& this.ConfigGenerator_OpenConfig(psc.SelectedPowerSize.MotorConfigFilename, ac)
+				&& this.ConfigGenerator_OpenConfig(psc.SelectedPowerSize.FanConfigFilename, ac))
+			{
+				ConfigGeneratorSetActive(true);
 			}
 		}
 

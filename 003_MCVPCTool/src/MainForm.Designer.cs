@@ -2274,11 +2274,13 @@ namespace MCV_PC_Tool
             this.buttonMotorFanConfigGetGridConfig.Click += new System.EventHandler(this.ButtonMotorFanConfig_GetConfigFromMCVClick);
             this.buttonMotorFanConfigGetUserConfig.Click += new System.EventHandler(this.ButtonMotorFanConfig_GetConfigFromMCVClick);
             this.buttonMotorFanConfigSendConfig.Click += new System.EventHandler(this.ButtonMotorFanConfig_SendConfigToMCVClick);
+            this.buttonConfigGeneratorNewConfig_PM.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_PM);
             this.buttonConfigGeneratorAutoGain_PM.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_PM);
             this.buttonConfigGeneratorOpen_PM.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_PM);
             this.buttonConfigGeneratorSave_PM.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_PM);
             this.buttonConfigGeneratorSendConfigToDrive_PM.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_PM);
             this.buttonConfigGeneratorGetConfigFromDrive_PM.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_PM);
+            this.buttonConfigGeneratorNewConfig_AC.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_AC);
             this.buttonConfigGeneratorAutoGain_AC.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_AC);
             this.buttonConfigGeneratorOpen_AC.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_AC);
             this.buttonConfigGeneratorSave_AC.Click += new System.EventHandler(this.ButtonConfigGeneratorClick_AC);

@@ -195,6 +195,61 @@ namespace MCV.Tests
 			}
 		}
 
+		[Fact]
+		public void GeneratorNewLoadsTheChosenDefaultPair()
+		{
+			using (FormHarness window = new FormHarness(this.drive))
+			{
+				window.SelectTab("tabPageConfigGenerator");
+				IAsyncResult click = window.Form.BeginInvoke((Action)(() => window.Field<Button>("buttonConfigGeneratorNewConfig_PM").PerformClick()));
+				Form chooser = null;
+				for (int i = 0; i < 100 && chooser == null; i++)
+				{
+					System.Threading.Thread.Sleep(100);
+					chooser = window.Ui(() => Application.OpenForms.OfType<MCV_PC_Tool.ConfigGeneratorPowersizeChooser>().FirstOrDefault(f => f.Visible));
+				}
+				Assert.Equal(new[] { "750 W" }, window.Ui(() => chooser.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray()));
+				window.Ui(() => ((Button)chooser.AcceptButton).PerformClick());
+				window.Form.EndInvoke(click);
+
+				Assert.Equal("750", window.Text("textBoxConfigGeneratorMotorMaxShaftPower"));
+				Assert.Equal("2.5", window.Text("textBoxConfigGeneratorMotorR"));
+				Assert.Equal("0.02", window.Text("textBoxConfigGeneratorFanInertia"));
+				Assert.True(window.Ui(() => window.Field<Button>("buttonConfigGeneratorAutoGain_PM").Enabled));
+			}
+		}
+
+		/// <summary>
+		/// A load takes the bandwidth of the loaded gains (Kp d 24 on L_d 0.012 H: 2000 rad/s), not the
+		/// one the d bar was moved to before, so the bar scales from it.
+		/// </summary>
+		[Fact]
+		public void GeneratorBarAfterALoadScalesFromTheLoadedGains()
+		{
+			string motor = Path.Combine(Path.GetTempPath(), "mcv-editor-" + Guid.NewGuid().ToString("N") + ".mcf");
+			File.WriteAllBytes(motor, MotorFile(5));
+			try
+			{
+				using (FormHarness window = new FormHarness(this.drive))
+				{
+					window.SelectTab("tabPageConfigGenerator");
+					Call(window, "ConfigGenerator_OpenConfig", motor, false);
+					TrackBar bar = window.Field<TrackBar>("trackBarConfigGeneratorIRegGain_d");
+					window.Ui(() => bar.Value = 6);
+					Assert.Equal("42", window.Text("textBoxConfigGeneratorIReg_Kp_d"));
+
+					Call(window, "ConfigGenerator_OpenConfig", motor, false);
+					Assert.Equal(3, window.Ui(() => bar.Value));
+					window.Ui(() => bar.Value = 2);
+					Assert.Equal("18", window.Text("textBoxConfigGeneratorIReg_Kp_d"));
+				}
+			}
+			finally
+			{
+				File.Delete(motor);
+			}
+		}
+
 		/// <summary>
 		/// The y of the index-th point the speed response chart shows.
 		/// </summary>
