@@ -51,6 +51,7 @@ namespace MCV_PC_Tool
 			SetupEventDisable = true;
 			InitializeComponent();
 			SetupEventDisable = false;
+			NumericUpDownTakeTextOnLeave(this);
 			SetupEventHandler(null, EventArgs.Empty);
 			// The default production config differs from the controls' defaults only here.
 			SetNumericUpDownWithAutoLimit(numericUpDownProductionModbusAfterProgramming, productionConfig.ModbusIdAfterProgramming);
@@ -400,6 +401,29 @@ namespace MCV_PC_Tool
 				numericUpDown.Minimum = value;
 			}
 			numericUpDown.Value = value;
+		}
+
+		/// <summary>
+		/// Leaving a number field takes its text as its Value, within Minimum..Maximum, as .NET's
+		/// validation does: Mono 6.8 drops a one-key entry after a value set by code.
+		/// </summary>
+		private void NumericUpDownTakeTextOnLeave(Control parent)
+		{
+			foreach (Control control in parent.Controls)
+			{
+				NumericUpDown numericUpDown = control as NumericUpDown;
+				if (numericUpDown != null)
+				{
+					numericUpDown.Leave += (s, e) =>
+					{
+						if (Decimal.TryParse(numericUpDown.Text, out decimal typed))
+						{
+							numericUpDown.Value = Math.Max(numericUpDown.Minimum, Math.Min(numericUpDown.Maximum, typed));
+						}
+					};
+				}
+				NumericUpDownTakeTextOnLeave(control);
+			}
 		}
 
 		private string GetAccessLevelName(AccessLevel_t accessLevel)

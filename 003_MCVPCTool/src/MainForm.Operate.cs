@@ -216,8 +216,9 @@ namespace MCV_PC_Tool
 				flashLedOperateHMIManualOverrideActive.Active = data.HMIManualOverrride;
 			}
 
-			// A set point or start/stop the user changed keeps showing until it is written.
-			if (!operateDisableRPMSetAndON_OFF_Update)
+			// A set point or start/stop the user changed keeps showing until it is written, and a
+			// set point being typed is left alone until the field takes it (Return or leaving it).
+			if (!operateDisableRPMSetAndON_OFF_Update && !numericUpDownOperateRPMSet.ContainsFocus)
 			{
 				operateDisableRPMSetEvent = true;
 				numericUpDownOperateRPMSet.Value = Math.Min(numericUpDownOperateRPMSet.Maximum, data.PrcSet / 100m);

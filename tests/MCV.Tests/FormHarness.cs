@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -115,6 +116,21 @@ namespace MCV.Tests
 		{
 			this.Ui(() => this.Field<Button>(button).PerformClick());
 			this.WaitIdle();
+		}
+
+		/// <summary>
+		/// Types text into a number field as a user does: the field gets the focus and its text
+		/// box changes once a key. Leave the field by focusing another control.
+		/// </summary>
+		public void Type(string numericUpDown, string text)
+		{
+			this.Ui(() =>
+			{
+				NumericUpDown field = this.Field<NumericUpDown>(numericUpDown);
+				field.Focus();
+				for (int keys = 1; keys <= text.Length; keys++)
+					field.Controls.OfType<TextBox>().Single().Text = text.Substring(0, keys);
+			});
 		}
 
 		public string Text(string control)

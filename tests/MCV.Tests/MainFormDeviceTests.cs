@@ -155,6 +155,25 @@ namespace MCV.Tests
 		}
 
 		/// <summary>
+		/// A one-key entry is taken when the field is left (Mono ignores it after a value set by
+		/// code), so Set writes it.
+		/// </summary>
+		[Fact]
+		public void OneKeyEntryInANumberFieldIsSet()
+		{
+			using (FormHarness window = new FormHarness(this.drive))
+			{
+				window.SelectTab("tabPageConfigure");
+				string key = window.Ui(() => window.Field<NumericUpDown>("numericUpDownConfigureRampTimeDown").Value) == 7 ? "6" : "7";
+				window.Type("numericUpDownConfigureRampTimeDown", key);
+				window.Ui(() => window.Field<Button>("buttonConfigureSet").Focus());
+				window.Click("buttonConfigureSet");
+				Assert.Equal(ushort.Parse(key), window.Field<HoldingRegister_t>("holdingRegister")[HoldingRegister.RampDownTime]);
+				Assert.Equal(key, window.Text("numericUpDownConfigureRampTimeDown"));
+			}
+		}
+
+		/// <summary>
 		/// Operate polls until the condition holds, for at most 5 s.
 		/// </summary>
 		private static bool Operate(Mcv m, ref OperateData_t operate, Func<OperateData_t, bool> until)

@@ -66,6 +66,24 @@ namespace MCV.Tests
 			}
 		}
 
+		/// <summary>
+		/// Rounds run while the set point is typed; it is written once the field is left.
+		/// </summary>
+		[Fact]
+		public void TypedSetPointIsWrittenWhenTheFieldIsLeft()
+		{
+			using (FormHarness window = new FormHarness(this.drive))
+			{
+				ShowOperate(window);
+				ushort before = Until(window, d => true).PrcSet;
+				window.Type("numericUpDownOperateRPMSet", before == 3700 ? "38" : "37");
+				Thread.Sleep(600);
+				window.Ui(() => window.Field<Button>("buttonOperateResetAlarm").Focus());
+				Until(window, d => d.PrcSet == (before == 3700 ? 3800 : 3700));
+				window.SelectTab("tabPageInfo");
+			}
+		}
+
 		[Fact]
 		public void LogToFileAppendsACsvLinePerRound()
 		{
