@@ -119,6 +119,23 @@ namespace MCV.Tests
 		}
 
 		/// <summary>
+		/// Clicks a button whose handler shows a modal dialog, answers the dialog once it is open
+		/// (on the UI thread) and returns when the handler has returned.
+		/// </summary>
+		public void ClickAndAnswer(string button, Action<Form> answer)
+		{
+			IAsyncResult click = this.Form.BeginInvoke((Action)(() => this.Field<Button>(button).PerformClick()));
+			Form dialog = null;
+			for (int i = 0; i < 100 && dialog == null; i++)
+			{
+				Thread.Sleep(100);
+				dialog = this.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != this.Form));
+			}
+			this.Ui(() => answer(dialog));
+			this.Form.EndInvoke(click);
+		}
+
+		/// <summary>
 		/// Types text into a number field as a user does: the field gets the focus and its text
 		/// box changes once a key. Leave the field by focusing another control.
 		/// </summary>

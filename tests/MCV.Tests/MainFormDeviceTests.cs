@@ -52,21 +52,13 @@ namespace MCV.Tests
 		/// </summary>
 		private static void ClickAndAnswerFileDialog(FormHarness window, string button, string path, int fileType = 0)
 		{
-			IAsyncResult click = window.Form.BeginInvoke((Action)(() => window.Field<Button>(button).PerformClick()));
-			Form dialog = null;
-			for (int i = 0; i < 100 && dialog == null; i++)
-			{
-				Thread.Sleep(100);
-				dialog = window.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != window.Form));
-			}
-			window.Ui(() =>
+			window.ClickAndAnswer(button, dialog =>
 			{
 				ComboBox[] boxes = dialog.Controls.Cast<Control>().Where(c => c.GetType() == typeof(ComboBox)).Cast<ComboBox>().ToArray();
 				boxes[0].SelectedIndex = fileType;
 				boxes[1].Text = path;
 				dialog.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
 			});
-			window.Form.EndInvoke(click);
 		}
 
 		[Fact]

@@ -201,17 +201,13 @@ namespace MCV.Tests
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				window.SelectTab("tabPageConfigGenerator");
-				IAsyncResult click = window.Form.BeginInvoke((Action)(() => window.Field<Button>("buttonConfigGeneratorNewConfig_PM").PerformClick()));
-				Form chooser = null;
-				for (int i = 0; i < 100 && chooser == null; i++)
+				string[] powerSizes = null;
+				window.ClickAndAnswer("buttonConfigGeneratorNewConfig_PM", chooser =>
 				{
-					System.Threading.Thread.Sleep(100);
-					chooser = window.Ui(() => Application.OpenForms.OfType<MCV_PC_Tool.ConfigGeneratorPowersizeChooser>().FirstOrDefault(f => f.Visible));
-				}
-				Assert.Equal(new[] { "750 W" }, window.Ui(() => chooser.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray()));
-				window.Ui(() => ((Button)chooser.AcceptButton).PerformClick());
-				window.Form.EndInvoke(click);
-
+					powerSizes = chooser.Controls.OfType<ListBox>().Single().Items.Cast<string>().ToArray();
+					((Button)chooser.AcceptButton).PerformClick();
+				});
+				Assert.Equal(new[] { "750 W" }, powerSizes);
 				Assert.Equal("750", window.Text("textBoxConfigGeneratorMotorMaxShaftPower"));
 				Assert.Equal("2.5", window.Text("textBoxConfigGeneratorMotorR"));
 				Assert.Equal("0.02", window.Text("textBoxConfigGeneratorFanInertia"));

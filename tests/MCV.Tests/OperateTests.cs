@@ -75,11 +75,11 @@ namespace MCV.Tests
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				ShowOperate(window);
-				ushort before = Until(window, d => true).PrcSet;
-				window.Type("numericUpDownOperateRPMSet", before == 3700 ? "38" : "37");
+				ushort typed = (ushort)(Until(window, d => true).PrcSet == 3700 ? 38 : 37);
+				window.Type("numericUpDownOperateRPMSet", typed.ToString());
 				Thread.Sleep(600);
 				window.Ui(() => window.Field<Button>("buttonOperateResetAlarm").Focus());
-				Until(window, d => d.PrcSet == (before == 3700 ? 3800 : 3700));
+				Until(window, d => d.PrcSet == typed * 100);
 				window.SelectTab("tabPageInfo");
 			}
 		}
