@@ -984,6 +984,7 @@ namespace LANNERIO.MCV
 							}
 							else
 							{
+								success = false;
 								log.Debug("This is not a valid MOC firmware software for this product!");
 							}
 						}
@@ -994,6 +995,7 @@ namespace LANNERIO.MCV
 					}
 					catch (Exception ex)
 					{
+						success = false;
 						log.Debug(ex);
 					}
 				}

@@ -46,10 +46,14 @@ namespace MCV_PC_Tool
                         result.successful = m.GetStatusBits_OpenClose(out stateBits);
                     }
                     // HasProductID guards the same way for the info page, skipping the product ID
-                    // read on drives without it.
+                    // read on drives without it; they show an empty one.
                     if (result.successful && m.HasProductID)
                     {
                         result.successful = m.GetProductId_OpenClose(out productID);
+                    }
+                    else if (result.successful)
+                    {
+                        productID = new ProductID();
                     }
                 }
                 else if (buttonInfoProductIdSet.Equals(e.Argument))

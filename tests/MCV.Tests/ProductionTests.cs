@@ -74,6 +74,36 @@ namespace MCV.Tests
 		}
 
 		/// <summary>
+		/// A MOC step that does not program (its file missing, or named for another product)
+		/// fails the run, and the user config after it is not written.
+		/// </summary>
+		[Fact]
+		public void RecipeWhoseMocIsNotProgrammedFailsAndSkipsTheStepsAfterIt()
+		{
+			string folder = Path.Combine(Path.GetTempPath(), "mcv-production-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(folder);
+			try
+			{
+				MCV_Production_Config_t recipe = MCV_Production_Config_t.GetDefault();
+				recipe.MOC_ProgrammWrite = recipe.UserConfigWrite = true;
+				recipe.UserConfigFile = WriteConfig(folder, "User", 9, 309, "udf");
+				Mcv m = this.drive.NewMcv();
+				InputRegister_t inputs;
+				foreach (string moc in new[] { "1014_MOC_F_V252.srec", "1015_MOC_F_V252.srec" })
+				{
+					recipe.MOC_ProgrammFile = Path.Combine(folder, moc);
+					Assert.False(m.RunProductionConfigFile(recipe, 0), moc);
+				}
+				Assert.True(m.GetInputRegister_OpenClose(out inputs));
+				Assert.NotEqual(309, inputs.UserConfigVersion);
+			}
+			finally
+			{
+				Directory.Delete(folder, true);
+			}
+		}
+
+		/// <summary>
 		/// Every Production control is set, the recipe saved, the controls changed and the recipe
 		/// opened again: saving once more (as Start, through SyncProductionConfig) gives the same
 		/// file, the flags the tab has no control for included. A file that is not a recipe throws
