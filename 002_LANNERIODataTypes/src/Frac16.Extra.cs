@@ -6,14 +6,14 @@ namespace LANNERIO.DataTypes
     public partial struct Frac16 : IComparable
     {
         /// <summary>
-        /// The casts throw OverflowException when the number is out of range, so the clamping
-        /// branches here are never reached for such input.
+        /// A number out of range is clamped to MaxValue or MinValue; it is compared as a float,
+        /// since the cast throws OverflowException for it.
         /// </summary>
         public static Frac16 ToFrac16(float number)
         {
-            if ((Frac16)number > MaxValue)
+            if (number > (float)MaxValue)
                 return MaxValue;
-            else if ((Frac16)number < MinValue)
+            else if (number < (float)MinValue)
                 return MinValue;
             else
                 return (Frac16)number;
@@ -26,8 +26,8 @@ namespace LANNERIO.DataTypes
         }
         public int CompareTo(object obj)
         {
-            // A null argument throws instead of sorting first as IComparable suggests.
-            if (obj == null) throw new NullReferenceException();
+            // A null argument sorts first, as IComparable requires.
+            if (obj == null) return 1;
             if (obj is Frac16)
             {
                 Frac16 objFrac16 = (Frac16)obj;

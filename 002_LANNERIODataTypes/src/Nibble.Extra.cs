@@ -7,8 +7,8 @@ namespace LANNERIO.DataTypes
     {
         public int CompareTo(object obj)
         {
-            // A null argument throws instead of returning 1.
-            if (obj == null) throw new NullReferenceException();
+            // A null argument sorts first, as IComparable requires.
+            if (obj == null) return 1;
             if (obj is Nibble)
             {
                 Nibble objNibble = (Nibble)obj;

@@ -7,13 +7,12 @@ namespace LANNERIO.DataTypes
     {
         public int CompareTo(object obj)
         {
-            // A null argument throws instead of returning 1.
-            if (obj == null) throw new NullReferenceException();
+            // A null argument sorts first, as IComparable requires.
+            if (obj == null) return 1;
             if (obj is SFrac16)
             {
                 SFrac16 objSFrac16 = (SFrac16)obj;
-                // The comparison goes through float, so it can order values differently from the <
-                // and > operators.
+                // The comparison goes through float, as the < and > operators do.
                 return ((float)this).CompareTo((float)objSFrac16);
             }
             else

@@ -31,19 +31,17 @@ namespace LANNERIO.DataTypes
         public static SFrac16 operator +(SFrac16 x, SFrac16 y)
         {
             // Both mantissas are halved so their sum cannot overflow a short, and the one with the
-            // smaller scale is shifted further to align exponents. The result scale is the larger
-            // scale plus one.
+            // smaller scale is shifted further to align exponents (at most 31 bits, as an int
+            // shift count is taken modulo 32). The result scale is the larger scale plus one.
             int re = checked(x.scale - y.scale);
             if (re > 0)
             {
-                x.value = checked((short)((x.value >> 1) + (y.value >> (re + 1))));
+                x.value = checked((short)((x.value >> 1) + (y.value >> Math.Min(re + 1, 31))));
                 x.scale = checked(++x.scale);
             }
             else
             {
-                // Operator precedence makes this x.value >> (-re + 1): the shift is applied after
-                // adding 1.
-                x.value = checked((short)((x.value >> -(re) + 1) + (y.value >> 1)));
+                x.value = checked((short)((x.value >> Math.Min(-re + 1, 31)) + (y.value >> 1)));
                 x.scale = checked(++y.scale);
             }
             return Scale(x);
@@ -70,12 +68,12 @@ namespace LANNERIO.DataTypes
             int re = checked(x.scale - y.scale);
             if (re > 0)
             {
-                x.value = checked((short)((x.value >> 1) - (y.value >> (re + 1))));
+                x.value = checked((short)((x.value >> 1) - (y.value >> Math.Min(re + 1, 31))));
                 x.scale = checked(++x.scale);
             }
             else
             {
-                x.value = checked((short)((x.value >> -(re) + 1) - (y.value >> 1)));
+                x.value = checked((short)((x.value >> Math.Min(-re + 1, 31)) - (y.value >> 1)));
                 x.scale = checked(++y.scale);
             }
             return Scale(x);
@@ -156,16 +154,15 @@ namespace LANNERIO.DataTypes
             return x >= (SFrac16)(short)0 ? x : -x;
         }
         /// <summary>
-        /// Normalises the value by shifting the mantissa left until |value| &gt;= 0x4000 (0.5),
-        /// lowering scale by one per step; a zero mantissa is left as it is.
+        /// Normalises the value by shifting the mantissa left until |value| &gt;= 0x4000 (0.5) or
+        /// the scale is -128, lowering scale by one per step; a zero mantissa gets scale 0.
         /// </summary>
         public static SFrac16 Scale(SFrac16 x)
         {
-            // A mantissa of zero keeps its scale, so == can treat two zeros with different scales
-            // as unequal.
+            // Zero has the one form 0 * 2^0, so == finds it equal to any other zero.
             if (x.value != 0)
             {
-                while (Math.Abs((int)x.value) < 0x4000)
+                while (Math.Abs((int)x.value) < 0x4000 && x.scale > sbyte.MinValue)
                 {
                     x.value = checked((short)(x.value << 1));
                     x.scale = checked(--x.scale);
@@ -176,6 +173,10 @@ namespace LANNERIO.DataTypes
                         break;
                     }
                 }
+            }
+            else
+            {
+                x.scale = 0;
             }
             return x;
         }

@@ -23,6 +23,8 @@ namespace MCV.Tests
 			Assert.Equal(Frac16.MaxValue, -Frac16.MinValue);
 			Assert.Equal(Frac16.MinValue, new Frac16(-5) / new Frac16(0));
 			Assert.Throws<OverflowException>(() => { Frac16 x = 1.5f; });
+			Assert.Equal(Frac16.MaxValue, Frac16.ToFrac16(1.5f));
+			Assert.Equal(Frac16.MinValue, Frac16.ToFrac16ByScale(-3, 2));
 		}
 
 		[Fact]
@@ -64,6 +66,13 @@ namespace MCV.Tests
 			Assert.Equal(5.0f, (float)((SFrac16)3.0f + (SFrac16)2.0f));
 			Assert.Equal(6.0f, (float)((SFrac16)3.0f * (SFrac16)2.0f));
 			Assert.Equal(3.0f, (float)SFrac16.Abs((SFrac16)(-3.0f)));
+			// Scales 42 apart: the quarter is shifted out entirely.
+			SFrac16 big = 1099511627776f, quarter = 0.25f;
+			Assert.Equal(1099511627776f, (float)(big + quarter));
+			Assert.Equal(1099511627776f, (float)(quarter + big));
+			Assert.Equal(1099511627776f, (float)(big - quarter));
+			Assert.Equal(-(float)SFrac16.Epsilon, (float)(-SFrac16.Epsilon));
+			Assert.True(big - big == (SFrac16)0.0f);
 		}
 
 		[Fact]
