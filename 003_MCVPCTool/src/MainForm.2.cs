@@ -208,7 +208,7 @@ namespace MCV_PC_Tool
             {
                 // GetFullPath throws for empty or malformed input. Those cases fall back to the
                 // dialog's default folder rather than failing the save.
-                sfd.InitialDirectory = Path.GetFullPath(preSelectedFile);
+                sfd.InitialDirectory = Path.GetDirectoryName(Path.GetFullPath(preSelectedFile));
             }
             catch (Exception e)
             {
@@ -657,8 +657,8 @@ namespace MCV_PC_Tool
 		/// <summary>
 		/// Programs the chosen MCU from its firmware text box. For Developer or higher and a device
 		/// Version of 219 or more, the lock is read and cleared first. If it was set, it is locked
-		/// again after programming. The returned value is the relock result, not the programming
-		/// result, when a relock happens.
+		/// again after programming. The returned value is true only when programming and, if it
+		/// happens, the relock both succeed.
 		/// </summary>
 		private Boolean AllowFirmwareUpdateEvenIfFirmwareIsLocked(MCV mcv, MCU mcu)
 		{
@@ -685,11 +685,11 @@ namespace MCV_PC_Tool
 					log.Debug(String.Format("Got unhandled MCU type: {0}", mcu));
 					break;
 			}
-			// Relocking runs even if programming failed, so a cleared lock is always restored. Its
-			// result overwrites the programming result.
+			// Relocking runs even if programming failed, so a cleared lock is always restored. A
+			// failed programming stays a failure.
 			if (firmwareLocked)
 			{
-				result = mcv.LockTheFirmware_OpenClose();
+				result = mcv.LockTheFirmware_OpenClose() && result;
 			}
 			return result;
 		}

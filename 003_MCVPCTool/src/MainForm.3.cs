@@ -368,37 +368,40 @@ namespace MCV_PC_Tool
                         // to be BACNet only, therefore check that the device is correctly setup, before settings the hardware values
                         if (coilsBits.ProtocolAutodetect)
                         {
-                            if (Coils_t.Protocol_t.BACnet_only == coilsBits.ActiveProtocol)
+                            // One TopMost owner keeps the dialogs below above other windows, since
+                            // this code runs on a worker thread; it is disposed with the block.
+                            using (Form owner = new Form { TopMost = true })
                             {
-                                // BACnet only would cut this tool off from the device, so the user
-                                // must confirm explicitly. Cancel is the default button. The
-                                // TopMost owner form keeps the dialog above other windows, since
-                                // this code runs on a worker thread.
-                                if (MessageBox.Show(
-                                    new Form { TopMost = true },
-                                        "Only BACnet is selected as protocol. It not longer possible to configure the device, with this program if you continue." +
-                                        System.Environment.NewLine +
-                                        "Continue?",
-                                        "Warning",
-                                        MessageBoxButtons.OKCancel,
-                                        MessageBoxIcon.Warning,
-                                        MessageBoxDefaultButton.Button2
-                                    ) != DialogResult.OK)
+                                if (Coils_t.Protocol_t.BACnet_only == coilsBits.ActiveProtocol)
                                 {
-                                    // When the user declines, the write is skipped and the
-                                    // read-back below is skipped too, so the cached registers keep
-                                    // the unsent edits.
-                                    result.successful = false;
+                                    // BACnet only would cut this tool off from the device, so the user
+                                    // must confirm explicitly. Cancel is the default button.
+                                    if (MessageBox.Show(
+                                        owner,
+                                            "Only BACnet is selected as protocol. It not longer possible to configure the device, with this program if you continue." +
+                                            System.Environment.NewLine +
+                                            "Continue?",
+                                            "Warning",
+                                            MessageBoxButtons.OKCancel,
+                                            MessageBoxIcon.Warning,
+                                            MessageBoxDefaultButton.Button2
+                                        ) != DialogResult.OK)
+                                    {
+                                        // When the user declines, the write is skipped and the
+                                        // read-back below is skipped too, so the cached registers keep
+                                        // the unsent edits.
+                                        result.successful = false;
+                                    }
                                 }
-                            }
-                            // Only an informational note is shown here. With a nonzero alternative
-                            // ID, the fixed-Modbus mode uses that ID, and the write still goes
-                            // ahead.
-                            if (Coils_t.Protocol_t.ModBus_default == coilsBits.ActiveProtocol && holdingRegister[HoldingRegister.ModbusID] != (UInt16)0)
-                            {
-                                MessageBox.Show(
-                                    new Form { TopMost = true },
-                                    "Fixed Modbus is selcted. The Alternativ ModbusId [" + holdingRegister[HoldingRegister.ModbusID] + "] is used in combination with LANNERIO Default comport settings");
+                                // Only an informational note is shown here. With a nonzero alternative
+                                // ID, the fixed-Modbus mode uses that ID, and the write still goes
+                                // ahead.
+                                if (Coils_t.Protocol_t.ModBus_default == coilsBits.ActiveProtocol && holdingRegister[HoldingRegister.ModbusID] != (UInt16)0)
+                                {
+                                    MessageBox.Show(
+                                        owner,
+                                        "Fixed Modbus is selcted. The Alternativ ModbusId [" + holdingRegister[HoldingRegister.ModbusID] + "] is used in combination with LANNERIO Default comport settings");
+                                }
                             }
                         }
 
@@ -442,7 +445,7 @@ namespace MCV_PC_Tool
                     try
                     {
                         // If MOC or AOC bootversion is 0 then we need to get it
-                        if ((((UInt16)inputRegister.AOC_BootVersion == 0) || ((UInt16)inputRegister.MOC_BootVersion == 0)) && buttonFirmwareAOCDownload.Equals(e.Argument) || buttonFirmwareMOCDownload.Equals(e.Argument))
+                        if ((((UInt16)inputRegister.AOC_BootVersion == 0) || ((UInt16)inputRegister.MOC_BootVersion == 0)) && (buttonFirmwareAOCDownload.Equals(e.Argument) || buttonFirmwareMOCDownload.Equals(e.Argument)))
                         {
                             m.GetInputRegister_OpenClose(out inputRegister);
                             // This logs only when both boot versions are still zero after the
@@ -473,11 +476,10 @@ namespace MCV_PC_Tool
                                 {
                                     result.successful = m.ProgramAOC_OpenClose(textBoxFirmwareAOCFile.Text, -1);
                                 }
-                                // A failed upload is replaced by the result of the lock check, so
-                                // a locked drive reports through its own message box instead of a
-                                // generic failure.
+                                // A failed upload stays a failure; a locked drive also says so in
+                                // its own message box.
                                 if (!result.successful)
-                                    result.successful = CheckFirmwareLockAndGiveErrorMessageBoxWhenItIsSet(m);
+                                    CheckFirmwareLockAndGiveErrorMessageBoxWhenItIsSet(m);
                             }
                             else
                             {
@@ -506,7 +508,7 @@ namespace MCV_PC_Tool
                                     result.successful = m.ProgramMOC_OpenClose(textBoxFirmwareMOCFile.Text);
                                 }
                                 if (!result.successful)
-                                    result.successful = CheckFirmwareLockAndGiveErrorMessageBoxWhenItIsSet(m);
+                                    CheckFirmwareLockAndGiveErrorMessageBoxWhenItIsSet(m);
                             }
                             else
                             {

@@ -576,8 +576,8 @@ namespace MCV_PC_Tool
 			{
 				index = dataGridViewMotorFanConfig.CurrentRow.Index + 1;
 				// When the current row is the grid's empty new row, the insert goes before it
-				// rather than after it, unless it is the only row.
-				if (dataGridViewMotorFanConfig.CurrentRow.IsNewRow && dataGridViewMotorFanConfig.Rows.Count > 1)
+				// rather than after it, also when it is the only row.
+				if (dataGridViewMotorFanConfig.CurrentRow.IsNewRow)
 				{
 					index--;
 				}

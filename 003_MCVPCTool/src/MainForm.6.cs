@@ -87,9 +87,9 @@ namespace MCV_PC_Tool
             }
             if ((column == "ColumnValue") != InvertSelection || column == "")
             {
-                // The value is written through SetData only when both the value cell and the data
-                // type cell are filled. It is converted with dt, so a bad entry becomes the type's
-                // default value and not an exception.
+                // The value is written through SetData, the type's default value when the value
+                // cell or the data type cell is empty. It is converted with dt, so a bad entry
+                // becomes the type's default value and not an exception.
                 if (dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value != null && dataGridViewMotorFanConfig.Rows[index].Cells["ColumnDataType"].Value != null)
                 {
                     object value = DataGridViewMotorFanConfig_ConvertDataType(dataGridViewMotorFanConfig.Rows[index].Cells["ColumnValue"].Value, dt);
@@ -97,7 +97,7 @@ namespace MCV_PC_Tool
                 }
                 else
                 {
-                    ControllerMotorFanUserConfig.ContentDescriptions[index].DefaultValue = LANNERIO.MCV.Config_t.GetDefaultValue(ControllerMotorFanUserConfig.ContentDescriptions[index].DataType);
+                    ControllerMotorFanUserConfig.SetData(LANNERIO.MCV.Config_t.GetDefaultValue(ControllerMotorFanUserConfig.ContentDescriptions[index].DataType), index);
                 }
             }
             if ((column == "ColumnMin") != InvertSelection || column == "")
@@ -239,7 +239,7 @@ namespace MCV_PC_Tool
             if (ControllerMotorFanUserConfig.ContentDescriptions != null && ControllerMotorFanUserConfig.ContentDescriptions.Length > index)
             {
                 LANNERIO.MCV.Config_t.ContentDescription_t cd = ControllerMotorFanUserConfig.ContentDescriptions[index];
-                while (dataGridViewMotorFanConfig.Rows.Count < index)
+                while (dataGridViewMotorFanConfig.Rows.Count <= index)
                 {
                     dataGridViewMotorFanConfig.Rows.Add();
                 }

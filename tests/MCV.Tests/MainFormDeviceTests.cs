@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -267,6 +268,27 @@ namespace MCV.Tests
 				window.Ui(() => window.Field<TextBox>("textBoxFirmwareMotorFile").Text = motor);
 				window.Click("buttonFirmwareMotorDownload");
 				Assert.Equal("Var 33 Ver 2", window.Text("textBoxFirmwareMCFDriveVersion"));
+
+				// A locked drive is unlocked for the download and locked again after it; a file that
+				// is no S-record fails the download, and a message box tells of the lock.
+				File.WriteAllText(firmware, "no S-record");
+				Mcv m = this.drive.NewMcv();
+				Assert.True(m.LockTheFirmware_OpenClose());
+				bool? successful = null;
+				window.Ui(() => window.Field<BackgroundWorker>("backgroundWorkerGetVersion").RunWorkerCompleted += (s, e) => successful = successful ?? ((MCV_PC_Tool.BackgroundWorkerResult)e.Result).successful);
+				window.Ui(() => window.Field<Button>("buttonFirmwareMOCDownload").PerformClick());
+				Form box = null;
+				for (int i = 0; i < 100 && box == null; i++)
+				{
+					Thread.Sleep(100);
+					box = window.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != window.Form));
+				}
+				Assert.NotNull(box);
+				box.Invoke((Action)(() => box.Controls.OfType<Button>().First().PerformClick()));
+				window.WaitIdle();
+				Assert.False(successful);
+				bool locked;
+				Assert.True(m.ReadAndClearFirmwareLocked_OpenClose(out locked) && locked);
 			}
 		}
 	}

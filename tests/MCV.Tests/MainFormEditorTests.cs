@@ -116,6 +116,12 @@ namespace MCV.Tests
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				window.SelectTab("tabPageMotor_Fan_ControllerConfig");
+				// In the empty grid, its new row current, the first line goes before the new row.
+				window.Ui(() => Grid(window).CurrentCell = Grid(window).Rows[0].Cells[0]);
+				window.Click("buttonMotorFanConfigDescriptorInsertLine");
+				Assert.Single(Editor(window).ContentDescriptions);
+				Assert.True(window.Ui(() => Grid(window).Rows.Count == 2 && Grid(window).Rows[1].IsNewRow));
+
 				EditorLoad(window, "GridConfig.xml", new byte[] { 0, 4, 0, 1 });
 				window.Ui(() => Grid(window).CurrentCell = Grid(window).Rows[1].Cells[0]);
 				window.Click("buttonMotorFanConfigDescriptorInsertLine");
