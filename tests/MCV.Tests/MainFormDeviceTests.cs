@@ -276,15 +276,8 @@ namespace MCV.Tests
 				Assert.True(m.LockTheFirmware_OpenClose());
 				bool? successful = null;
 				window.Ui(() => window.Field<BackgroundWorker>("backgroundWorkerGetVersion").RunWorkerCompleted += (s, e) => successful = successful ?? ((MCV_PC_Tool.BackgroundWorkerResult)e.Result).successful);
-				window.Ui(() => window.Field<Button>("buttonFirmwareMOCDownload").PerformClick());
-				Form box = null;
-				for (int i = 0; i < 100 && box == null; i++)
-				{
-					Thread.Sleep(100);
-					box = window.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != window.Form));
-				}
-				Assert.NotNull(box);
-				box.Invoke((Action)(() => box.Controls.OfType<Button>().First().PerformClick()));
+				// The job shows the box on its own thread.
+				window.ClickAndAnswer("buttonFirmwareMOCDownload", box => box.BeginInvoke((Action)(() => box.Controls.OfType<Button>().First().PerformClick())));
 				window.WaitIdle();
 				Assert.False(successful);
 				bool locked;
