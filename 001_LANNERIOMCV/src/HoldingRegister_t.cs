@@ -380,8 +380,7 @@ namespace LANNERIO.MCV
 		{
 			// The list order is the on-device index, so 57600 sits after 115200 at index 4.
 			// Reordering or inserting entries changes what every stored index means.
-			int[] ret = { 9600, 19200, 38400, 115200, 57600 };
-			return ret;
+			return new[] { 9600, 19200, 38400, 115200, 57600 };
 		}
 		public static int BaudRateToIndex(int baudrate)
 		{
@@ -441,9 +440,8 @@ namespace LANNERIO.MCV
 			}
 			set
 			{
-				// Comparing with 0 matches Parity.None, whose numeric value is 0. Mark and Space
-				// throw.
-				if (value == 0)
+				// Mark and Space throw.
+				if (value == Parity.None)
 					this[HoldingRegister.Parity] = 0;
 				else if (value == Parity.Odd)
 					this[HoldingRegister.Parity] = 1;
@@ -1043,8 +1041,8 @@ namespace LANNERIO.MCV
 				// word shifted up by 16. For example, Hi = 0x0001 and Lo = 0x0002 give 65538. A
 				// high word of 0x8000 or above makes the result negative, because the sum goes
 				// into a signed Int32.
-				Int32 instanceNumber = (ushort)this[HoldingRegister.BACnetDeviceObjectInstanceHIGH];
-				instanceNumber = (instanceNumber << 16) + (ushort)this[HoldingRegister.BACnetDeviceObjectInstanceLOW];
+				Int32 instanceNumber = this[HoldingRegister.BACnetDeviceObjectInstanceHIGH];
+				instanceNumber = (instanceNumber << 16) + this[HoldingRegister.BACnetDeviceObjectInstanceLOW];
 				return instanceNumber;
 			}
 			set
@@ -1052,8 +1050,8 @@ namespace LANNERIO.MCV
 				// Splits the value into a low and a high 16-bit word, writing the low word first.
 				// A negative value is stored through its two's-complement bits, so reading it back
 				// through the getter gives the same int.
-				this[HoldingRegister.BACnetDeviceObjectInstanceLOW] = (ushort)((value) & (ushort)0xffff);
-				this[HoldingRegister.BACnetDeviceObjectInstanceHIGH] = (ushort)((value >> 16) & (ushort)0xffff);
+				this[HoldingRegister.BACnetDeviceObjectInstanceLOW] = (ushort)(value & 0xffff);
+				this[HoldingRegister.BACnetDeviceObjectInstanceHIGH] = (ushort)((value >> 16) & 0xffff);
 			}
 		}
 	}

@@ -90,11 +90,11 @@ namespace LANNERIO.MCV
 		/// <summary>
 		/// A block shorter than Size decodes as if padded with zeros; bytes past Size are ignored.
 		/// </summary>
-		public LogData(byte[] data, float waterMeter, ushort powerOnCyclesCounter, Version_t version)
+		public LogData(byte[] data, float totalPowerConsumption, ushort powerOnCyclesCounter, Version_t version)
 		{
 			this.data = data;
 			Version = version;
-			TotalPowerConsumption = waterMeter;
+			TotalPowerConsumption = totalPowerConsumption;
 			PowerOnCyclesCounter = powerOnCyclesCounter;
 
 			byte[] block = new byte[Size];

@@ -123,9 +123,7 @@ namespace LANNERIO.MCV
 		}
 		public bool ClearLog_OpenClose()
 		{
-			bool success = false;
-			success = SerialPortOpenRunClose(() => ClearLog(), ConnectMode.OpenPortPreable);
-			return success;
+			return SerialPortOpenRunClose(() => ClearLog(), ConnectMode.OpenPortPreable);
 		}
 
 		public LogData GetLog()
@@ -134,22 +132,21 @@ namespace LANNERIO.MCV
 
 			SetPassword(PASSWORDS.LOG_DATA, false);
 			log = modbusPort.OJWriteCommand<byte[]>(OJ_SUB_cmd.GetDataLog);
-			float waterMeter = 0; 
-			// The water meter is read from version 207 on, and the power-on counter from version
-			// 208 on. On older versions both stay at 0.
+			float totalPowerConsumption = 0; 
+			// The total power consumption is read from version 207 on, and the power-on counter
+			// from version 208 on. On older versions both stay at 0.
 			if (this.CompatibleVersion >= 207)
 			{
-				ushort[] waterLog = ReadInputRegister(InputRegister.TOTOAL_POWER_CONSUMPTION_Wh, 3);
+				ushort[] powerConsumptionRegisters = ReadInputRegister(InputRegister.TOTOAL_POWER_CONSUMPTION_Wh, 3);
 				 
-				waterMeter = InputRegister_t.GetTotalPowerConsumtion(waterLog[0], waterLog[1], waterLog[2]);
+				totalPowerConsumption = InputRegister_t.GetTotalPowerConsumtion(powerConsumptionRegisters[0], powerConsumptionRegisters[1], powerConsumptionRegisters[2]);
 			}
 			ushort powerOnCyclesCounter=0;
 			if (this.CompatibleVersion >= 208)
 			{
 				powerOnCyclesCounter = ReadInputRegister(InputRegister.MOC_PowerOnCyclesCounter);
 			}
-			LogData retval = new LogData(log, waterMeter, powerOnCyclesCounter,CompatibleVersion);
-			return retval;
+			return new LogData(log, totalPowerConsumption, powerOnCyclesCounter,CompatibleVersion);
 		}
 
 		public bool GetLog_OpenClose(out LogData LogData)
@@ -275,12 +272,10 @@ namespace LANNERIO.MCV
 
 		public bool ProgramAOC_OpenClose(string filename, int modbusIdAfterPrograming)
 		{
-			bool success = false;
 			OnStatusUpdate("Read file : " + filename);
 			string[] filedata = System.IO.File.ReadAllLines(filename);
 			OnStatusUpdate("Start programing of AOC");
-			success = ProgramAPP_OpenClose(filedata, LANNERIO.DV.Common.MCU.AOC, modbusIdAfterPrograming);
-			return success;
+			return ProgramAPP_OpenClose(filedata, LANNERIO.DV.Common.MCU.AOC, modbusIdAfterPrograming);
 		}
 
 		public bool ProgramMOC_OpenClose(string filename)
@@ -307,7 +302,6 @@ namespace LANNERIO.MCV
 		
 		public bool SendConfigController_OpenClose(string filename)
 		{
-			bool success = false;
 			OnStatusUpdate("Send controller config");
 			
 			var fileinfo = new System.IO.FileInfo(filename);
@@ -318,8 +312,7 @@ namespace LANNERIO.MCV
 
 			OnStatusUpdate("Read file : " + filename);
 			Byte[] data = System.IO.File.ReadAllBytes(filename);
-			success = SendConfigController_OpenClose(data);
-			return success;
+			return SendConfigController_OpenClose(data);
 		}
 
 		public bool SendConfigController_OpenClose(byte[] data)
@@ -515,8 +508,7 @@ namespace LANNERIO.MCV
 		{
 			this.OnStatusUpdate("Read motor config");
 			this.SetPassword(PASSWORDS.MOTOR_CONFIG, false);
-			var retval = this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetMotorConfig);
-			return retval;
+			return this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetMotorConfig);
 		}
 
 		public bool GetMotorConfig_OpenClose(out byte[] data)
@@ -666,8 +658,7 @@ namespace LANNERIO.MCV
 		public byte[] GetFanConfig()
 		{
 			this.SetPassword(PASSWORDS.FAN_CONFIG, false);
-			var retval = this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetFanConfig);
-			return retval;
+			return this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetFanConfig);
 		}
 
 		public bool GetFanConfig_OpenClose(out byte[] data)
@@ -725,9 +716,7 @@ namespace LANNERIO.MCV
 			}
 
 			OnStatusUpdate("Send config file : " + filename);
-			bool success = SendConfigGrid_OpenClose(data);
-
-			return success;
+			return SendConfigGrid_OpenClose(data);
 		}
 
 		public bool SendConfigGrid_OpenClose(byte[] data)
@@ -791,8 +780,7 @@ namespace LANNERIO.MCV
 		public byte[] GetGridConfig()
 		{
 			this.SetPassword(PASSWORDS.GRID_CONFIG, false);
-			var retval = this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetGridConfig);
-			return retval;
+			return this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetGridConfig);
 		}
 
 		public bool GetGridConfig_OpenClose(out byte[] data)
@@ -813,7 +801,6 @@ namespace LANNERIO.MCV
 
 		public bool SendConfigUser_OpenClose(string fileName, bool clearPassword, bool ignoreVerificationError)
 		{
-			bool success = false;
 			OnStatusUpdate("Send user config");
 
 			var fileinfo = new System.IO.FileInfo(fileName);
@@ -822,8 +809,7 @@ namespace LANNERIO.MCV
 
 			OnStatusUpdate("Open file : " + fileName);
 			Byte[] data = System.IO.File.ReadAllBytes(fileName);
-			success = SendConfigUser_OpenClose(data, clearPassword, ignoreVerificationError);
-			return success;
+			return SendConfigUser_OpenClose(data, clearPassword, ignoreVerificationError);
 		}
 
 		/// <summary>
@@ -897,8 +883,7 @@ namespace LANNERIO.MCV
 		public byte[] GetUserConfig()
 		{
 			this.SetPassword(PASSWORDS.USER_CONFIG, false);
-			var retval = this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetUserConfig);
-			return retval;
+			return this.modbusPort.OJWriteCommand<Byte[]>(OJ_SUB_cmd.GetUserConfig);
 		}
 
 		public bool GetUserConfig_OpenClose(out byte[] data)
@@ -1551,7 +1536,7 @@ namespace LANNERIO.MCV
 		{
 
 			bool retval = false;
-			int tmpRetries = modbusPort.ReadTimeout;
+			int tmpReadTimeout = modbusPort.ReadTimeout;
 			byte tmpModBusSlaveAddress = modbusPort.ModBusSlaveAddress;
 			try
 			{
@@ -1584,7 +1569,7 @@ namespace LANNERIO.MCV
 			}
 			finally
 			{
-				modbusPort.ReadTimeout = tmpRetries;
+				modbusPort.ReadTimeout = tmpReadTimeout;
 				modbusPort.ModBusSlaveAddress = tmpModBusSlaveAddress;
 
 			}
@@ -2897,7 +2882,7 @@ namespace LANNERIO.MCV
 		public bool HasProductID { get { return GetHasProductID(this.CompatibleVersion); } }
 		public static bool GetHasProductID(Version_t ver)
 		{
-			return ver >= (Version_t)210;
+			return ver >= 210;
 		}
 
 		public bool GetMCV_Version()
@@ -2966,7 +2951,7 @@ namespace LANNERIO.MCV
 			ushort version;
 			if (this.SerialPortRun(ReadInputRegister, InputRegister.AOC_SW_VERSION, out version))
 			{
-				this.ActualVersion = (Version_t)version;
+				this.ActualVersion = version;
 
 				if (this.ActualVersion.IsDebugVersion)
 				{
@@ -2997,7 +2982,7 @@ namespace LANNERIO.MCV
 		{
 			ushort retval;
 			bool success = SerialPortOpenRunClose(ReadInputRegister, InputRegister.AOC_SW_VERSION, out retval, ConnectMode.OpenPortPreable);
-			ver = (Version_t)retval;
+			ver = retval;
 			return success;
 		}
 
@@ -3075,12 +3060,12 @@ namespace LANNERIO.MCV
 		}
 		public static bool HasBACnet(Version_t aocVersion)
 		{
-			return aocVersion >= (Version_t)0xFA;
+			return aocVersion >= 0xFA;
 		}
 
 		public static bool HasGOC(Version_t aocVersion, Version_t gocVersion)
 		{
-			return aocVersion >= (Version_t)0xFA && (ushort)gocVersion != 0;
+			return aocVersion >= 0xFA && (ushort)gocVersion != 0;
 		}
 
 		//Coils

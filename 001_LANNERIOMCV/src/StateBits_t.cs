@@ -15,13 +15,13 @@ namespace LANNERIO.MCV
         {
             // With no version, Version keeps its default value, so the filters below keep only
             // entries whose VersionMin..VersionMax range holds that default.
-            data = new bool[(int) MCV.GetStateBitCountMax()];
+            data = new bool[MCV.GetStateBitCountMax()];
         }
 
         public StateBits_t(Version_t ver)
         {
             Version = ver;
-            data = new bool[(int) MCV.GetStateBitCount(Version,0)];
+            data = new bool[MCV.GetStateBitCount(Version,0)];
         }
 
         public StateBits_t(Version_t ver, bool[] data)
@@ -42,7 +42,7 @@ namespace LANNERIO.MCV
                 // Array.Resize makes a new array only when the length changes, so if the count for
                 // ver already equals the source length the two objects share storage. Growing pads
                 // the new bits with false and shrinking drops the high bits.
-                Array.Resize(ref data, (int) MCV.GetStateBitCount(ver,0));
+                Array.Resize(ref data, MCV.GetStateBitCount(ver,0));
             }
             Version = ver;
         }
@@ -213,8 +213,7 @@ namespace LANNERIO.MCV
             {
                 // Both ends are inclusive and compared as ushort, so an entry with VersionMin 202
                 // and VersionMax MaxValue takes 202 itself and everything above it.
-                var info = (ushort)VersionMin <= (ushort)version && (ushort)version <= (ushort)VersionMax;
-                return info;
+                return (ushort)VersionMin <= (ushort)version && (ushort)version <= (ushort)VersionMax;
             }
 
             public bool ShowInStatus;
@@ -256,8 +255,7 @@ namespace LANNERIO.MCV
         private List<StatusBitInfo> GetActualStateBits()
         {
 
-            var result = StatusBitInfoList.Where(s => s.Compatible(Version)).ToList();
-              return result;
+            return StatusBitInfoList.Where(s => s.Compatible(Version)).ToList();
 
 
         }

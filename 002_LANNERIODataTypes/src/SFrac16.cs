@@ -11,7 +11,7 @@ namespace LANNERIO.DataTypes
         /// SFrac16 is a Q15 mantissa times 2^scale; Epsilon is 1/32768 * 2^-128, the smallest
         /// positive step.
         /// </summary>
-        public static readonly SFrac16 Epsilon = new SFrac16(1, -128);
+        public static readonly SFrac16 Epsilon = new SFrac16(1, sbyte.MinValue);
         public static readonly SFrac16 MaxValue = new SFrac16(short.MaxValue, sbyte.MaxValue);
         /// <summary>
         /// MinValue uses the largest scale, so it is the most negative value, -2^127.
