@@ -95,8 +95,8 @@ namespace MCV_PC_Tool
 			this.textBoxProductionGridConfigFiles.Text = productionConfig.GridConfigFile;
             this.textBoxProductionUserConfigFile.Text = productionConfig.UserConfigFile;
             this.checkBoxProductionWriteUserConfig.Checked = productionConfig.UserConfigWrite;
-            SetNumericUpDownWithAutoLimit(this.numericUpDownProductionMotorVariant, (Decimal)this.productionConfig.MotorVariant);
-            SetNumericUpDownWithAutoLimit(this.numericUpDownProductionFanVariant, (Decimal)this.productionConfig.FanVariant);
+            SetNumericUpDownWithAutoLimit(this.numericUpDownProductionMotorVariant, this.productionConfig.MotorVariant);
+            SetNumericUpDownWithAutoLimit(this.numericUpDownProductionFanVariant, this.productionConfig.FanVariant);
             this.checkBoxProductionSetDefaultMotorVariant.Checked = this.productionConfig.SetDefaultMotorVariant;
             this.checkBoxProductionSetDefaultFanVariant.Checked = this.productionConfig.SetDefaultFanVariant;
             this.checkBoxProductionModbusAfterProgramming.Checked = this.productionConfig.ChangeModbusIdAfterProgramming;
@@ -106,7 +106,7 @@ namespace MCV_PC_Tool
             {
                 this.productionConfig.ModbusIdAfterProgramming = 79;
             }
-            SetNumericUpDownWithAutoLimit(this.numericUpDownProductionModbusAfterProgramming, (Decimal)this.productionConfig.ModbusIdAfterProgramming);
+            SetNumericUpDownWithAutoLimit(this.numericUpDownProductionModbusAfterProgramming, this.productionConfig.ModbusIdAfterProgramming);
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace MCV_PC_Tool
         /// </summary>
         /// <param name="filter">The filter.</param>
         /// <param name="preSelectedFile"> file to preselect the filename and folder to select in dialog</param>
-        /// <param name="filename">The filename.</param>
+        /// <param name="filenames">The filenames.</param>
         /// <returns><c>true</c> if file was selected by user, <c>false</c> otherwise.</returns>
         private Boolean OpenOpenDialog(String filter, String preSelectedFile, out String[] filenames, Int32 preSelectedFilterIndex = 0)
         {
@@ -273,15 +273,15 @@ namespace MCV_PC_Tool
         /// </summary>
         /// <param name="filter">The filter.</param>
         /// <param name="preSelectedFile"> file to preselect the filename and folder to select in dialog</param>
-        /// <param name="filename">The filename.</param>
+        /// <param name="filenames">The filenames.</param>
         /// <returns><c>true</c> if file was selected by user, <c>false</c> otherwise.</returns>
-        private Boolean OpenOpenDialog(String filter, String preSelectedFile, Boolean multiSelect, out String[] filename, Int32 preSelectedFilterIndex = 0)
+        private Boolean OpenOpenDialog(String filter, String preSelectedFile, Boolean multiSelect, out String[] filenames, Int32 preSelectedFilterIndex = 0)
         {
             Boolean returnValue = false;
             OpenFileDialog ofd = new OpenFileDialog();
             // On cancel the caller still gets a one-element array, so indexing [0] is always
             // possible.
-            filename = new[] { "" };
+            filenames = new[] { "" };
             ofd.CheckFileExists = true;
             ofd.CheckPathExists = true;
             ofd.RestoreDirectory = true;
@@ -325,7 +325,7 @@ namespace MCV_PC_Tool
             if (ofd.ShowDialog() == DialogResult.OK)
             {
                 returnValue = true;
-                filename = ofd.FileNames;
+                filenames = ofd.FileNames;
             }
 			return returnValue;
         }
@@ -488,7 +488,7 @@ namespace MCV_PC_Tool
             }
 			else if (buttonProductionWriteControllerConfigSelect.Equals(sender) || buttonFirmwareControllerSelectFile.Equals(sender))
 			{
-				filter = "Controller Config file *.ccf|*.ccf|Legacy Controller Config File *.bin|*.bin";
+				filter = fileDialogFilterControllerConfig + "|" + fileDialogFilterControllerConfigLegacy;
 			}
             else if(buttonProductionWriteMotorConfigSelect.Equals(sender) || buttonFirmwareMotorSelectFile.Equals(sender))
             {
@@ -504,7 +504,7 @@ namespace MCV_PC_Tool
 			}
 			else if (buttonProductionWriteUserConfigSelect.Equals(sender) || buttonFirmwareUserSelectFile.Equals(sender))
             {
-                filter = "User Data File *.udf|*.udf|Legacy User Data File *.bin|*.bin";
+                filter = fileDialogFilterUserData + "|" + fileDialogFilterUserDataLegacy;
             }
 
             // If a sender matches no filter branch, the filter stays empty and the dialog still

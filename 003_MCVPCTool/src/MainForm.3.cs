@@ -87,11 +87,11 @@ namespace MCV_PC_Tool
                 {
                     // The variant deleted is the one currently cached in the holding register, so
                     // the register should be fresh from the last Get.
-                    result.successful = m.DeleteMotorConfig_OpenClose((ushort)holdingRegister[HoldingRegister.MotorCfg]);
+                    result.successful = m.DeleteMotorConfig_OpenClose(holdingRegister[HoldingRegister.MotorCfg]);
                 }
                 else if (buttonConfigureFanVariantDelete.Equals(e.Argument))
                 {
-                    result.successful = m.DeleteFanConfig_OpenClose((ushort)holdingRegister[HoldingRegister.FanConfig]);
+                    result.successful = m.DeleteFanConfig_OpenClose(holdingRegister[HoldingRegister.FanConfig]);
                 }
                 else if (buttonConfigureMotorVariantDeleteAll.Equals(e.Argument))
                 {
@@ -112,7 +112,7 @@ namespace MCV_PC_Tool
                     // The value in the numeric field wins over the cached register. The register
                     // is overwritten before sending so that the cache matches what is written to
                     // the drive.
-                    if ((Decimal)holdingRegister[HoldingRegister.Drive_Type] != numericUpDownConfigureDriveType.Value)
+                    if (holdingRegister[HoldingRegister.Drive_Type] != numericUpDownConfigureDriveType.Value)
                     {
                         // buttonConfigureSetDriveType takes the value from input field
                         holdingRegister[HoldingRegister.Drive_Type] = (ushort)numericUpDownConfigureDriveType.Value;
@@ -396,7 +396,7 @@ namespace MCV_PC_Tool
                                 // Only an informational note is shown here. With a nonzero alternative
                                 // ID, the fixed-Modbus mode uses that ID, and the write still goes
                                 // ahead.
-                                if (Coils_t.Protocol_t.ModBus_default == coilsBits.ActiveProtocol && holdingRegister[HoldingRegister.ModbusID] != (UInt16)0)
+                                if (Coils_t.Protocol_t.ModBus_default == coilsBits.ActiveProtocol && holdingRegister[HoldingRegister.ModbusID] != 0)
                                 {
                                     MessageBox.Show(
                                         owner,

@@ -627,9 +627,9 @@ namespace MCV_PC_Tool
         {
             dataGridViewLogAlarm.Rows.Clear();
             // logData must be set before this is called. It is read without a null check.
-            foreach (LogDataType2 e in logData.AlarmLog)
+            foreach (LogDataType2 alarm in logData.AlarmLog)
             {
-                dataGridViewLogAlarm.Rows.Add(new object[] { e.Time, e.Duration.ToString("s"), e.Type });
+                dataGridViewLogAlarm.Rows.Add(new object[] { alarm.Time, alarm.Duration.ToString("s"), alarm.Type });
             }
 
             //Update Max Data Tab
@@ -657,7 +657,7 @@ namespace MCV_PC_Tool
 
             // Logs older than version 207 have no power total. The field and its clear button are
             // disabled, and the field names the log version instead.
-            if (logData.Version >= (Version_t)207)
+            if (logData.Version >= 207)
             {
                 textBoxLogTotalPowerConsumption.Enabled = true;
                 buttonLogClearTotalPowerConsumption.Enabled = true;
@@ -674,7 +674,7 @@ namespace MCV_PC_Tool
         private void tabPageConfigureInit()
         {
             //Inputregister version is 0 when invoked, so we need to make upper limit visible.
-            tabPageConfigurePopultate((Version_t)200);
+            tabPageConfigurePopultate(200);
             // The drive type handler is called directly with null arguments so the dependent
             // controls start out consistent.
             NumericUpDownConfigureDriveTypeValueChanged(null, null);

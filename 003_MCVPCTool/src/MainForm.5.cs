@@ -216,15 +216,13 @@ namespace MCV_PC_Tool
 		private void ButtonMotorFanConfig_OpenConfigClick(object sender, EventArgs e)
 		{
             string fileName;
-            string filter = "";
-
-            filter = "Motor config file *.mcf|*.mcf|Fan Config File *.fcf|*.fcf|Grid Config File *.gcf|*.gcf";
+            string filter = fileDialogFilterMotorConfig + "|" + fileDialogFilterFanConfig + "|" + fileDialogFilterGridConfig;
             // Controller config files can only be picked at the OJINTERN access level.
             if (AccessLevel == AccessLevel_t.OJINTERN)
             {
-                filter += "|Controller Config file *.ccf|*.ccf";
+                filter += "|" + fileDialogFilterControllerConfig;
             }
-            filter += "|User Data File *.udf|*.udf";
+            filter += "|" + fileDialogFilterUserData;
 
             // The chosen config type's position plus one is passed along, so the first combo entry
             // maps to 1.
@@ -266,10 +264,10 @@ namespace MCV_PC_Tool
                     // data is kept.
                     if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.UserConfigVersion1)
                     {
-                        object buildNumber = ControllerMotorFanUserConfig.GetData("Version", 1);
-                        if (buildNumber != null)
+                        object udfVersion = ControllerMotorFanUserConfig.GetData("Version", 1);
+                        if (udfVersion != null)
                         {
-                            ushort structureVersion = LANNERIO.MCV.MCV.GetUsesUDFStructureVersionFromUDFVersion((ushort)buildNumber);
+                            ushort structureVersion = LANNERIO.MCV.MCV.GetUsesUDFStructureVersionFromUDFVersion((ushort)udfVersion);
                             if (structureVersion == 2)
                             {
                                 pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" + ConfigurationManager.AppSettings["UserConfigDescriptorFileVersion2"];
@@ -295,7 +293,7 @@ namespace MCV_PC_Tool
                         // entry is 2, the descriptions are replaced with the AC descriptor and the
                         // data is kept.
                         byte type = ControllerMotorFanUserConfig.GetData<byte>("MotorType", 1);
-                        if (type == 2)
+                        if (type == (byte)MotorType_t.AC3ph)
                         {
                             pathFileName = ConfigurationManager.AppSettings["ConfigPath"] + "\\" +
                                                            ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
@@ -329,7 +327,6 @@ namespace MCV_PC_Tool
 		private void ButtonMotorFanConfig_SaveConfigClick(object sender, EventArgs e)
 		{
 			string filter = "";
-			string defaultExt = "";
 			string dlgFileName;
 			// ContentDescriptions is null until a descriptor has been loaded, so there is nothing
 			// to save.
@@ -341,31 +338,26 @@ namespace MCV_PC_Tool
 			if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.Motor)
 			{
 				filter = fileDialogFilterMotorConfig;
-				defaultExt = "";
 			}
 			else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.Fan)
 			{
 				filter = fileDialogFilterFanConfig;
-				defaultExt = "";
 			}
 			else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.Grid)
 			{
 				filter = fileDialogFilterGridConfig;
-				defaultExt = "";
             }
             else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.ControllerConfig)
             {
 				filter = fileDialogFilterControllerConfig;
-				defaultExt = "";
 			}
 
 			else if (ControllerMotorFanUserConfig.ConfigType == ConfigType_t.UserConfigVersion1)
 			{
 				filter = fileDialogFilterUserData;
-				defaultExt = "";
 			}
 
-			if (ShowSaveDialog(filter, defaultExt, out dlgFileName) == true)
+			if (ShowSaveDialog(filter, "", out dlgFileName) == true)
 			{
 				try
 				{
@@ -398,14 +390,9 @@ namespace MCV_PC_Tool
 				return;
 			}
 
-			string filter = "";
-			string defaultExt = "";
 			string dlgFileName;
 
-			filter = fileDialogFilterConfigDescriptor;
-			defaultExt = "";
-
-			if (ShowSaveDialog(filter, defaultExt, out dlgFileName) == true)
+			if (ShowSaveDialog(fileDialogFilterConfigDescriptor, "", out dlgFileName) == true)
 			{
 				try
 				{
@@ -431,14 +418,9 @@ namespace MCV_PC_Tool
 
 		private void ButtonMotorFanConfig_DescriptorOpenClick(object sender, EventArgs e)
 		{
-		    string filter = "";
-			string defaultExt = "";
 			string dlgFileName;
 
-            filter = fileDialogFilterConfigDescriptor;
-            defaultExt = "";
-
-			if (ShowOpenDialog(filter, defaultExt, out dlgFileName, 0) == true)
+			if (ShowOpenDialog(fileDialogFilterConfigDescriptor, "", out dlgFileName, 0) == true)
 			{
 				try
 				{
@@ -468,15 +450,9 @@ namespace MCV_PC_Tool
 
 		private void ButtonMotorFanConfigDescriptorOpenAndReplaceClick(object sender, EventArgs e)
 		{
-			string filter = "";
-			string defaultExt = "";
 			string dlgFileName;
 
-
-            filter = fileDialogFilterConfigDescriptor;
-			defaultExt = "";
-
-			if (ShowOpenDialog(filter, defaultExt, out dlgFileName, 0) == true)
+			if (ShowOpenDialog(fileDialogFilterConfigDescriptor, "", out dlgFileName, 0) == true)
 			{
 				try
 				{
@@ -868,7 +844,7 @@ namespace MCV_PC_Tool
         {
             // The combo index is cast straight to the enum, so the item order must match the
             // enum's numeric values.
-            ControllerMotorFanUserConfig.ConfigType = (ConfigType_t)(byte)comboBoxMotorFanConfigConfigType.SelectedIndex;
+            ControllerMotorFanUserConfig.ConfigType = (ConfigType_t)comboBoxMotorFanConfigConfigType.SelectedIndex;
         }
 		#endregion
 	}

@@ -202,7 +202,6 @@ namespace MCV_PC_Tool
                 dataGridViewMotorFanConfig.Rows.Clear();
                 for (int i = 0; i < ControllerMotorFanUserConfig.ContentDescriptions.Length; i++)
                 {
-                    LANNERIO.MCV.Config_t.ContentDescription_t cd = ControllerMotorFanUserConfig.ContentDescriptions[i];
                     ConfigEdit_LoadingConfigDiscriptor = true;
                     int index = dataGridViewMotorFanConfig.Rows.Add();
                     MotorFanConfig_CopyConfigDescriptionToGridView(index, "");
@@ -327,15 +326,15 @@ namespace MCV_PC_Tool
             }
         }
         /// <summary>
-        /// Parses grid text with the given type. Any exception, including a null obj, which makes
-        /// ToString throw, returns that type's default instead. Example: text "abc" for a numeric
-        /// type gives GetDefaultValue of that type.
+        /// Parses grid text with the given type. Any exception, including a null cellValue, which
+        /// makes ToString throw, returns that type's default instead. Example: text "abc" for a
+        /// numeric type gives GetDefaultValue of that type.
         /// </summary>
-        object DataGridViewMotorFanConfig_ConvertDataType(object obj, LANNERIO.MCV.Config_t.DataType dataType)
+        object DataGridViewMotorFanConfig_ConvertDataType(object cellValue, LANNERIO.MCV.Config_t.DataType dataType)
         {
             try
             {
-                return LANNERIO.MCV.Config_t.Parse(obj.ToString(), dataType);
+                return LANNERIO.MCV.Config_t.Parse(cellValue.ToString(), dataType);
             }
             catch 
             {

@@ -91,22 +91,22 @@ namespace MCV_PC_Tool
 		private void InitDefaultConfigList_PM()
 		{
 			List<ConfigGeneratorPowersizeChooser.PowerSizeStruct> defaultMotorConfigsPM = new List<ConfigGeneratorPowersizeChooser.PowerSizeStruct>();
-			bool tmpBool = false;
+			bool success = false;
 			string[] pmConfigFiles = new string[] { };
 			string[] fanConfigFiles = new string[] { };
 			try
 			{
-				// Both folders must be readable. If either GetFiles call throws, tmpBool stays
+				// Both folders must be readable. If either GetFiles call throws, success stays
 				// false and no chooser is built at all.
 				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
 				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Fan", "*_???.fcf");
-				tmpBool = true;
+				success = true;
 			}
 			catch (Exception x)
 			{
 				MessageBox.Show(x.Message);
 			}
-			if (tmpBool)
+			if (success)
 			{
 				Array.Sort(pmConfigFiles);
 				Array.Sort(fanConfigFiles);
@@ -130,19 +130,19 @@ namespace MCV_PC_Tool
 					// missing file in either folder shifts every later pair.
 					if (pmFile.Substring(0, pmFile.Length - 8) == fanFile.Substring(0, fanFile.Length - 8))
 					{
-						if (tmpBool)
+						if (success)
 						{
-							// tmpBool is reused as a sticky success flag. After the first
+							// success is reused as a sticky flag. After the first
 							// LoadConfig failure it stays false, so every later matching pair is
 							// skipped without a message.
-							tmpBool = false;
+							success = false;
 							var powersizeStruct = new ConfigGeneratorPowersizeChooser.PowerSizeStruct();
 							powersizeStruct.FanConfigFilename = fanConfigFiles[i];
 							powersizeStruct.MotorConfigFilename = pmConfigFiles[i];
 							try
 							{
 								tmpConfig.Data = Config_t.LoadConfig(pmConfigFiles[i]);
-								tmpBool = true;
+								success = true;
 							}
 							catch (Exception x)
 							{
@@ -156,35 +156,35 @@ namespace MCV_PC_Tool
 						}
 					}
 				}
-				// Both this method and the AC variant assign psc. Whichever runs last in the init
-				// method (AC) replaces the chooser built here.
-				psc = new ConfigGeneratorPowersizeChooser(defaultMotorConfigsPM);
+				// Both this method and the AC variant assign powerSizeChooser. Whichever runs last
+				// in the init method (AC) replaces the chooser built here.
+				powerSizeChooser = new ConfigGeneratorPowersizeChooser(defaultMotorConfigsPM);
 			}
 		}
 
 		private void InitDefaultConfigList_AC()
 		{
 			List<ConfigGeneratorPowersizeChooser.PowerSizeStruct> defaultMotorConfigs_AC = new List<ConfigGeneratorPowersizeChooser.PowerSizeStruct>();
-			bool tmpBool = false;
-			string[] pmConfigFiles = new string[] { };
+			bool success = false;
+			string[] motorConfigFiles = new string[] { };
 			string[] fanConfigFiles = new string[] { };
 			try
 			{
-				pmConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
+				motorConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Motor", "*_???.mcf");
 				fanConfigFiles = Directory.GetFiles(ConfigurationManager.AppSettings["ConfigGeneratorDefaultPath"] + Path.DirectorySeparatorChar + "Fan", "*_???.fcf");
-				tmpBool = true;
+				success = true;
 			}
 			catch (Exception x)
 			{
 				MessageBox.Show(x.Message);
 			}
-			if (tmpBool)
+			if (success)
 			{
-				Array.Sort(pmConfigFiles);
+				Array.Sort(motorConfigFiles);
 				Array.Sort(fanConfigFiles);
-				for (int i = 0; i < pmConfigFiles.Length && i < fanConfigFiles.Length; i++)
+				for (int i = 0; i < motorConfigFiles.Length && i < fanConfigFiles.Length; i++)
 				{
-					var pmFile = System.IO.Path.GetFileName(pmConfigFiles[i]);
+					var motorFile = System.IO.Path.GetFileName(motorConfigFiles[i]);
 					var fanFile = System.IO.Path.GetFileName(fanConfigFiles[i]);
 					ConfigGeneratorLoadDescriptor_AC();
 					Config_t tmpConfig = new Config_t();
@@ -193,18 +193,18 @@ namespace MCV_PC_Tool
 					// characters removed, and pairing is by sorted position. This reads the same
 					// Motor and Fan folders as the PM list, and the loaded files use the AC
 					// descriptor.
-					if (pmFile.Substring(0, pmFile.Length - 8) == fanFile.Substring(0, fanFile.Length - 8))
+					if (motorFile.Substring(0, motorFile.Length - 8) == fanFile.Substring(0, fanFile.Length - 8))
 					{
-						if (tmpBool)
+						if (success)
 						{
-							tmpBool = false;
+							success = false;
 							var powersizeStruct = new ConfigGeneratorPowersizeChooser.PowerSizeStruct();
 							powersizeStruct.FanConfigFilename = fanConfigFiles[i];
-							powersizeStruct.MotorConfigFilename = pmConfigFiles[i];
+							powersizeStruct.MotorConfigFilename = motorConfigFiles[i];
 							try
 							{
-								tmpConfig.Data = Config_t.LoadConfig(pmConfigFiles[i]);
-								tmpBool = true;
+								tmpConfig.Data = Config_t.LoadConfig(motorConfigFiles[i]);
+								success = true;
 							}
 							catch (Exception x)
 							{
@@ -217,7 +217,7 @@ namespace MCV_PC_Tool
 						}
 					}
 				}
-				psc = new ConfigGeneratorPowersizeChooser(defaultMotorConfigs_AC);
+				powerSizeChooser = new ConfigGeneratorPowersizeChooser(defaultMotorConfigs_AC);
 			}
 		}
 
@@ -519,17 +519,17 @@ namespace MCV_PC_Tool
 			{
 				// A descriptor is only loaded while ContentDescriptions is null. A descriptor
 				// already loaded is kept, along with its data.
-				string str = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string configPath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
 				if (configConfigGeneratorMotor_PM.ContentDescriptions == null)
 				{
 					this.configConfigGeneratorMotor_PM =
-						LANNERIO.MCV.Config_t.LoadConfigDescription(str + ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"]);
+						LANNERIO.MCV.Config_t.LoadConfigDescription(configPath + ConfigurationManager.AppSettings["MotorConfigDescriptorFilePM"]);
 				}
 				if (configConfigGeneratorFan_PM.ContentDescriptions == null)
 				{
 					configConfigGeneratorFan_PM =
-						LANNERIO.MCV.Config_t.LoadConfigDescription(str + ConfigurationManager.AppSettings["FanConfigDescriptorFile"]);
+						LANNERIO.MCV.Config_t.LoadConfigDescription(configPath + ConfigurationManager.AppSettings["FanConfigDescriptorFile"]);
 				}
 			}
 			catch (Exception x)
@@ -550,17 +550,17 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string str = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string configPath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
 				if (configConfigGeneratorMotor_AC.ContentDescriptions == null)
 				{
 					this.configConfigGeneratorMotor_AC =
-						LANNERIO.MCV.Config_t.LoadConfigDescription(str + ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"]);
+						LANNERIO.MCV.Config_t.LoadConfigDescription(configPath + ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"]);
 				}
 				if (configConfigGeneratorFan_AC.ContentDescriptions == null)
 				{
 					configConfigGeneratorFan_AC =
-						LANNERIO.MCV.Config_t.LoadConfigDescription(str + ConfigurationManager.AppSettings["FanConfigDescriptorFile"]);
+						LANNERIO.MCV.Config_t.LoadConfigDescription(configPath + ConfigurationManager.AppSettings["FanConfigDescriptorFile"]);
 				}
 			}
 			catch (Exception x)
@@ -594,14 +594,14 @@ namespace MCV_PC_Tool
 		}
 
 		/// <summary>
-		/// New: the default motor and fan pair of the power size chosen in psc, loaded as Open
-		/// loads a file. Cancel loads nothing.
+		/// New: the default motor and fan pair of the power size chosen in powerSizeChooser,
+		/// loaded as Open loads a file. Cancel loads nothing.
 		/// </summary>
 		private void ConfigGenerator_NewConfig(bool ac)
 		{
-			if (psc != null && psc.ShowDialog(this) == DialogResult.OK
-				&& this.ConfigGenerator_OpenConfig(psc.SelectedPowerSize.MotorConfigFilename, ac)
-				&& this.ConfigGenerator_OpenConfig(psc.SelectedPowerSize.FanConfigFilename, ac))
+			if (powerSizeChooser != null && powerSizeChooser.ShowDialog(this) == DialogResult.OK
+				&& this.ConfigGenerator_OpenConfig(powerSizeChooser.SelectedPowerSize.MotorConfigFilename, ac)
+				&& this.ConfigGenerator_OpenConfig(powerSizeChooser.SelectedPowerSize.FanConfigFilename, ac))
 			{
 				ConfigGeneratorSetActive(true);
 			}
@@ -822,13 +822,13 @@ namespace MCV_PC_Tool
 		{
 			try
 			{
-				string pmFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
+				string motorFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 				string fanFilePath = ConfigurationManager.AppSettings["ConfigPath"] + "\\";
 
-				pmFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
+				motorFilePath += ConfigurationManager.AppSettings["MotorConfigDescriptorFileAC"];
 				fanFilePath += ConfigurationManager.AppSettings["FanConfigDescriptorFile"];
 
-				this.configConfigGeneratorMotor_AC = Config_t.LoadConfigDescription(pmFilePath);
+				this.configConfigGeneratorMotor_AC = Config_t.LoadConfigDescription(motorFilePath);
 				this.configConfigGeneratorFan_AC = Config_t.LoadConfigDescription(fanFilePath);
 
 				this.ButtonStartBackgroundWorkerClick(sender, e);

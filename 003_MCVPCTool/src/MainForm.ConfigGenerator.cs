@@ -115,7 +115,7 @@ namespace MCV_PC_Tool
 		/// </summary>
 		private void ConfigGeneratorSyncFromStruct(ConfigCalc_PM calc)
 		{
-			ConfigCalc_PM other = calc is ConfigCalc_AC ? configGenerator_mfccs_PM : (ConfigCalc_PM)configGenerator_mfccs_AC;
+			ConfigCalc_PM other = calc is ConfigCalc_AC ? configGenerator_mfccs_PM : configGenerator_mfccs_AC;
 			ConfigGeneratorField[] fields = ConfigGeneratorFields(calc);
 			foreach (ConfigGeneratorField field in ConfigGeneratorFields(other).Where(o => !fields.Any(f => f.Item1 == o.Item1)))
 			{

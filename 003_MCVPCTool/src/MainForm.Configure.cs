@@ -35,7 +35,7 @@ namespace MCV_PC_Tool
             // Versions are compared as plain numbers, with v2.12 as 212. These blocks are not
             // exclusive, so old firmware passes through several of them. List.Remove returns false
             // for an entry already gone, so an option may appear in more than one block.
-            if (ver < (ushort)216)
+            if (ver < 216)
             {
                 /* Single B-speed MOTOR feature was added with IOM_INPUT_DIRECT_CONTROL */
                 digital_input_block_options.Remove(HoldingRegister_t.DigitalInputConfig.IOM_INPUT_DIRECT_CONTROL);
@@ -44,7 +44,7 @@ namespace MCV_PC_Tool
                 IOM_pin_options_2.Remove(HoldingRegister_t.IOM_PinFunctionOption_2.DIRECT_CONTROL);
             }
 
-            if (ver < (ushort)212)
+            if (ver < 212)
             {
                 /* IOM_DI_SPEED_SELECT added with v2.12 */
                 digital_input_block_options.Remove(HoldingRegister_t.DigitalInputConfig.AlarmReset);
@@ -55,7 +55,7 @@ namespace MCV_PC_Tool
                 IOM_pin_options.Remove(HoldingRegister_t.IOM_PinFunctionOption.IOM_SPEED_SELECT);
             }
 
-            if (ver < (ushort)211)
+            if (ver < 211)
             {
                 /* Multiple options added with v2.11 */
                 digital_input_block_options.Remove(HoldingRegister_t.DigitalInputConfig.STOPSTART_IOM_INVERTED);
@@ -75,11 +75,10 @@ namespace MCV_PC_Tool
 
 
             }
-            bool expertCondition = ver.IsDebugVersion;
             // Expert options exist only in firmware 226 to 249 inclusive, or in debug builds. From
             // 250 on they are removed again, even though the less-than-250 block below does not
             // apply.
-            expertCondition = ((ver >= 226) && ver <= 249) || ver.IsDebugVersion;
+            bool expertCondition = ((ver >= 226) && ver <= 249) || ver.IsDebugVersion;
 
             if (expertCondition == false)
             {
@@ -103,13 +102,13 @@ namespace MCV_PC_Tool
             }
 
             /* IOM_OPENCLOSE_LOOP_INV AND IOM_BOOSTERPUMP_INV added with v2.50*/
-            if (ver < (ushort)250)
+            if (ver < 250)
             {
                 digital_output_block_options.Remove(HoldingRegister_t.DigitalOutputConfig.IOM_OPENCLOSE_LOOP_INV);
                 digital_output_block_options.Remove(HoldingRegister_t.DigitalOutputConfig.IOM_BOOSTERPUMP_INV);
             }
 
-            if (ver < (ushort)210)
+            if (ver < 210)
             {
                 /* Choice of speed from analog or RemoteKeypad added with v2.10 */
                 Speed_Control_Source.Remove(Coils_t.SpeedControlSource_t.RemoteKeypad);
@@ -367,7 +366,7 @@ namespace MCV_PC_Tool
         private void ComboBoxConfigureVariantTextChanged(object sender, EventArgs e)
         {
             String text = "";
-            ushort retValue = 0;
+            ushort variant = 0;
             if (comboBoxConfigureMotorVariant.Equals(sender))
                 text = comboBoxConfigureMotorVariant.Text;
             else if (comboBoxConfigureFanVariant.Equals(sender))
@@ -375,19 +374,19 @@ namespace MCV_PC_Tool
 
             // TryParse leaves 0 when the text is empty, not a number or outside 0 to 65535. "abc"
             // and "70000" therefore both select variant 0.
-            ushort.TryParse(text, out retValue);
+            ushort.TryParse(text, out variant);
 
             if (comboBoxConfigureMotorVariant.Equals(sender))
             {
                 // The text is rewritten to the parsed number, so "007" shows as "7", and the box
                 // always agrees with the register.
-                comboBoxConfigureMotorVariant.Text = retValue.ToString();
-                holdingRegister[HoldingRegister.MotorCfg] = retValue;
+                comboBoxConfigureMotorVariant.Text = variant.ToString();
+                holdingRegister[HoldingRegister.MotorCfg] = variant;
             }
             else if (comboBoxConfigureFanVariant.Equals(sender))
             {
-                text = comboBoxConfigureFanVariant.Text = retValue.ToString();
-                holdingRegister[HoldingRegister.FanConfig] = retValue;
+                comboBoxConfigureFanVariant.Text = variant.ToString();
+                holdingRegister[HoldingRegister.FanConfig] = variant;
             }
         }
 
@@ -399,7 +398,7 @@ namespace MCV_PC_Tool
         {
             if (holdingRegister.RotationsInHz())
             {
-                return (decimal)value * 0.01m;
+                return value * 0.01m;
             }
             return value;
         }
@@ -419,7 +418,7 @@ namespace MCV_PC_Tool
             // A scaled value above 65535 is clamped, and the control is pushed back to the clamped
             // value so the screen matches what is sent. In Hz mode 700.00 Hz scales to 70000, the
             // control is reset to 655.35 and the register gets 65535.
-            if (value > 65535)
+            if (value > ushort.MaxValue)
             {
                 if (holdingRegister.RotationsInHz())
                 {
@@ -427,9 +426,9 @@ namespace MCV_PC_Tool
                 }
                 else
                 {
-                    num.Value = 65535;
+                    num.Value = ushort.MaxValue;
                 }
-                value = 65535;
+                value = ushort.MaxValue;
             }
             // Converting decimal to ushort drops the fraction (12.345 Hz gives 1234.5, which
             // becomes 1234) and throws for negatives. The control's minimum must therefore be at
@@ -450,12 +449,12 @@ namespace MCV_PC_Tool
             SetNumericUpDownWithAutoLimit(numericUpDownConfigureRampTimeUp, holdingRegister[HoldingRegister.RampUpTime]);
             SetNumericUpDownWithAutoLimit(numericUpDownConfigureRPMMax, getRPMHZ(holdingRegister[HoldingRegister.MaxRpm]));
             SetNumericUpDownWithAutoLimit(numericUpDownConfigureRPMMin, getRPMHZ(holdingRegister[HoldingRegister.MinRpm]));
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureMaxIOut, (decimal)holdingRegister[HoldingRegister.Max_I_Out] / 1000.0m);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureMaxIOut, holdingRegister[HoldingRegister.Max_I_Out] / 1000.0m);
             // Only firmware 210 or later with an AC motor has this value. Otherwise the control
             // keeps whatever it last showed.
-            if (holdingRegister.Version >= 210 && holdingRegister.IsACMotor()) SetNumericUpDownWithAutoLimit(numericUpDownConfigureBoostIOut, (decimal)holdingRegister[HoldingRegister.BOOST_I_OUT] / 1000.0m);
+            if (holdingRegister.Version >= 210 && holdingRegister.IsACMotor()) SetNumericUpDownWithAutoLimit(numericUpDownConfigureBoostIOut, holdingRegister[HoldingRegister.BOOST_I_OUT] / 1000.0m);
             SetNumericUpDownWithAutoLimit(numericUpDownConfigureUMinHz, holdingRegister[HoldingRegister.UminHz]);
-            SetNumericUpDownWithAutoLimit(numericUpDownConfigureFreqUMax, (decimal)holdingRegister[HoldingRegister.FreqUmax] / 100.0m);
+            SetNumericUpDownWithAutoLimit(numericUpDownConfigureFreqUMax, holdingRegister[HoldingRegister.FreqUmax] / 100.0m);
             SetNumericUpDownWithAutoLimit(numericUpDownConfigureExpSet, holdingRegister[HoldingRegister.ExpSet]);
             checkBoxConfigureAllowFieldWeakening.Checked = coilsBits[CoilBits.ALLOW_USING_FIELD_WEAKENING];
             radioButtonConfigureInversAnalogControlEnabled.Checked = coilsBits[CoilBits.INVERSE_ANALOG_SPEED_INPUT];
@@ -486,13 +485,13 @@ namespace MCV_PC_Tool
                 comboBoxConfigureFanVariant.Items.Add(variant.Variant);
             }
             comboBoxConfigureFanVariant.SelectedIndex = comboBoxConfigureFanVariant.FindStringExact(holdingRegister[HoldingRegister.FanConfig].ToString());
-            comboBoxConfigureRotationDirection.SelectedItem = (Coils_t.RotationDirection_t)coilsBits.RotationDirection;
+            comboBoxConfigureRotationDirection.SelectedItem = coilsBits.RotationDirection;
             comboBoxConfigureSwitchFrequency.SelectedItem = holdingRegister.SwitcheMode;
-            comboBoxConfigureSpeedControlleMode.SelectedItem = (Coils_t.SpeedControlSource_t)coilsBits.SpeedControlMode;
-            comboBoxConfigureAnalogStart.SelectedItem = (Coils_t.StartStopSource_t)coilsBits.StartStopSource;
+            comboBoxConfigureSpeedControlleMode.SelectedItem = coilsBits.SpeedControlMode;
+            comboBoxConfigureAnalogStart.SelectedItem = coilsBits.StartStopSource;
             if (coilsBits.Version >= 203)
             {
-                comboBoxConfigureStartVoltage.SelectedItem = (Coils_t.AnalogStartVoltage_t)coilsBits.AnalogStartVoltage;
+                comboBoxConfigureStartVoltage.SelectedItem = coilsBits.AnalogStartVoltage;
             }
 
             /* Digital input and output Stuff */

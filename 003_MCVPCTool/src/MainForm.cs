@@ -117,13 +117,11 @@ namespace MCV_PC_Tool
         private TimeStampDataCollection<OperateData_t> OperatingDataCollection = new TimeStampDataCollection<OperateData_t>();
 
         /// <summary>
-        /// The length 8 has to stay equal to OperateGraphCount. A loop over this array bounded by
-        /// the constant throws IndexOutOfRangeException if the two drift apart. Eight is also the
-        /// number of quantities with a pair of _graphYAxis_1/_graphYAxis_2 radio buttons: motor
-        /// voltage, DC bus voltage, motor current, power in, input voltage, temperature, RPM and DC
-        /// bus ripple.
+        /// One line plot per graph. OperateGraphCount is also the number of quantities with a pair
+        /// of _graphYAxis_1/_graphYAxis_2 radio buttons: motor voltage, DC bus voltage, motor
+        /// current, power in, input voltage, temperature, RPM and DC bus ripple.
         /// </summary>
-        private OperateLinePlotStruct[] operateLinePlot = new OperateLinePlotStruct[8];
+        private OperateLinePlotStruct[] operateLinePlot = new OperateLinePlotStruct[OperateGraphCount];
         private Legend operateLinePlotLegend = new NPlot.Legend();
         private bool Operate_LogToFileEnabled = false;
         private const int OperateGraphCount = 8;
@@ -188,7 +186,7 @@ namespace MCV_PC_Tool
         /// <summary>
         /// Null until assigned, so every use has to allow for null.
         /// </summary>
-        private ConfigGeneratorPowersizeChooser psc = null;
+        private ConfigGeneratorPowersizeChooser powerSizeChooser = null;
 
         #region Help/Info/About
 
