@@ -54,8 +54,8 @@ namespace System.Windows.Forms.DataVisualization.Charting
 		{
 			base.OnPaint(e);
 			Graphics g = e.Graphics;
-			int text = (int)Font.GetHeight(g);
-			var r = new Rectangle(60, text / 2 + 6, Width - 80, Height - 2 * text - 14);
+			int textHeight = (int)Font.GetHeight(g);
+			var r = new Rectangle(60, textHeight / 2 + 6, Width - 80, Height - 2 * textHeight - 14);
 			if (ChartAreas.Count == 0 || r.Width < 10 || r.Height < 10)
 			{
 				return;

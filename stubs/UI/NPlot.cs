@@ -146,8 +146,8 @@ namespace NPlot.Windows
 			for (int i = 0; i < plots.Count; i++)
 			{
 				int y = yPositions[i] == YAxisPosition.Left ? 1 : 2;
-				bool notTime = false;
-				ys[i] = LinePlot.Values(plots[i].OrdinateData, ref notTime);
+				bool yTime = false;
+				ys[i] = LinePlot.Values(plots[i].OrdinateData, ref yTime);
 				xs[i] = LinePlot.Values(plots[i].AbscissaData, ref time);
 				counts[i] = Math.Min(xs[i].Count, ys[i].Count);
 				PlotDrawing.MinMax(xs[i], counts[i], ref lo[0], ref hi[0]);
@@ -158,10 +158,10 @@ namespace NPlot.Windows
 			used[0] = true;
 			used[1] |= !used[2];
 
-			float text = Font.GetHeight(g);
-			float titleHeight = string.IsNullOrEmpty(Title) ? 0 : text + 4;
+			float textHeight = Font.GetHeight(g);
+			float titleHeight = string.IsNullOrEmpty(Title) ? 0 : textHeight + 4;
 			int top = (int)titleHeight + 8;
-			int bottom = (int)text + 10;
+			int bottom = (int)textHeight + 10;
 			int left = used[1] ? 60 : 12;
 			int right = used[2] ? 60 : 16;
 			var r = new Rectangle(left, top, Width - left - right, Height - top - bottom);

@@ -2,7 +2,7 @@ using System;
 using LANNERIO.DV.Common;
 using LANNERIO.MCV;
 using Xunit;
-using Drive = LANNERIO.MCV.MCV;
+using Mcv = LANNERIO.MCV.MCV;
 
 namespace MCV.Tests
 {
@@ -11,29 +11,29 @@ namespace MCV.Tests
 		[Fact]
 		public void CountsFollowTheRowAtOrBelowTheVersion()
 		{
-			Assert.Equal(37, Drive.GetCoilCount(251));
-			Assert.Equal(48, Drive.GetInputRegisterCount(251));
+			Assert.Equal(37, Mcv.GetCoilCount(251));
+			Assert.Equal(48, Mcv.GetInputRegisterCount(251));
 			// 209 lies between the 208 and 210 rows and takes the 208 row.
-			Assert.Equal(20, Drive.GetCoilCount(209));
-			Assert.Equal(29, Drive.GetStateBitCount(209));
+			Assert.Equal(20, Mcv.GetCoilCount(209));
+			Assert.Equal(29, Mcv.GetStateBitCount(209));
 			// Below the first row gives the first row, above the last the last.
-			Assert.Equal(14, Drive.GetCoilCount(100));
-			Assert.Equal(60, Drive.GetHoldingRegisterCount(300));
+			Assert.Equal(14, Mcv.GetCoilCount(100));
+			Assert.Equal(60, Mcv.GetHoldingRegisterCount(300));
 			// A debug build is looked up as the compatible version given.
-			Assert.Equal(31, Drive.GetCoilCount(0x8000 | 213, 213));
-			Assert.Equal(14, Drive.GetCoilCount(0x8000 | 251));
+			Assert.Equal(31, Mcv.GetCoilCount(0x8000 | 213, 213));
+			Assert.Equal(14, Mcv.GetCoilCount(0x8000 | 251));
 		}
 
 		[Fact]
 		public void UdfStructureFollowsTheAocVersion()
 		{
-			Assert.Equal(1, Drive.GetUsesUDFStructureVersionFromAOCVersion(212));
-			Assert.Equal(0, Drive.GetUsesUDFStructureVersionFromAOCVersion(213));
-			Assert.Equal(0, Drive.GetUsesUDFStructureVersionFromAOCVersion(219));
-			Assert.Equal(3, Drive.GetUsesUDFStructureVersionFromAOCVersion(220));
-			Assert.Equal(3, Drive.GetUsesUDFStructureVersionFromAOCVersion(249));
-			Assert.Equal(2, Drive.GetUsesUDFStructureVersionFromAOCVersion(250));
-			Assert.Equal(2, Drive.GetUsesUDFStructureVersionFromAOCVersion(0x8000 | 213));
+			Assert.Equal(1, Mcv.GetUsesUDFStructureVersionFromAOCVersion(212));
+			Assert.Equal(0, Mcv.GetUsesUDFStructureVersionFromAOCVersion(213));
+			Assert.Equal(0, Mcv.GetUsesUDFStructureVersionFromAOCVersion(219));
+			Assert.Equal(3, Mcv.GetUsesUDFStructureVersionFromAOCVersion(220));
+			Assert.Equal(3, Mcv.GetUsesUDFStructureVersionFromAOCVersion(249));
+			Assert.Equal(2, Mcv.GetUsesUDFStructureVersionFromAOCVersion(250));
+			Assert.Equal(2, Mcv.GetUsesUDFStructureVersionFromAOCVersion(0x8000 | 213));
 		}
 	}
 
@@ -42,11 +42,11 @@ namespace MCV.Tests
 		[Fact]
 		public void CoilsOutsideTheVersionReadOffAndTheConfigureChoicesSetTheirCoils()
 		{
-			var coils = new Coils_t(202, new bool[Drive.GetCoilCount(202)]);
+			var coils = new Coils_t(202, new bool[Mcv.GetCoilCount(202)]);
 			Assert.False(coils[CoilBits.FIRMWARE_LOCKED]);
 			Assert.Throws<IndexOutOfRangeException>(() => coils[CoilBits.FIRMWARE_LOCKED] = true);
 
-			coils = new Coils_t(251, new bool[Drive.GetCoilCount(251)]);
+			coils = new Coils_t(251, new bool[Mcv.GetCoilCount(251)]);
 			coils.RotationDirection = Coils_t.RotationDirection_t.CounterClockwise;
 			coils.SpeedControlMode = Coils_t.SpeedControlSource_t.AnalogInput;
 			coils.StartStopSource = Coils_t.StartStopSource_t.AnalogInput;
@@ -65,7 +65,7 @@ namespace MCV.Tests
 		[Fact]
 		public void InputRegistersGiveVersionsVariantsAndEnergy()
 		{
-			ushort[] data = new ushort[Drive.GetInputRegisterCount(207)];
+			ushort[] data = new ushort[Mcv.GetInputRegisterCount(207)];
 			data[(int)InputRegister.AOC_BOOT_VERSION] = 150;
 			data[(int)InputRegister.MOTOR_CONFIG_VARIANT] = 0x1234;
 			data[(int)InputRegister.INT_TEMPERATURE] = unchecked((ushort)-10);
@@ -103,7 +103,7 @@ namespace MCV.Tests
 		[Fact]
 		public void AlarmTextShowsOnlyTheBitsOfTheVersion()
 		{
-			bool[] bits = new bool[Drive.GetStateBitCount(251)];
+			bool[] bits = new bool[Mcv.GetStateBitCount(251)];
 			bits[(int)StateBits.Earth_Fault] = true;
 			bits[(int)StateBits.V_LO_Alarm] = true;
 			bits[(int)StateBits.Digital_Input_1] = true;

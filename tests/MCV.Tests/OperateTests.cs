@@ -56,7 +56,7 @@ namespace MCV.Tests
 					window.Field<Button>("buttonOperateStartStop").PerformClick();
 				});
 				// 50 % is 5000 in 0.01 %; the speed heads for 750 RPM of the drive's 1500.
-				OperateData_t last = Until(window, d => d.PrcSet == 5000 && d.On_Off && d.InputRegister.RPM > 300);
+				Until(window, d => d.PrcSet == 5000 && d.On_Off && d.InputRegister.RPM > 300);
 				Assert.Equal(50, window.Ui(() => window.Field<TrackBar>("trackBarOperateRPMSet").Value));
 				Assert.EndsWith(" RPM", window.Text("textBoxOperateRPMOut"));
 
@@ -75,7 +75,7 @@ namespace MCV.Tests
 			using (FormHarness window = new FormHarness(this.drive))
 			{
 				ShowOperate(window);
-				ushort typed = (ushort)(Until(window, d => true).PrcSet == 3700 ? 38 : 37);
+				int typed = Until(window, d => true).PrcSet == 3700 ? 38 : 37;
 				window.Type("numericUpDownOperateRPMSet", typed.ToString());
 				Thread.Sleep(600);
 				window.Ui(() => window.Field<Button>("buttonOperateResetAlarm").Focus());
