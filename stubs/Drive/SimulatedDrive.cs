@@ -520,7 +520,7 @@ namespace LANNERIO.Drive
 
 		/// <summary>
 		/// A config starts with its variant word and its version word (big-endian), as the
-		/// descriptors in 003_MCVPCTool/Config place "... Config Var" and "... Config Ver".
+		/// descriptors in MCVPCTool/Config place "... Config Var" and "... Config Ver".
 		/// </summary>
 		private void SetVariantInputs(InputRegister variant, InputRegister configVersion, byte[] config)
 		{

@@ -10,16 +10,16 @@ namespace MCV.Tests
 	public class ConfigTests
 	{
 		/// <summary>
-		/// A folder of the tool (003_MCVPCTool/...), found upwards from the test output.
+		/// A folder of the tool (MCVPCTool/...), found upwards from the test output.
 		/// </summary>
 		internal static string ToolFolder(string name)
 		{
 			DirectoryInfo dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-			while (!Directory.Exists(Path.Combine(dir.FullName, "003_MCVPCTool", name)))
+			while (!Directory.Exists(Path.Combine(dir.FullName, "MCVPCTool", name)))
 			{
 				dir = dir.Parent;
 			}
-			return Path.Combine(dir.FullName, "003_MCVPCTool", name);
+			return Path.Combine(dir.FullName, "MCVPCTool", name);
 		}
 
 		private static Config_t.ContentDescription_t Field(string name, int offset, byte bit, Config_t.DataType dataType)
