@@ -560,7 +560,7 @@ namespace MCV_PC_Tool
             }
             else if (buttonLogExport.Equals(sender))
             {
-                dialog.Filter = "Comma separated values *.csv|*.csv|Text file *.txt|*.txt";
+                dialog.Filter = fileDialogFilterCSV + "|" + fileDialogFilterTXT;
             }
             else
             {
